@@ -1,0 +1,108 @@
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Assets.Scripts
+{
+    public class MovesController : MonoBehaviour
+    {
+        public GameObject panel;
+        public Text mainText;
+        public GameObject minusButton;
+        public GameObject plusButton;
+        public GameObject backButton;
+        private int _totalMoves = 0;
+
+        void Start()
+        {
+            SetColors();
+        }
+
+        void Update()
+        {
+
+        }
+
+        private void SetColors()
+        {
+            minusButton.GetComponent<Image>().color = ColorHelper.Singleton.Color5;
+            plusButton.GetComponent<Image>().color = ColorHelper.Singleton.Color5;
+            backButton.GetComponent<Image>().color = ColorHelper.Singleton.Color5;
+            mainText.color = ColorHelper.Singleton.TextColor;
+
+        }
+
+        public void SetTotalMoves(int moves)
+        {
+            _totalMoves = moves;
+            mainText.text = moves.ToString();
+        }
+
+        public void Decrement()
+        {
+            int max = Convert.ToInt32(mainText.text);
+            max--;
+            mainText.text = max.ToString();
+        }
+
+        public void SwitchPlayMode(bool on)
+        {
+            backButton.SetActive(on);
+            minusButton.SetActive(!on);
+            plusButton.SetActive(!on);
+        }
+
+        public void SetActive(bool on)
+        {
+            panel.SetActive(on);
+        }
+
+        public void ButtonClickEvent(int btn)
+        {
+            if (GameHelper.Singleton.InTransfer)
+                return;
+
+            var max = Convert.ToInt32(mainText.text);
+
+            if (btn == 0) //minus
+            {
+                if (max > 1) max--;
+            } else if (btn == 1) //plus
+            {
+                if (max < 7) max++;
+            } else if (btn == 2) //back
+            {
+                if (max < _totalMoves) max++;
+            }
+
+            mainText.text = max.ToString();
+
+            if (GameHelper.Singleton.LoadedScene == SceneTypeEnum.Create)
+            {
+                _totalMoves = max;
+            }
+
+            var controller = transform.parent.GetComponent<GameCreateController>() as GameBaseController;
+            
+            if (controller == null)
+            {
+                var tutorialController = transform.parent.GetComponent<GameTutorialController>();
+                controller = tutorialController;
+            }
+            
+            if (controller == null)
+            {
+                var playController = transform.parent.GetComponent<GamePlayController>();
+                controller = playController;
+            }
+
+            if (controller == null)
+            {
+                var testController = transform.parent.GetComponent<GameTestController>();
+                controller = testController;
+            }
+
+            controller.MovesIncremented(max);
+        }
+    }
+}
