@@ -74,6 +74,19 @@ namespace Entities
         Duplicate,
         Invalid,
         NonExistent,
-        NotPrivileged
+        NotPrivileged,
+        MaximumPuzzleQuotaReached
+    }
+
+    public class Response
+    {
+        public bool Success { get; set; }
+        public string Message { get; set; }
+        public ResponseStatusCode StatusCode { get; set; }
+    }
+
+    public class GenericResponse<T> : Response
+    {
+        public T Result { get; set; }
     }
 }

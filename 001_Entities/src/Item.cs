@@ -11,6 +11,11 @@ namespace Entities
         public int Value { get; set; }
     }
 
+    public class UserItem : ItemBase
+    {
+        public AcquiredVia AcquiredVia { get; set; }
+    }
+
     /// <summary>
     /// Store identifiers differ per platform, so a purchase is matched by the id for its Store.
     /// </summary>

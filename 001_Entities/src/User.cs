@@ -8,6 +8,17 @@ namespace Entities
         Pro = 1
     }
 
+    public class User
+    {
+        public int Id { get; set; }
+        public string Email { get; set; }
+        public string Password { get; set; }
+        public string FB_UserId { get; set; }
+        public System.DateTime CreatedDate { get; set; }
+        public string UserName { get; set; }
+        public AccountType AccountType { get; set; }
+    }
+
     /// <summary>
     /// User with owned items and free slots; Items and AvailableSlots start unset.
     /// </summary>

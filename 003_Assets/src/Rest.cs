@@ -41,7 +41,7 @@ public class Rest : MonoBehaviour
     public WWW CheckConnection(Action<bool> onComplete)
     {
         // Reachability is judged only by whether this public page loads without error.
-        WWW www = new WWW("https://www.google.com");
+        WWW www = new WWW(Environment.GetEnvironmentVariable("CONNECTION_CHECK_URL") ?? "https://www.google.com");
         StartCoroutine(WaitForCheckConnectionRequest(www, onComplete));
         return www;
     }
@@ -149,7 +149,7 @@ public class Rest : MonoBehaviour
     /// <summary>
     /// Every endpoint string is appended directly, so endpoints must not start with a slash.
     /// </summary>
-    private static string url = "https://puzzle-api.example/api/";
+    private static string url = Environment.GetEnvironmentVariable("PUZZLE_API_URL") ?? "https://puzzle-api.example/api/";
 
     #endregion
 }

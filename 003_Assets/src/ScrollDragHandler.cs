@@ -1,5 +1,4 @@
 using Assets.Scripts;
-using Assets.Scripts.Views.Logo;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;

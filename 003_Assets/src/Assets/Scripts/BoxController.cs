@@ -106,7 +106,7 @@ namespace Assets.Scripts
         }
         private void SetColors()
         {
-            if (Type == BoxTypeEnum.Empty)
+            if (Type == BoxTypeEnum.Grid)
             {
                 SpriteRenderer plateSprite = gameObject.GetComponent<SpriteRenderer>();
                 if (plateSprite != null)
@@ -123,7 +123,7 @@ namespace Assets.Scripts
 
         private void Move()
         {
-            if (Type == BoxTypeEnum.Empty)
+            if (Type == BoxTypeEnum.Grid)
                 return;
             // A zero journey length means there is no glide in progress.
             if (_journeyLength != 0)
@@ -154,7 +154,7 @@ namespace Assets.Scripts
 
         private void Drag()
         {
-            if (Type == BoxTypeEnum.Empty)
+            if (Type == BoxTypeEnum.Grid)
                 return;
             // Dragging follows exactly one touch and ignores multi-touch.
             if (Input.touchCount != 1)
@@ -203,9 +203,9 @@ namespace Assets.Scripts
             {
                 return;
             }
-            if (Type == BoxTypeEnum.Empty)
+            if (Type == BoxTypeEnum.Grid)
             {
-                if (GameHelper.Singleton.SelectedButton == ButtonTypeEnum.Tools)
+                if (GameHelper.Singleton.SelectedButton == ButtonTypeEnum.None)
                 {
                     // A tap on an empty cell with Tools selected reports the cell to the handler.
                     // The handler must be subscribed.

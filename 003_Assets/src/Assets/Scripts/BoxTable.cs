@@ -1,5 +1,3 @@
-using evmelix.main.evmelix.game.contracts;
-using Entities.Messages.Requests.Player;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -754,7 +754,7 @@ namespace Assets.Scripts
             if (_firstMoveMade)
             {
                 MessageBoxIds messageBoxId = GameHelper.Singleton.LoadedScene == SceneTypeEnum.Create || GameHelper.Singleton.LoadedScene == SceneTypeEnum.Test ?
-                                       MessageBoxIds.RulesChanged : MessageBoxIds.PuzzleHintsMayChange;
+                                       MessageBoxIds.LeavePuzzleWithoutSaving : MessageBoxIds.LeavePuzzleConfirm;
 
                 MessageBoxController.Show(messageBoxId,
                     MsgBoxButtons.YES_NO, (id, btn) =>
@@ -763,7 +763,7 @@ namespace Assets.Scripts
 
                         MessageBoxController.Close();
                         //Message box question answere
-                        if (btn == DialogResult.YES)
+                        if (btn == DialogResult.YES_OK)
                         {
                             _mainButtonsController.OnSceneChange -= GameController_OnSceneChange;
                             _firstMoveMade = false;

@@ -107,7 +107,7 @@ namespace Assets.Scripts
 
                     // Only items bought through world levels and not yet recorded count as newly
                     // earned, so each one triggers the notice once.
-                    if (item.AcquiredVia == AcquiredVia.BUY_WORLD_LEVEL && !GameHelper.Singleton.EarnedBoxes.Contains(type))
+                    if (item.AcquiredVia == AcquiredVia.Points && !GameHelper.Singleton.EarnedBoxes.Contains(type))
                     {
                         List<BoxTypeEnum> earned = GameHelper.Singleton.EarnedBoxes;
                         earned.Add(type);
@@ -427,7 +427,7 @@ namespace Assets.Scripts
         private void MessageBoxSaveResposnse(MessageBoxIds id, DialogResult btn, string input)
         {
             MessageBoxController.Close();
-            if (btn == DialogResult.OK)
+            if (btn == DialogResult.YES_OK)
             {
                 // Empty names and names whose puzzle_<name>.xml file already exists reopen the
                 // prompt with the same callback, so the user can retry until a save succeeds or is

@@ -432,7 +432,7 @@ namespace Assets.Scripts
                     {
                         var type = (BoxTypeEnum) Enum.Parse(typeof (BoxTypeEnum), item.Name, true);
                         // EarnedBoxes re-reads and re-parses PlayerPrefs on every iteration.
-                        if (item.AcquiredVia == AcquiredVia.Earned && !Singleton.EarnedBoxes.Contains(type))
+                        if (item.AcquiredVia == AcquiredVia.Points && !Singleton.EarnedBoxes.Contains(type))
                         {
                             newEarnedbox.Add((BoxTypeEnum) Enum.Parse(typeof (BoxTypeEnum), item.Name, true));
                         }

@@ -1,4 +1,3 @@
-using evmelix.game.contracts;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,5 +1,4 @@
 using Entities;
-using Stores;
 using System;
 using System.Collections;
 using System.Collections.Generic;

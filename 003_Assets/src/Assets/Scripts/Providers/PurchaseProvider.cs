@@ -18,7 +18,7 @@ namespace Assets.Scripts.Providers
 
         public void PurchaseItem(string itemId)
         {
-            Store store = Store.GooglePlay;
+            Store store = Store.Android;
             DateTime now = DateTime.UtcNow;
 
             Dictionary<string, string> data = new Dictionary<string, string>();
