@@ -590,7 +590,7 @@ namespace Assets.Scripts
                     _gameBoxTable[row][column].GetComponent<BoxController>().MoveArrow = Arrow.arrow_up;
                 }
 
-                SaveGame(_moves, _currentMove);
+                SaveGame(_moves, _currentMove, false);
             }
 
             if (GameHelper.Singleton.LoadedScene == SceneTypeEnum.Play)
