@@ -9,9 +9,11 @@
 //      (RewardType.Retention) when ConsecutiveDays > 1; any other sign-in pays 0.
 //  R3  levels: the level is the last row of Levels whose mark is at most the user's total points;
 //      the next mark is the next row's (the top level's is double its own).
-//  R4  items by points: a catalogue item with PointsToUnlock is the user's (AcquiredVia.Points) once
-//      the user's total points reach it; bought or promoted items keep how they came.
-//  R5  free slots: an account without "proversion" keeps at most FreeSlots (3) puzzles.
+//  R4  items by points: a catalogue item with PointsToUnlock (container 10, incubator 20, ... 10 more
+//      each ..., teleportation 90; proversion none) is the user's (AcquiredVia.Points) once the user's
+//      total points reach it; bought or promoted items keep how they came.
+//  R5  free slots: an account without "proversion" keeps at most FreeSlots (3) puzzles
+//      (UserExtended.AvailableSlots = 3 - its puzzles; int.MaxValue with proversion).
 //  R6  rating = the average of the puzzle's rates (1..5), 1 decimal; 0 while unrated.
 //  R7  difficulty = 10 * (1 - solvers / (attempters + 1)), 1 decimal (10 for an untried puzzle).
 //  R8  rank = (difficulty + 2 * rating) / 2, 1 decimal: 0..10, the scale the client draws.
@@ -19,7 +21,7 @@
 //      downloads / max(1, days out), 2 decimals.
 //  R10 first solve: a user's first solved PuzzleStat of a puzzle earns the form's Rank (the
 //      puzzle's rank as the client listed it), clamped to 0..10, as RewardType.Earned; a later
-//      solve or a failed attempt earns nothing.
+//      solve or a failed attempt earns nothing. The answer lists the items these points unlocked (R4).
 //  R11 purchase: Hash = salt (its first 64 characters) + lowercase SHA-256 hex of salt +
 //      "$#$^Item={StoreItemId}^Store={StoreType}^PurchaseDate={PurchaseDate as MMddyyyyhhmm}^$#$"
 //      (PurchaseProvider's text); when it verifies, the item with that store id is the user's.
@@ -50,9 +52,7 @@ namespace GameServer
         public const int FreeSlots = 3;
         private const string ProVersion = "proversion";
 
-        /// <summary>
-        /// The store's items; each store id is the product id that PurchaseHelper buys (the name).
-        /// </summary>
+        // The store's items; each store id is the product id that PurchaseHelper buys (the name).
         private static readonly Item[] Catalogue = new[]
         {
             NewItem(1, ProVersion, null, ItemType.Slot, 2.99m),
@@ -94,16 +94,11 @@ namespace GameServer
         private int nextUserId = 1;
         private int nextPuzzleId = 1;
 
-        /// <summary>
-        /// Makes a promo code known: consuming it gives these catalogue items (R12).
-        /// </summary>
+        // Makes a promo code known: consuming it gives these catalogue items (R12).
         public void AddPromoCode(string code, params string[] itemNames)
         {
-            foreach (string name in itemNames)
-            {
-                if (!Catalogue.Any(x => x.Name == name)) throw new ArgumentException("no such item: " + name);
-            }
-            lock (gate) promoCodes[code] = itemNames;
+            string[] names = itemNames.Select(n => Catalogue.FirstOrDefault(x => Same(x.Name, n))?.Name ?? throw new ArgumentException("no such item: " + n)).ToArray();
+            lock (gate) promoCodes[code] = names;
         }
 
         private object Dispatch(string method, string[] route, Request q)
@@ -113,7 +108,7 @@ namespace GameServer
                 case "POST account/register": return Register(q);
                 case "POST account/login": return Login(q);
                 case "GET account/login": return SignedIn(Me(q), q.Token);
-                case "POST account/autoregister": return SignedIn(NewAccount(null, null, null, null), null);
+                case "POST account/autoregister": return SignedIn(NewAccount(null, null, null), null);
                 case "POST account/loginwithfb": return LoginWithFB(q);
                 case "POST account/forget": return Forget(q);
                 case "GET account/logout": Me(q); tokens.Remove(q.Token); return Ok("You are logged out");
@@ -152,70 +147,61 @@ namespace GameServer
             throw new HttpError(404, "Not found");
         }
 
-        #region Accounts
-
         private AuthenticationResponse Register(Request q)
         {
-            string email = (q["Email"] ?? string.Empty).Trim();
-            string password = q["Password"] ?? string.Empty;
+            string email = q.Text("Email");
+            string password = q["Password"];
             string problem = CheckEmailAndPassword(email, password, q["ConfirmPassword"], 0);
             if (problem != null) return new AuthenticationResponse { Message = problem };
-            return SignedIn(NewAccount(email, password, null, null), null);
+            return SignedIn(NewAccount(email, password, null), null);
         }
 
         private AuthenticationResponse Login(Request q)
         {
-            string email = (q["Email"] ?? string.Empty).Trim();
+            string email = q.Text("Email");
             Account account = accounts.FirstOrDefault(a => Same(a.User.Email, email));
-            if (account == null || string.IsNullOrEmpty(email) || account.User.Password != Sha256Hex(q["Password"] ?? string.Empty))
+            if (account == null || string.IsNullOrEmpty(email) || account.User.Password != Sha256Hex(q["Password"]))
             {
                 return new AuthenticationResponse { Message = "Invalid email or password" };
             }
             return SignedIn(account, null);
         }
 
-        /// <summary>
-        /// The Facebook id's account; else the account of that email, which takes the id; else a new one.
-        /// </summary>
+        // The Facebook id's account; else the account of that email, which takes the id; else a new one.
         private AuthenticationResponse LoginWithFB(Request q)
         {
             string fbId = q["Id"];
-            string email = (q["Email"] ?? string.Empty).Trim();
+            string email = q.Text("Email");
             if (string.IsNullOrEmpty(fbId)) return new AuthenticationResponse { Message = "Facebook id is missing" };
             Account account = accounts.FirstOrDefault(a => a.User.FB_UserId == fbId)
                 ?? accounts.FirstOrDefault(a => email.Length > 0 && Same(a.User.Email, email));
-            if (account == null) account = NewAccount(email.Length > 0 ? email : null, null, fbId, null);
+            if (account == null) account = NewAccount(email.Length > 0 ? email : null, null, fbId);
             account.User.FB_UserId = fbId;
             return SignedIn(account, null);
         }
 
         private Response Forget(Request q)
         {
-            string email = (q["Email"] ?? string.Empty).Trim();
-            if (accounts.Any(a => email.Length > 0 && Same(a.User.Email, email)))
-            {
-                return Ok("A password reset link was sent to " + email);
-            }
+            string email = q.Text("Email");
+            if (accounts.Any(a => email.Length > 0 && Same(a.User.Email, email))) return Ok("A password reset link was sent to " + email);
             return Fail(ResponseStatusCode.NonExistent, "No account uses " + email);
         }
 
         private Response UpdateUserName(Account me, Request q)
         {
-            string name = (q["UserName"] ?? string.Empty).Trim();
+            string name = q.Text("UserName");
             Response problem = CheckUserName(me, name);
             if (problem != null) return problem;
             me.User.UserName = name;
             return Ok("Your user name is now " + name);
         }
 
-        /// <summary>
-        /// Sets name, email and password: a guest becomes registered.
-        /// </summary>
+        // Sets name, email and password: a guest becomes registered.
         private Response UpdateUser(Account me, Request q)
         {
-            string name = (q["UserName"] ?? string.Empty).Trim();
-            string email = (q["Email"] ?? string.Empty).Trim();
-            string password = q["Password"] ?? string.Empty;
+            string name = q.Text("UserName");
+            string email = q.Text("Email");
+            string password = q["Password"];
             Response problem = CheckUserName(me, name);
             if (problem != null) return problem;
             string message = CheckEmailAndPassword(email, password, q["ConfirmPassword"], me.User.Id);
@@ -240,29 +226,18 @@ namespace GameServer
             return new UserLogResponse(SignIn(me), !string.IsNullOrEmpty(me.User.Email), me.User.Id);
         }
 
-        private Account NewAccount(string email, string password, string fbId, string name)
+        private Account NewAccount(string email, string password, string fbId)
         {
             int id = nextUserId++;
             // A guest gets a ship name; a registered user the part of the email before '@'.
-            string userName = name ?? (string.IsNullOrEmpty(email) ? "Ship-" + (1000 + id) : email.Split('@')[0]);
-            User user = new User
-            {
-                Id = id,
-                Email = email,
-                Password = password == null ? null : Sha256Hex(password),
-                FB_UserId = fbId,
-                CreatedDate = Clock(),
-                UserName = userName,
-                AccountType = AccountType.Lite
-            };
+            string userName = string.IsNullOrEmpty(email) ? "Ship-" + (1000 + id) : email.Split('@')[0];
+            User user = new User { Id = id, Email = email, Password = password == null ? null : Sha256Hex(password), FB_UserId = fbId, CreatedDate = Clock(), UserName = userName };
             Account account = new Account { User = user };
             accounts.Add(account);
             return account;
         }
 
-        /// <summary>
-        /// Signs the account in (R1, R2) with the given token or a new one.
-        /// </summary>
+        // Signs the account in (R1, R2) with the given token or a new one.
         private AuthenticationResponse SignedIn(Account account, string token)
         {
             if (token == null)
@@ -307,30 +282,14 @@ namespace GameServer
             return accounts.First(a => a.User.Id == id);
         }
 
-        /// <summary>
-        /// The user as answered: without the password, Pro when it owns "proversion".
-        /// </summary>
+        // The user as answered: without the password, Pro when it owns "proversion".
         private static User PublicUser(Account account)
         {
-            User user = account.User;
-            return new User
-            {
-                Id = user.Id,
-                Email = user.Email,
-                FB_UserId = user.FB_UserId,
-                CreatedDate = user.CreatedDate,
-                UserName = user.UserName,
-                AccountType = IsPro(account) ? AccountType.Pro : AccountType.Lite
-            };
+            User u = account.User;
+            return new User { Id = u.Id, Email = u.Email, FB_UserId = u.FB_UserId, CreatedDate = u.CreatedDate, UserName = u.UserName, AccountType = IsPro(account) ? AccountType.Pro : AccountType.Lite };
         }
 
-        #endregion
-
-        #region Items, promo codes, purchases
-
-        /// <summary>
-        /// Bought and promoted items, and the items the user's points unlock (R4).
-        /// </summary>
+        // Bought and promoted items, and the items the user's points unlock (R4).
         private List<UserItem> ItemsOf(Account account)
         {
             decimal total = TotalPoints(account.User.Id);
@@ -349,64 +308,38 @@ namespace GameServer
         }
 
         private static bool IsPro(Account account)
-        {
-            return account.Granted.ContainsKey(ProVersion);
-        }
+            => account.Granted.ContainsKey(ProVersion);
 
         private GenericResponse<List<ItemBase>> ConsumePromoCode(Account me, string code)
         {
             string[] names;
-            GenericResponse<List<ItemBase>> response = new GenericResponse<List<ItemBase>> { Result = new List<ItemBase>() };
-            if (string.IsNullOrWhiteSpace(code) || !promoCodes.TryGetValue(code.Trim(), out names))
+            if (!promoCodes.TryGetValue(code.Trim(), out names)) return Answer(false, ResponseStatusCode.NonExistent, "The promo code is not valid", new List<ItemBase>());
+            if (!me.PromoCodesUsed.Add(code.Trim())) return Answer(false, ResponseStatusCode.Duplicate, "You have already used this promo code", new List<ItemBase>());
+            foreach (string name in names)
             {
-                response.StatusCode = ResponseStatusCode.NonExistent;
-                response.Message = "The promo code is not valid";
-                return response;
+                if (!me.Granted.ContainsKey(name)) me.Granted[name] = AcquiredVia.Promocode;
             }
-            if (!me.PromoCodesUsed.Add(code.Trim()))
-            {
-                response.StatusCode = ResponseStatusCode.Duplicate;
-                response.Message = "You have already used this promo code";
-                return response;
-            }
-            foreach (Item item in Catalogue.Where(x => names.Contains(x.Name)))
-            {
-                if (!me.Granted.ContainsKey(item.Name)) me.Granted[item.Name] = AcquiredVia.Promocode;
-                response.Result.Add(new ItemBase { Name = item.Name, PointsToUnlock = item.PointsToUnlock, Type = item.Type, Value = item.Value });
-            }
-            response.Success = true;
-            response.Message = "Promo code accepted: " + string.Join(", ", names);
-            return response;
+            return Answer(true, ResponseStatusCode.None, "Promo code accepted: " + string.Join(", ", names), Catalogue.Where(x => names.Contains(x.Name)).Select(BaseOf).ToList());
         }
 
         private Response Purchase(Account me, Request q)
         {
-            string storeItemId = q["StoreItemId"] ?? string.Empty;
-            string storeType = q["StoreType"] ?? string.Empty;
-            string hash = q["Hash"] ?? string.Empty;
+            string storeItemId = q["StoreItemId"];
+            string storeType = q["StoreType"];
+            string hash = q["Hash"];
             Store store;
             DateTime date;
             if (!Enum.TryParse(storeType, true, out store)) return Fail(ResponseStatusCode.Invalid, "Unknown store " + storeType);
-            if (!DateTime.TryParse(q["PurchaseDate"], CultureInfo.CurrentCulture, DateTimeStyles.None, out date)
-                && !DateTime.TryParse(q["PurchaseDate"], CultureInfo.InvariantCulture, DateTimeStyles.None, out date))
-            {
-                return Fail(ResponseStatusCode.Invalid, "The purchase date is not valid");
-            }
+            // PurchaseProvider writes the date in the culture of its process, which here is this one's.
+            if (!DateTime.TryParse(q["PurchaseDate"], out date)) return Fail(ResponseStatusCode.Invalid, "The purchase date is not valid");
             Item item = Catalogue.FirstOrDefault(x => Same(store == Store.iOS ? x.iOSId : x.AndroidId, storeItemId));
             if (item == null) return Fail(ResponseStatusCode.NonExistent, "Unknown item " + storeItemId);
 
             string text = string.Format("$#$^Item={0}^Store={1}^PurchaseDate={2}^$#$", storeItemId, storeType, date.ToString("MMddyyyyhhmm"));
-            if (hash.Length <= 64 || hash.Substring(64) != Sha256Hex(hash.Substring(0, 64) + text))
-            {
-                return Fail(ResponseStatusCode.Invalid, "The purchase could not be verified");
-            }
+            if (hash.Length <= 64 || hash.Substring(64) != Sha256Hex(hash.Substring(0, 64) + text)) return Fail(ResponseStatusCode.Invalid, "The purchase could not be verified");
             me.Granted[item.Name] = AcquiredVia.Purchase;
             return Ok("Thank you! " + item.Name + " is yours");
         }
-
-        #endregion
-
-        #region Puzzles
 
         private List<PuzzleExtended> GetAll(Account me, Request q)
         {
@@ -416,8 +349,8 @@ namespace GameServer
             if (!Enum.TryParse(q["PageSize"], true, out pageSize)) pageSize = PageSize.TwentyFive;
             if (!Enum.TryParse(q["SearchOrder"], true, out order)) order = SearchOrder.DESC;
             bool.TryParse(q["Solved"], out solved);
-            string term = (q["SearchTerm"] ?? string.Empty).Trim();
-            PropertyInfo key = typeof(PuzzleExtended).GetProperty(q["OrderBy"] ?? string.Empty, BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)
+            string term = q.Text("SearchTerm");
+            PropertyInfo key = typeof(PuzzleExtended).GetProperty(q["OrderBy"], BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase)
                 ?? typeof(PuzzleExtended).GetProperty("CreatedDate");
 
             IEnumerable<PuzzleExtended> found = puzzles
@@ -432,30 +365,19 @@ namespace GameServer
 
         private Response AddPuzzle(Account me, Request q)
         {
-            string name = (q["Name"] ?? string.Empty).Trim();
+            string name = q.Text("Name");
             string data = q["Data"];
             if (name.Length == 0 || string.IsNullOrEmpty(data)) return Fail(ResponseStatusCode.Invalid, "A puzzle needs a name and data");
-            if (!IsPro(me) && puzzles.Count(p => p.Puzzle.CreatedById == me.User.Id) >= FreeSlots)
-            {
-                return Fail(ResponseStatusCode.MaximumPuzzleQuotaReached, "All your " + FreeSlots + " free puzzle slots are taken");
-            }
+            if (!IsPro(me) && puzzles.Count(p => p.Puzzle.CreatedById == me.User.Id) >= FreeSlots) return Fail(ResponseStatusCode.MaximumPuzzleQuotaReached, "All your " + FreeSlots + " free puzzle slots are taken");
             if (puzzles.Any(p => Same(p.Puzzle.Name, name))) return Fail(ResponseStatusCode.Duplicate, "The name " + name + " is taken, please choose another");
-            Puzzle puzzle = new Puzzle
-            {
-                Id = nextPuzzleId++,
-                Name = name,
-                Data = data,
-                CreatedById = me.User.Id,
-                CreatedBy = me.User.UserName,
-                CreatedDate = Clock()
-            };
+            Puzzle puzzle = new Puzzle { Id = nextPuzzleId++, Name = name, Data = data, CreatedById = me.User.Id, CreatedBy = me.User.UserName, CreatedDate = Clock() };
             puzzles.Add(new StoredPuzzle { Puzzle = puzzle });
             return Ok("Puzzle " + name + " is saved");
         }
 
         private Response AddDownloadCount(int puzzleId)
         {
-            StoredPuzzle stored = puzzles.FirstOrDefault(p => p.Puzzle.Id == puzzleId);
+            StoredPuzzle stored = PuzzleOf(puzzleId);
             if (stored == null) return Fail(ResponseStatusCode.NonExistent, "No such puzzle");
             stored.Downloads++;
             return Ok("Downloads: " + stored.Downloads);
@@ -463,7 +385,7 @@ namespace GameServer
 
         private Response DeletePuzzle(Account me, int puzzleId)
         {
-            StoredPuzzle stored = puzzles.FirstOrDefault(p => p.Puzzle.Id == puzzleId);
+            StoredPuzzle stored = PuzzleOf(puzzleId);
             if (stored == null) return Fail(ResponseStatusCode.NonExistent, "No such puzzle");
             if (stored.Puzzle.CreatedById != me.User.Id) return Fail(ResponseStatusCode.NotPrivileged, "Only its author can delete a puzzle");
             puzzles.Remove(stored);
@@ -476,7 +398,7 @@ namespace GameServer
         {
             int puzzleId = q.Int("PuzzleId");
             int rate = q.Int("Rate");
-            if (!puzzles.Any(p => p.Puzzle.Id == puzzleId)) return Fail(ResponseStatusCode.NonExistent, "No such puzzle");
+            if (PuzzleOf(puzzleId) == null) return Fail(ResponseStatusCode.NonExistent, "No such puzzle");
             if (rate < 1 || rate > 5) return Fail(ResponseStatusCode.Invalid, "A rate is 1 to 5 stars");
             if (rates.ContainsKey((me.User.Id, puzzleId))) return Fail(ResponseStatusCode.Duplicate, "You have already rated this puzzle");
             rates[(me.User.Id, puzzleId)] = (byte)rate;
@@ -490,13 +412,7 @@ namespace GameServer
             decimal rank;
             bool.TryParse(q["Solved"], out solved);
             if (!decimal.TryParse(q["Rank"], NumberStyles.Number, CultureInfo.InvariantCulture, out rank)) decimal.TryParse(q["Rank"], out rank);
-            GenericResponse<PuzzleReward> response = new GenericResponse<PuzzleReward>();
-            if (!puzzles.Any(p => p.Puzzle.Id == puzzleId))
-            {
-                response.StatusCode = ResponseStatusCode.NonExistent;
-                response.Message = "No such puzzle";
-                return response;
-            }
+            if (PuzzleOf(puzzleId) == null) return Answer<PuzzleReward>(false, ResponseStatusCode.NonExistent, "No such puzzle", null);
 
             int userId = me.User.Id;
             bool firstSolve = solved && !SolvedBy(userId, puzzleId);
@@ -506,18 +422,9 @@ namespace GameServer
             if (won > 0) AddPoints(userId, won, RewardType.Earned, puzzleId);
             decimal after = TotalPoints(userId);
 
-            response.Success = true;
-            response.Message = firstSolve ? "You earned " + won + " points" : solved ? "Already solved" : "Attempt recorded";
-            response.Result = new PuzzleReward
-            {
-                PointsWon = won,
-                UserStat = LevelOf(userId),
-                ItemsUnlocked = Catalogue
-                    .Where(x => x.PointsToUnlock > before && x.PointsToUnlock <= after && !me.Granted.ContainsKey(x.Name))
-                    .Select(x => new ItemBase { Name = x.Name, PointsToUnlock = x.PointsToUnlock, Type = x.Type, Value = x.Value })
-                    .ToList()
-            };
-            return response;
+            List<ItemBase> unlocked = Catalogue.Where(x => x.PointsToUnlock > before && x.PointsToUnlock <= after && !me.Granted.ContainsKey(x.Name)).Select(BaseOf).ToList();
+            string message = firstSolve ? "You earned " + won + " points" : solved ? "Already solved" : "Attempt recorded";
+            return Answer(true, ResponseStatusCode.None, message, new PuzzleReward { PointsWon = won, UserStat = LevelOf(userId), ItemsUnlocked = unlocked });
         }
 
         private PuzzleStatDetail PuzzleStatDetail(StoredPuzzle stored)
@@ -527,21 +434,13 @@ namespace GameServer
             IEnumerable<UserStat> earned = points.Where(s => s.PuzzleId == p.Id && s.Type == RewardType.Earned);
             return new PuzzleStatDetail
             {
-                PuzzleId = p.Id,
-                PuzzleName = p.Name,
+                PuzzleId = p.Id, PuzzleName = p.Name, TotalDownloads = p.TotalDownloads, Solved = p.TimesSolved, Difficulty = p.Difficulty, Rank = p.Rank, Rating = p.Rating,
                 TotalEarned = earned.Sum(s => s.Points),
-                DailyEarned = earned.Where(s => s.CreatedDate.Date == today).Sum(s => s.Points),
-                TotalDownloads = p.TotalDownloads,
-                Solved = p.TimesSolved,
-                Difficulty = p.Difficulty,
-                Rank = p.Rank,
-                Rating = p.Rating
+                DailyEarned = earned.Where(s => s.CreatedDate.Date == today).Sum(s => s.Points)
             };
         }
 
-        /// <summary>
-        /// The puzzle with its derived figures (R6 to R9).
-        /// </summary>
+        // The puzzle with its derived figures (R6 to R9).
         private PuzzleExtended Extend(StoredPuzzle stored)
         {
             Puzzle p = stored.Puzzle;
@@ -552,22 +451,12 @@ namespace GameServer
             decimal rating = rated.Count == 0 ? 0m : Math.Round(rated.Average(r => (decimal)r), 1);
             decimal difficulty = Math.Round(10m * (1m - (decimal)solvers / (attempters + 1)), 1);
             int daysOut = Math.Max(0, (Clock().Date - p.CreatedDate.Date).Days);
-            string author = accounts.Where(a => a.User.Id == p.CreatedById).Select(a => a.User.UserName).FirstOrDefault();
+            string author = AuthorOf(p);
             return new PuzzleExtended
             {
-                Id = id,
-                Name = p.Name,
-                Data = p.Data,
-                CreatedBy = author,
-                CreatedById = p.CreatedById,
-                CreatedDate = p.CreatedDate,
-                CreatedByName = author,
-                TotalDownloads = stored.Downloads,
-                DaysOutSinceRelease = daysOut,
-                Rating = rating,
-                TimesSolved = solvers,
+                Id = id, Name = p.Name, Data = p.Data, CreatedBy = author, CreatedById = p.CreatedById, CreatedDate = p.CreatedDate, CreatedByName = author,
+                TotalDownloads = stored.Downloads, DaysOutSinceRelease = daysOut, TimesSolved = solvers, Rating = rating, Difficulty = difficulty,
                 AverageDailyDownloads = Math.Round((decimal)stored.Downloads / Math.Max(1, daysOut), 2),
-                Difficulty = difficulty,
                 Rank = Math.Round((difficulty + 2m * rating) / 2m, 1)
             };
         }
@@ -575,15 +464,23 @@ namespace GameServer
         private Puzzle CopyPuzzle(StoredPuzzle stored)
         {
             Puzzle p = stored.Puzzle;
-            string author = accounts.Where(a => a.User.Id == p.CreatedById).Select(a => a.User.UserName).FirstOrDefault();
-            return new Puzzle { Id = p.Id, Name = p.Name, Data = p.Data, CreatedBy = author, CreatedById = p.CreatedById, CreatedDate = p.CreatedDate };
+            return new Puzzle { Id = p.Id, Name = p.Name, Data = p.Data, CreatedBy = AuthorOf(p), CreatedById = p.CreatedById, CreatedDate = p.CreatedDate };
+        }
+
+        // The author's name as it is now (a user may rename).
+        private string AuthorOf(Puzzle p)
+        {
+            return accounts.Where(a => a.User.Id == p.CreatedById).Select(a => a.User.UserName).FirstOrDefault();
+        }
+
+        private StoredPuzzle PuzzleOf(int id)
+        {
+            return puzzles.FirstOrDefault(p => p.Puzzle.Id == id);
         }
 
         private StoredPuzzle Find(int id)
         {
-            StoredPuzzle stored = puzzles.FirstOrDefault(p => p.Puzzle.Id == id);
-            if (stored == null) throw new HttpError(404, "No such puzzle");
-            return stored;
+            return PuzzleOf(id) ?? throw new HttpError(404, "No such puzzle");
         }
 
         private bool SolvedBy(int userId, int puzzleId)
@@ -591,10 +488,6 @@ namespace GameServer
             bool solved;
             return stats.TryGetValue((userId, puzzleId), out solved) && solved;
         }
-
-        #endregion
-
-        #region Points and levels
 
         private void AddPoints(int userId, decimal amount, RewardType type, int? puzzleId)
         {
@@ -606,9 +499,7 @@ namespace GameServer
             return points.Where(s => s.UserId == userId).Sum(s => s.Points);
         }
 
-        /// <summary>
-        /// The level view (R3) and the totals by reward type.
-        /// </summary>
+        // The level view (R3) and the totals by reward type.
         private UserStatDetailBase LevelOf(int userId)
         {
             IEnumerable<UserStat> mine = points.Where(s => s.UserId == userId);
@@ -651,13 +542,7 @@ namespace GameServer
             };
         }
 
-        #endregion
-
-        #region Helpers
-
-        /// <summary>
-        /// How many days in a row, ending today, are in the set.
-        /// </summary>
+        // How many days in a row, ending today, are in the set.
         private static int DaysInARow(HashSet<DateTime> days, DateTime today)
         {
             int count = 0;
@@ -666,30 +551,24 @@ namespace GameServer
         }
 
         private static Item NewItem(int id, string name, int? pointsToUnlock, ItemType type, decimal price)
-        {
-            return new Item { Id = id, Name = name, iOSId = name, AndroidId = name, PointsToUnlock = pointsToUnlock, Type = type, Price = price };
-        }
+            => new Item { Id = id, Name = name, iOSId = name, AndroidId = name, PointsToUnlock = pointsToUnlock, Type = type, Price = price };
+
+        private static ItemBase BaseOf(Item x)
+            => new ItemBase { Name = x.Name, PointsToUnlock = x.PointsToUnlock, Type = x.Type, Value = x.Value };
+
+        private static GenericResponse<T> Answer<T>(bool success, ResponseStatusCode status, string message, T result)
+            => new GenericResponse<T> { Success = success, StatusCode = status, Message = message, Result = result };
 
         private static Response Ok(string message)
-        {
-            return new Response { Success = true, Message = message, StatusCode = ResponseStatusCode.None };
-        }
+            => new Response { Success = true, Message = message, StatusCode = ResponseStatusCode.None };
 
         private static Response Fail(ResponseStatusCode status, string message)
-        {
-            return new Response { Success = false, Message = message, StatusCode = status };
-        }
+            => new Response { Success = false, Message = message, StatusCode = status };
 
         private static bool Same(string a, string b)
-        {
-            return a != null && b != null && a.Equals(b, StringComparison.OrdinalIgnoreCase);
-        }
+            => a != null && b != null && a.Equals(b, StringComparison.OrdinalIgnoreCase);
 
         private static string Sha256Hex(string text)
-        {
-            return Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
-        }
-
-        #endregion
+            => Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(text))).ToLowerInvariant();
     }
 }

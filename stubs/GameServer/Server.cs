@@ -25,14 +25,10 @@ namespace GameServer
 
         public int Port { get; private set; }
 
-        /// <summary>
-        /// The address the server listens on, e.g. http://127.0.0.1:5080/ (the API is under api/).
-        /// </summary>
+        // The address the server listens on, e.g. http://127.0.0.1:5080/ (the API is under api/).
         public string Url { get { return string.Format("http://127.0.0.1:{0}/", Port); } }
 
-        /// <summary>
-        /// Today's date for the rules that count days (UTC now unless a test sets it).
-        /// </summary>
+        // Today's date for the rules that count days (UTC now unless a test sets it).
         public Func<DateTime> Clock { get; set; }
 
         public Server(int port = 5080, int lowestVersion = 1)
@@ -51,16 +47,11 @@ namespace GameServer
 
         public void Stop()
         {
-            if (listener.IsListening)
-            {
-                listener.Stop();
-            }
+            if (listener.IsListening) listener.Stop();
             listener.Close();
         }
 
-        /// <summary>
-        /// A port on 127.0.0.1 that nothing listens on at the moment of asking.
-        /// </summary>
+        // A port on 127.0.0.1 that nothing listens on at the moment of asking.
         public static int FreePort()
         {
             TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
@@ -97,9 +88,7 @@ namespace GameServer
             }
         }
 
-        /// <summary>
-        /// An answer other than 200: the status code and the message written in a Response.
-        /// </summary>
+        // An answer other than 200: the status code and the message written in a Response.
         private class HttpError : Exception
         {
             public int Status;
@@ -118,16 +107,7 @@ namespace GameServer
             try
             {
                 HttpListenerRequest request = context.Request;
-                string text;
-                using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
-                {
-                    text = reader.ReadToEnd();
-                }
-                Dictionary<string, string> form = ParseForm(request.Url.Query.TrimStart('?'));
-                foreach (KeyValuePair<string, string> pair in ParseForm(text))
-                {
-                    form[pair.Key] = pair.Value;
-                }
+                Dictionary<string, string> form = ParseForm(new StreamReader(request.InputStream, Encoding.UTF8).ReadToEnd());
 
                 string path = Uri.UnescapeDataString(request.Url.AbsolutePath).Trim('/');
                 if (path.Length == 0)
@@ -177,9 +157,7 @@ namespace GameServer
             }
         }
 
-        /// <summary>
-        /// application/x-www-form-urlencoded (as WWWForm sends it): name=value pairs joined by '&amp;'.
-        /// </summary>
+        // application/x-www-form-urlencoded (as WWWForm sends it): name=value pairs joined by '&amp;'.
         private static Dictionary<string, string> ParseForm(string text)
         {
             Dictionary<string, string> form = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -193,9 +171,7 @@ namespace GameServer
             return form;
         }
 
-        /// <summary>
-        /// The header is "Authorization &lt;token&gt;"; an empty token counts as none.
-        /// </summary>
+        // The header is "Authorization &lt;token&gt;"; an empty token counts as none.
         private static string TokenOf(string header)
         {
             if (string.IsNullOrWhiteSpace(header))
@@ -210,9 +186,7 @@ namespace GameServer
             return parts[1];
         }
 
-        /// <summary>
-        /// One request's form fields (case-insensitive names) and token.
-        /// </summary>
+        // One request's form fields (case-insensitive names) and token.
         private class Request
         {
             private readonly Dictionary<string, string> form;
@@ -224,13 +198,19 @@ namespace GameServer
                 Token = token;
             }
 
+            // A missing field reads as "".
             public string this[string name]
             {
                 get
                 {
                     string value;
-                    return form.TryGetValue(name, out value) ? value : null;
+                    return form.TryGetValue(name, out value) ? value : string.Empty;
                 }
+            }
+
+            public string Text(string name)
+            {
+                return this[name].Trim();
             }
 
             public int Int(string name)

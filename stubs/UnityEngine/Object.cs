@@ -383,6 +383,16 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> Scene => objects.Where(g => !g.isAsset && !g.destroyed).ToList();
 
+        /// <summary>The scene's objects, in the order they were made.</summary>
+        public static IReadOnlyList<GameObject> Objects => Scene.ToList();
+
+        /// <summary>Takes a prefab out of the scene: it is never part of it and gets no lifecycle.</summary>
+        public static GameObject Asset(GameObject prefab)
+        {
+            foreach (var t in prefab.GetComponentsInChildren<Transform>(true)) t.gameObject.isAsset = true;
+            return prefab;
+        }
+
         /// <summary>Clears the scene and the clock; lifecycle is held back until EndLoad.</summary>
         public static void BeginLoad()
         {

@@ -176,8 +176,7 @@ namespace UnityEngine
         /// <summary>Hands a prefab to the resources; it leaves the scene and gets no lifecycle.</summary>
         public static void Add(string path, GameObject prefab)
         {
-            foreach (var t in prefab.GetComponentsInChildren<Transform>(true)) t.gameObject.isAsset = true;
-            _assets[Norm(path)] = prefab;
+            _assets[Norm(path)] = Engine.Asset(prefab);
         }
 
         public static Object Load(string path) => Load(path, typeof(Object));
