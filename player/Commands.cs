@@ -229,6 +229,7 @@ namespace Player
             var sprite = go.GetComponent<SpriteRenderer>();
             if (sprite != null && sprite.sprite != null && go.GetComponent<BoxController>() == null) parts.Add("<" + sprite.sprite.name + ">");
             bool board = go.GetComponent<BoxController>() != null;
+            if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen) return;
             if (parts.Count > 0 || depth < 2) text.Append(new string(' ', depth * 2)).Append(go.name).Append(parts.Count > 0 ? ": " + string.Join(" ", parts) : "").Append('\n');
             if (board) return;
             foreach (Transform child in go.transform)

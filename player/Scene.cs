@@ -98,6 +98,9 @@ namespace Player
             return a;
         }
 
+        /// <summary>The canvas is the screen's size; a UI object at this height is above its top edge, out of sight.</summary>
+        public const float OffScreen = 1100;
+
         public static Sprite Art(string name) => new Sprite { name = name };
 
         public static GameObject Prefab(string path, GameObject go) { Resources.Add(path, go); return go; }
@@ -174,6 +177,7 @@ namespace Player
             var panel = Ui("ButtonPanel", MainButtons);
             Menu.buttonPanel = (RectTransform)panel.transform;
             Menu.buttonPanel.sizeDelta = new Vector2(1080, 200);
+            Menu.buttonPanel.anchoredPosition = new Vector2(0, OffScreen);
             Menu.homeButton = Btn("Home", panel, Menu, "HomeButtonClick").gameObject;
             Menu.playButton = Btn("Play", panel, Menu, "SearchButtonClick", true).gameObject;
             Menu.createButton = Btn("Create", panel, Menu, "CreateButtonClick").gameObject;

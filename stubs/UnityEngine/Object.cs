@@ -129,7 +129,13 @@ namespace UnityEngine
         {
             if (type == typeof(RectTransform) || type == typeof(Transform))
             {
-                if (type == typeof(RectTransform) && !(components[0] is RectTransform)) components[0] = new RectTransform { gameObject = this };
+                if (type == typeof(RectTransform) && !(components[0] is RectTransform))
+                {
+                    var old = transform;
+                    var rect = new RectTransform { gameObject = this, localPosition = old.localPosition, localRotation = old.localRotation, localScale = old.localScale };
+                    components[0] = rect;
+                    rect.TakePlaceOf(old);
+                }
                 return components[0];
             }
             var c = (Component)Activator.CreateInstance(type, true);

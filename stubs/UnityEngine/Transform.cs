@@ -34,6 +34,14 @@ namespace UnityEngine
             else if (was && !gameObject.activeInHierarchy) gameObject.Deactivated();
         }
 
+        internal void TakePlaceOf(Transform old)
+        {
+            _parent = old._parent;
+            if (_parent != null) _parent.children[_parent.children.IndexOf(old)] = this;
+            children.AddRange(old.children);
+            foreach (var c in children) c._parent = this;
+        }
+
         public Vector3 lossyScale => _parent == null ? localScale : Vector3.Scale(_parent.lossyScale, localScale);
 
         public Quaternion rotation

@@ -13,7 +13,7 @@ using System.Reflection;
 [assembly: System.Reflection.AssemblyCompanyAttribute("PandoraSS")]
 [assembly: System.Reflection.AssemblyConfigurationAttribute("Debug")]
 [assembly: System.Reflection.AssemblyFileVersionAttribute("1.0.0.0")]
-[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+0334e43d29c97579c490802cee590cfbf31728e4")]
+[assembly: System.Reflection.AssemblyInformationalVersionAttribute("1.0.0+3a74b9707a1ac03aa88e50c828ff636fbc7f6507")]
 [assembly: System.Reflection.AssemblyProductAttribute("PandoraSS")]
 [assembly: System.Reflection.AssemblyTitleAttribute("PandoraSS")]
 [assembly: System.Reflection.AssemblyVersionAttribute("1.0.0.0")]
