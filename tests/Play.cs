@@ -1,0 +1,84 @@
+// Test helper: a fresh start of the game as a new process would make it, with the server stand-in in-process
+// on a free port, the player's scene and its commands.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using Assets.Scripts;
+using Player;
+using UnityEngine;
+
+namespace Tests
+{
+    public sealed class Play : IDisposable
+    {
+        public readonly GameServer.Server Server;
+        public readonly string DataPath;
+        public Scene Scene { get; private set; }
+        readonly StringWriter _out = new StringWriter();
+        Commands _commands;
+
+        /// <summary>Starts the server and the game; a data path given again is the same player's device.</summary>
+        public Play(string dataPath = null, GameServer.Server server = null, bool start = true)
+        {
+            Server = server ?? new GameServer.Server(GameServer.Server.FreePort());
+            if (server == null) Server.Start();
+            DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "puzzle-test-" + Guid.NewGuid().ToString("N"));
+            if (start) Start();
+        }
+
+        /// <summary>A new start of the game: the scripts' static state as a new process has it, the scene loaded, 2 s run.</summary>
+        public void Start()
+        {
+            Environment.SetEnvironmentVariable("PUZZLE_API_URL", Server.Url + "api/");
+            Environment.SetEnvironmentVariable("CONNECTION_CHECK_URL", Server.Url);
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
+            UnityEngine.Debug.enabled = false;
+            Application.platform = RuntimePlatform.Android;
+            ResetStatics(typeof(GameHelper).Assembly);
+            Scene = Scene.Load();
+            _commands = new Commands(_out);
+            Commands.Frames(Commands.SecondsAfterEachCommand);
+        }
+
+        static void ResetStatics(Assembly assembly)
+        {
+            foreach (var type in assembly.GetTypes().Where(t => !t.ContainsGenericParameters && t.GetCustomAttribute<CompilerGeneratedAttribute>() == null))
+            {
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral))
+                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
+                type.TypeInitializer?.Invoke(null, null);
+            }
+        }
+
+        /// <summary>Runs the commands and answers what `show` then prints, with anything the commands printed before it.</summary>
+        public string Run(params string[] lines)
+        {
+            foreach (var line in lines) _commands.Run(line);
+            _commands.Run("show");
+            string text = _out.ToString();
+            _out.GetStringBuilder().Clear();
+            if (Engine.Errors.Count > 0) throw new Exception("a script threw", Engine.Errors[0]);
+            return text;
+        }
+
+        /// <summary>A request to the server stand-in as the token's user, answering the body.</summary>
+        public string Api(string path, Dictionary<string, string> form = null, string token = null)
+        {
+            using var client = new HttpClient();
+            var request = new HttpRequestMessage(form == null ? HttpMethod.Get : HttpMethod.Post, Server.Url + "api/" + path);
+            if (form != null) request.Content = new FormUrlEncodedContent(form);
+            request.Headers.TryAddWithoutValidation("Authorization", "Authorization " + (token ?? PlayerPrefs.GetString("Authorization")));
+            return client.Send(request).Content.ReadAsStringAsync().Result;
+        }
+
+        public void Dispose()
+        {
+            Server.Stop();
+            if (Directory.Exists(DataPath)) Directory.Delete(DataPath, true);
+        }
+    }
+}
