@@ -21,10 +21,31 @@ namespace Tests
         readonly StringWriter _out = new StringWriter();
         Commands _commands;
 
+        /// <summary>Every test's server listens on this port, which the game's settings name.</summary>
+        public static readonly int Port = GameServer.Server.FreePort();
+        static readonly List<(FieldInfo field, object value)> Fresh = new List<(FieldInfo, object)>();
+
+        /// <summary>
+        /// Before any test runs: the settings that point the game at the server, and the scripts' static
+        /// state as a new process has it, kept to be put back at each start.
+        /// </summary>
+        [ModuleInitializer]
+        internal static void Settings()
+        {
+            Environment.SetEnvironmentVariable("PUZZLE_API_URL", $"http://127.0.0.1:{Port}/api/");
+            Environment.SetEnvironmentVariable("CONNECTION_CHECK_URL", $"http://127.0.0.1:{Port}/");
+            foreach (var type in typeof(GameHelper).Assembly.GetTypes().Where(t => !t.ContainsGenericParameters))
+            {
+                RuntimeHelpers.RunClassConstructor(type.TypeHandle);
+                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral && !f.IsInitOnly))
+                    Fresh.Add((f, f.GetValue(null)));
+            }
+        }
+
         /// <summary>Starts the server and the game; a data path given again is the same player's device.</summary>
         public Play(string dataPath = null, GameServer.Server server = null, bool start = true)
         {
-            Server = server ?? new GameServer.Server(GameServer.Server.FreePort());
+            Server = server ?? new GameServer.Server(Port);
             if (server == null) Server.Start();
             DataPath = dataPath ?? Path.Combine(Path.GetTempPath(), "puzzle-test-" + Guid.NewGuid().ToString("N"));
             if (start) Start();
@@ -33,25 +54,13 @@ namespace Tests
         /// <summary>A new start of the game: the scripts' static state as a new process has it, the scene loaded, 2 s run.</summary>
         public void Start()
         {
-            Environment.SetEnvironmentVariable("PUZZLE_API_URL", Server.Url + "api/");
-            Environment.SetEnvironmentVariable("CONNECTION_CHECK_URL", Server.Url);
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
             UnityEngine.Debug.enabled = false;
             Application.platform = RuntimePlatform.Android;
-            ResetStatics(typeof(GameHelper).Assembly);
+            foreach (var (field, value) in Fresh) field.SetValue(null, value);
             Scene = Scene.Load();
             _commands = new Commands(_out);
             Commands.Frames(Commands.SecondsAfterEachCommand);
-        }
-
-        static void ResetStatics(Assembly assembly)
-        {
-            foreach (var type in assembly.GetTypes().Where(t => !t.ContainsGenericParameters && t.GetCustomAttribute<CompilerGeneratedAttribute>() == null))
-            {
-                foreach (var f in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly).Where(f => !f.IsLiteral))
-                    f.SetValue(null, f.FieldType.IsValueType ? Activator.CreateInstance(f.FieldType) : null);
-                type.TypeInitializer?.Invoke(null, null);
-            }
         }
 
         /// <summary>Runs the commands and answers what `show` then prints, with anything the commands printed before it.</summary>
