@@ -56,7 +56,6 @@ namespace Player
             catch (Exception e) when (e is ArgumentException || e is IndexOutOfRangeException || e is FormatException)
             {
                 _out.WriteLine(e.Message);
-                return true;
             }
             Frames(SecondsAfterEachCommand);
             return true;
@@ -230,7 +229,8 @@ namespace Player
             if (sprite != null && sprite.sprite != null && go.GetComponent<BoxController>() == null) parts.Add("<" + sprite.sprite.name + ">");
             bool board = go.GetComponent<BoxController>() != null;
             if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen) return;
-            if (parts.Count > 0 || depth < 2) text.Append(new string(' ', depth * 2)).Append(go.name).Append(parts.Count > 0 ? ": " + string.Join(" ", parts) : "").Append('\n');
+            bool screen = go.transform.parent != null && go.transform.parent.parent == null && go.transform.parent.gameObject.GetComponent<Canvas>() != null;
+            if (parts.Count > 0 || screen) text.Append(new string(' ', depth * 2)).Append(go.name).Append(parts.Count > 0 ? ": " + string.Join(" ", parts) : "").Append('\n');
             if (board) return;
             foreach (Transform child in go.transform)
                 if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, text);

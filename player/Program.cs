@@ -12,7 +12,6 @@ namespace Player
             TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
             Scene.Load();
             var commands = new Commands(Console.Out);
-            Commands.Frames(Commands.SecondsAfterEachCommand);
             string line;
             while ((line = input.ReadLine()) != null)
             {

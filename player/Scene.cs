@@ -221,7 +221,7 @@ namespace Player
             Anim(preload.terrestialObject);
             preload.warpSpeedInner = Obj("WarpInner", Loading).AddComponent<ParticleSystem>();
             preload.warpSpeedOuter = Obj("WarpOuter", Loading).AddComponent<ParticleSystem>();
-            Anim(Loading, ("Loading", 3f, new (float, string, int?)[] { (1f, "ModifyParticleSystem", null), (2f, "SetTerrestialObjectsLoad", null), (3f, "LoadIntroLevel", null) }));
+            Anim(Loading, ("Loading", 1.5f, new (float, string, int?)[] { (0.5f, "ModifyParticleSystem", null), (1f, "SetTerrestialObjectsLoad", null), (1.5f, "LoadIntroLevel", null) }));
 
             var intro = Intro.AddComponent<IntroController>();
             Intro.AddComponent<RetentionDisplayer>();
