@@ -11,8 +11,8 @@ namespace Tests
 {
     public class AccountTests
     {
-        // The loading clip ends at 3 s with the intro; its LoginButton leads to Login (or to the profile once logged in).
-        const string ToLogin = "wait 2", Intro = "\n  Intro\n", Login = "\n  Login\n", Profile = "\n  MyProfile\n";
+        // The loading clip ends with the intro at 3 s (2 s have run at the start); its LoginButton leads to Login (or to the profile once logged in).
+        const string ToIntro = "wait 2", Intro = "\n  Intro\n", Login = "\n  Login\n", Profile = "\n  MyProfile\n";
 
         static Dictionary<string, string> Form(params string[] pairs)
         {
@@ -39,7 +39,7 @@ namespace Tests
             using var play = new Play();
             NewAccount(play, "pilot@ship.io", "secret1");
 
-            string shown = play.Run(ToLogin, "click LoginButton", "type Email pilot@ship.io", "type Password 12345", "click LogIn");
+            string shown = play.Run(ToIntro, "click LoginButton", "type Email pilot@ship.io", "type Password 12345", "click LogIn");
             Assert.Contains(Message("Password must have 6 to 12 characters!"), shown);
             Assert.Contains("LogIn: (button, can't be pressed)", shown);
 
@@ -53,7 +53,7 @@ namespace Tests
         public void Guest_IsMadeAndWelcomedByShipName_AndTheNextStartLogsInAsTheSameGuest()
         {
             using var play = new Play();
-            string shown = play.Run(ToLogin, "click LoginButton", "click Guest");
+            string shown = play.Run(ToIntro, "click LoginButton", "click Guest");
             var guest = Me(play);
             Assert.Null(guest.Email);
             Assert.StartsWith("Ship-", guest.UserName);
@@ -61,7 +61,7 @@ namespace Tests
             Assert.Contains(Intro, play.Run("click Yes"));
 
             var again = new Play(play.DataPath, play.Server);
-            shown = again.Run(ToLogin, "click LoginButton", "click Guest");
+            shown = again.Run(ToIntro, "click LoginButton", "click Guest");
             Assert.Contains(Message("Welcome Captain!!! You are assigned to fly space ship " + guest.UserName + "."), shown);
             Assert.Equal(guest.Id, Me(again).Id);
         }
@@ -70,7 +70,7 @@ namespace Tests
         public void Register_RefusesPasswordsThatDoNotMatch_ThenMakesTheAccount()
         {
             using var play = new Play();
-            string shown = play.Run(ToLogin, "click LoginButton", "click Register",
+            string shown = play.Run(ToIntro, "click LoginButton", "click Register",
                 "type Email new@ship.io", "type Password secret1", "type ConfirmPassword secret2", "click SignUp");
             Assert.Contains(Message("Password must match with confirmation password."), shown);
             Assert.False(LogIn(play, "new@ship.io", "secret1").Success);
@@ -88,7 +88,7 @@ namespace Tests
             using var play = new Play();
             NewAccount(play, "pilot@ship.io", "secret1");
 
-            string shown = play.Run(ToLogin, "click LoginButton", "type ResetEmail pilot@ship.io", "click ResetPassword");
+            string shown = play.Run(ToIntro, "click LoginButton", "type ResetEmail pilot@ship.io", "click ResetPassword");
             Assert.Contains(Message("A password reset link was sent to pilot@ship.io"), shown);
             Assert.Contains(Login, shown);
             Assert.False(PlayerPrefs.HasKey("Authorization"));
@@ -99,7 +99,7 @@ namespace Tests
         public void Facebook_CancelledWithoutAnAccount_ThenLogsIn_ReachedThroughTheMenu()
         {
             using var play = new Play();
-            string shown = play.Run(ToLogin, "click MenuButton", "click Facebook");
+            string shown = play.Run(ToIntro, "click MenuButton", "click Facebook");
             Assert.Contains(Message("Facebook login is cancelled."), shown);
 
             Environment.SetEnvironmentVariable("FB_USER_ID", "fb-77");
@@ -122,7 +122,7 @@ namespace Tests
         public void Profile_OfAGuest_RegistersIt()
         {
             using var play = new Play();
-            play.Run(ToLogin, "click LoginButton", "click Guest", "click Yes");
+            play.Run(ToIntro, "click LoginButton", "click Guest", "click Yes");
             string guestName = Me(play).UserName;
 
             string shown = play.Run("click LoginButton");
@@ -144,7 +144,7 @@ namespace Tests
         {
             using var play = new Play();
             NewAccount(play, "pilot@ship.io", "secret1");
-            play.Run(ToLogin, "click LoginButton", "type Email pilot@ship.io", "type Password secret1", "click LogIn");
+            play.Run(ToIntro, "click LoginButton", "type Email pilot@ship.io", "type Password secret1", "click LogIn");
 
             string shown = play.Run("click LoginButton");
             Assert.Contains("UserName: [pilot]", shown);
@@ -172,7 +172,7 @@ namespace Tests
             NewAccount(play, "pilot@ship.io", "secret1");
             play.Server.Clock = () => DateTime.UtcNow;
 
-            string shown = play.Run(ToLogin, "click LoginButton", "type Email pilot@ship.io", "type Password secret1", "click LogIn");
+            string shown = play.Run(ToIntro, "click LoginButton", "type Email pilot@ship.io", "type Password secret1", "click LogIn");
             Assert.Contains("Points for playing day after day", shown);
             Assert.Contains("\"20\"", shown);
             Assert.Equal(20, JsonMapper.ToObject<UserStatDetailBase>(play.Api("UserStat/Get")).TotalRetention);
@@ -187,7 +187,7 @@ namespace Tests
             using var play = new Play();
             NewAccount(play, "pilot@ship.io", "secret1");
 
-            Assert.Contains(Message("Email cannot be empty!"), play.Run(ToLogin, "click LoginButton", "type Password secret1", "click LogIn"));
+            Assert.Contains(Message("Email cannot be empty!"), play.Run(ToIntro, "click LoginButton", "type Password secret1", "click LogIn"));
             Assert.Contains(Message("Password cannot be empty!"), play.Run("click Yes", "type Email pilot@ship.io", "type Password", "click LogIn"));
             string shown = play.Run("click Yes", "type Password secret2", "click LogIn");
             Assert.Contains(Message("Invalid email or password"), shown);
@@ -203,14 +203,14 @@ namespace Tests
             string dataPath, oldToken;
             using (var play = new Play())
             {
-                play.Run(ToLogin, "click LoginButton", "click Guest", "click Yes");
+                play.Run(ToIntro, "click LoginButton", "click Guest", "click Yes");
                 oldToken = PlayerPrefs.GetString("GuestToken");
                 dataPath = play.DataPath + "-kept";
                 System.IO.Directory.Move(play.DataPath, dataPath);
             }
 
             using var again = new Play(dataPath); // the same device, a server started afresh
-            string shown = again.Run(ToLogin, "click LoginButton", "click Guest");
+            string shown = again.Run(ToIntro, "click LoginButton", "click Guest");
             Assert.Contains(Message("Welcome Captain!!! You are assigned to fly space ship " + Me(again).UserName + "."), shown);
             Assert.NotEqual(oldToken, PlayerPrefs.GetString("GuestToken"));
             Assert.Equal(PlayerPrefs.GetString("GuestToken"), PlayerPrefs.GetString("Authorization"));
@@ -222,7 +222,7 @@ namespace Tests
             using var play = new Play();
             NewAccount(play, "pilot@ship.io", "secret1");
 
-            string shown = play.Run(ToLogin, "click LoginButton", "click Register",
+            string shown = play.Run(ToIntro, "click LoginButton", "click Register",
                 "type Email pilot@ship.io", "type Password secret2", "type ConfirmPassword secret2", "click SignUp");
             Assert.Contains(Message("The email pilot@ship.io is already registered"), shown);
             Assert.Contains("SignUp: (button, can't be pressed)", shown);
@@ -234,7 +234,7 @@ namespace Tests
         public void Profile_EmptyName_AndGuestsInvalidEmail_Refused_LogOutCancelled_OrAlreadyEnded()
         {
             using var play = new Play();
-            play.Run(ToLogin, "click LoginButton", "click Guest", "click Yes");
+            play.Run(ToIntro, "click LoginButton", "click Guest", "click Yes");
             string guestName = Me(play).UserName;
 
             string shown = play.Run("click LoginButton", "type Email cap@ship", "type Password secret1", "type ConfirmPassword secret1", "click Register");
@@ -246,7 +246,10 @@ namespace Tests
             Assert.Contains(Profile, shown);
             Assert.Contains("LogOut: (button)", shown);
             Assert.Equal(guestName, Me(play).UserName);
+            Assert.Contains("Text: \"Go back\"", shown);
+            Assert.Contains(Intro, play.Run("click Continue"));
 
+            play.Run("click LoginButton");
             play.Api("Account/Logout");
             Assert.Contains(Message("You have already logged out."), play.Run("click LogOut", "click Yes"));
             Assert.Contains(Intro, play.Run("click Yes"));
@@ -256,7 +259,7 @@ namespace Tests
         public void ServerStopped_EachAccountRequest_ShowsServerIsNotAvailable()
         {
             using var play = new Play();
-            play.Run(ToLogin, "click LoginButton");
+            play.Run(ToIntro, "click LoginButton");
             play.Server.Stop();
             string down = Message("Server is not available!");
 
