@@ -230,10 +230,14 @@ namespace Player
             bool board = go.GetComponent<BoxController>() != null;
             if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen) return;
             bool screen = go.transform.parent != null && go.transform.parent.parent == null && go.transform.parent.gameObject.GetComponent<Canvas>() != null;
-            if (parts.Count > 0 || screen) text.Append(new string(' ', depth * 2)).Append(go.name).Append(parts.Count > 0 ? ": " + string.Join(" ", parts) : "").Append('\n');
-            if (board) return;
-            foreach (Transform child in go.transform)
-                if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, text);
+            var inside = new StringBuilder();
+            if (!board)
+                foreach (Transform child in go.transform)
+                    if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, inside);
+            // An object is named when it shows something, holds something that does, or is a screen.
+            if (parts.Count > 0 || screen || (inside.Length > 0 && depth > 0))
+                text.Append(new string(' ', depth * 2)).Append(go.name).Append(parts.Count > 0 ? ": " + string.Join(" ", parts) : "").Append('\n');
+            text.Append(inside);
         }
 
         static string Board(GameBaseController game)

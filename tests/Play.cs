@@ -52,7 +52,7 @@ namespace Tests
         }
 
         /// <summary>A new start of the game: the scripts' static state as a new process has it, the scene loaded, 2 s run.</summary>
-        public void Start()
+        public void Start(float seconds = Commands.SecondsAfterEachCommand)
         {
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", DataPath);
             UnityEngine.Debug.enabled = false;
@@ -60,19 +60,30 @@ namespace Tests
             foreach (var (field, value) in Fresh) field.SetValue(null, value);
             Scene = Scene.Load();
             _commands = new Commands(_out);
-            Commands.Frames(Commands.SecondsAfterEachCommand);
+            Commands.Frames(seconds);
         }
 
-        /// <summary>Runs the commands and answers what `show` then prints, with anything the commands printed before it.</summary>
+        /// <summary>Runs the commands and answers what `show` then prints (after a new line), with anything the commands printed before it.</summary>
         public string Run(params string[] lines)
         {
             foreach (var line in lines) _commands.Run(line);
             _commands.Run("show");
-            string text = _out.ToString();
+            string text = "\n" + _out.ToString();
             _out.GetStringBuilder().Clear();
             if (Engine.Errors.Count > 0) throw new Exception("a script threw", Engine.Errors[0]);
             return text;
         }
+
+        /// <summary>A form of name and value pairs.</summary>
+        public static Dictionary<string, string> Form(params string[] pairs)
+        {
+            var form = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
+            return form;
+        }
+
+        /// <summary>Plays as a new guest from the intro, as a user does.</summary>
+        public string Guest() => Run("click LoginButton", "click Guest", "click Yes");
 
         /// <summary>A request to the server stand-in as the token's user, answering the body.</summary>
         public string Api(string path, Dictionary<string, string> form = null, string token = null)
