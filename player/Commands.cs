@@ -40,7 +40,7 @@ namespace Player
                     case "quit": return false;
                     case "show": _out.Write(Show()); return true;
                     case "wait": Frames(float.Parse(words[1], CultureInfo.InvariantCulture)); return true;
-                    case "click": Click(Find(words[1])); break;
+                    case "click": Click(Find(rest(1))); break;
                     case "type": Type(Find(words[1]), rest(2)); break;
                     case "cell": Tap(Cell(int.Parse(words[1]), int.Parse(words[2]))); break;
                     case "drag": Drag(int.Parse(words[1]), int.Parse(words[2]), words[3]); break;
@@ -228,7 +228,8 @@ namespace Player
             var sprite = go.GetComponent<SpriteRenderer>();
             if (sprite != null && sprite.sprite != null && go.GetComponent<BoxController>() == null) parts.Add("<" + sprite.sprite.name + ">");
             bool board = go.GetComponent<BoxController>() != null;
-            if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen) return;
+            bool scrolled = go.transform.parent != null && go.transform.parent.gameObject.GetComponent<ScrollRect>() != null;
+            if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen && !scrolled) return;
             bool screen = go.transform.parent != null && go.transform.parent.parent == null && go.transform.parent.gameObject.GetComponent<Canvas>() != null;
             var inside = new StringBuilder();
             if (!board)

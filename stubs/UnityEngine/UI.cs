@@ -139,7 +139,14 @@ namespace UnityEngine.UI
         public Vector2 normalizedPosition
         {
             get => _normalizedPosition;
-            set { _normalizedPosition = value; onValueChanged.Invoke(value); }
+            set
+            {
+                // As the engine does: the content moves so that 1 shows its top and 0 its end.
+                _normalizedPosition = value;
+                if (content != null && transform is RectTransform view)
+                    content.anchoredPosition = new Vector2(content.anchoredPosition.x, (1 - value.y) * Math.Max(0, content.sizeDelta.y - view.rect.height));
+                onValueChanged.Invoke(value);
+            }
         }
 
         public float verticalNormalizedPosition { get => _normalizedPosition.y; set => normalizedPosition = new Vector2(_normalizedPosition.x, value); }

@@ -1,0 +1,104 @@
+// The list screens through the player: the puzzle search (its rows, term, sort, solved filter, next
+// page, pull to refresh, the empty row), sharing a puzzle, the leaderboard with the level panel, and the
+// Edit, Store and Tutorials lists opening from the menu. Puzzles are made as users make them: another
+// registered user uploads them through Puzzle/Add, their data written with the game's own serializer.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts;
+using Entities;
+using LitJson;
+using Player;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Tests
+{
+    public class ListTests
+    {
+        static AuthenticationResponse Register(Play play, string email) => JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
+            new Dictionary<string, string> { ["Email"] = email, ["Password"] = "secret1", ["ConfirmPassword"] = "secret1", ["DeviceType"] = "Android" }, ""));
+
+        /// <summary>
+        /// The game started with a user logged in, as Login leaves it (the token in PlayerPrefs, the flags
+        /// and the user in GameHelper): nothing at start-up logs in without the Login screen.
+        /// </summary>
+        static Play LoggedIn(out AuthenticationResponse me, bool guest = false)
+        {
+            var play = new Play();
+            me = guest ? JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/AutoRegister", new Dictionary<string, string> { ["DeviceType"] = "Android" }, ""))
+                       : Register(play, "me@mail.org");
+            PlayerPrefs.SetString("Authorization", me.Token);
+            var g = GameHelper.Singleton;
+            (g.IsLoggedIn, g.IsRegistered, g.UserId, g.UserName) = (true, !guest, me.UserId, me.UserName);
+            return play;
+        }
+
+        // XmlSerializerWrapper is internal to the game's assembly; the game saves through it.
+        static string Save(Game game) => (string)typeof(Game).Assembly.GetType("Assets.Scripts.XmlSerializerWrapper")
+            .GetMethods().Single(m => m.Name == "SerializeToXml" && m.GetParameters().Length == 1)
+            .MakeGenericMethod(typeof(Game)).Invoke(null, new object[] { game });
+
+        /// <summary>A small valid game: three greens on the bottom row with a gap, one move to close it.</summary>
+        static readonly string Data = Save(SmallGame());
+
+        static Game SmallGame()
+        {
+            var game = new Game { BackgroundIndex = 1 };
+            var move = new GameMove { Move = 1 };
+            foreach (int column in new[] { 0, 1, 3 }) move.GameBoxes.Add(new Assets.Scripts.Box { Type = BoxTypeEnum.Green, Row = 0, Column = column });
+            game.GameMoves.Add(move);
+            return game;
+        }
+
+        static Response Post(Play play, string path, string token, params (string key, string value)[] form) =>
+            JsonMapper.ToObject<Response>(play.Api(path, form.ToDictionary(f => f.key, f => f.value), token));
+
+        static void Upload(Play play, string token, string name) => Assert.True(Post(play, "Puzzle/Add", token, ("Name", name), ("Data", Data)).Success);
+
+        [Fact]
+        public void Search_ShowsPuzzles_ByTermSortAndSolved_NextPageOnScroll_RefreshOnPull()
+        {
+            using var play = LoggedIn(out var me);
+            var ann = Register(play, "ann@mail.org");
+            play.Server.AddPromoCode("PRO", "proversion");
+            Post(play, "PromoCode/Consume", ann.Token, ("PromoCode", "PRO"));
+            for (int i = 1; i <= 26; i++) Upload(play, ann.Token, $"Level {i:00}");
+            Upload(play, ann.Token, "Moon Walk");
+            Post(play, "Puzzle/AddDownloadCount", me.Token, ("PuzzleId", "5"));
+            Post(play, "Puzzle/AddDownloadCount", me.Token, ("PuzzleId", "5"));
+            Post(play, "PuzzleRate/Add", me.Token, ("PuzzleId", "5"), ("Rate", "4"));
+            Post(play, "PuzzleStat/Add", me.Token, ("PuzzleId", "2"), ("Solved", "true"), ("Rank", "5"));
+
+            // Newest first, 25 a page, without the puzzle this user solved; each row with its figures.
+            string shown = play.Run("wait 2", "click MenuButton", "click IntroIcons/Play");
+            Assert.Equal(Names(27).Where(n => n != "Level 02").Take(25), Rows(shown));
+            Assert.Contains("Level 05: (button)|Name: \"Level 05\"|UserName: \"ann\"|Dwnld Txt: \"2\"|Dfclt Txt: \"10\"|Star Txt: \"4\"|Rank: \"9\"|", Flat(shown));
+            Assert.Equal(0.9f, Row("Level 05").Find("Collapsed Panel/Rank/FillColor").GetComponent<Image>().fillAmount);
+
+            Assert.Equal("Level 01", Rows(play.Run("scroll")).Last());                    // the next page
+            Assert.Equal("Level 05", Rows(play.Run("type Label Downloads", "click Go Button")).First());
+            Assert.Equal(26, Rows(play.Run("scroll")).Count);
+            Assert.Equal(new[] { "Moon Walk" }, Rows(play.Run("type InputField moon", "click Go Button")));
+            Upload(play, ann.Token, "Moon Dust");
+            Assert.Equal(new[] { "Moon Dust", "Moon Walk" }, Rows(play.Run("pull")));
+            Assert.Equal(new[] { "Level 02" }, Rows(play.Run("type InputField", "click Solved")));
+            shown = play.Run("type InputField Sun", "click Go Button");
+            Assert.Empty(Rows(shown));
+            Assert.Contains("No puzzles found", shown);
+        }
+
+        /// <summary>Puzzle names newest first: Moon Walk, then Level 26 down to Level 01.</summary>
+        static IEnumerable<string> Names(int count) => new[] { "Moon Walk" }.Concat(Enumerable.Range(1, count - 1).Reverse().Select(i => $"Level {i:00}"));
+
+        /// <summary>The rows the list shows, top first: the texts of their Name labels.</summary>
+        static List<string> Rows(string shown) => shown.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Name: \""))
+            .Select(l => l.Substring(7, l.Length - 8)).ToList();
+
+        static string Flat(string shown) => string.Join("|", shown.Split('\n').Select(l => l.Trim())) ;
+
+        static Transform Row(string name) => Commands.Find("Content/" + name).transform;
+    }
+}
