@@ -44,13 +44,13 @@ namespace Player
 
             var stats = List(StatsScreen, SceneTypeEnum.Stats);
             stats.userStats = Providers.GetComponent<UserStatsProvider>();
-            var user = Row("User", stats);
+            var user = Row("User", stats, false);
             var userPanel = Img("Collapsed Panel", user.gameObject).gameObject;
             Label("Name", userPanel);
             Label("User", userPanel);
             Label("Points", userPanel);
             stats.item = user.gameObject;
-            var level = Row("Level", stats);
+            var level = Row("Level", stats, false);
             var levelPanel = Ui("Panel", level.gameObject);
             Label("LvlCurrent", levelPanel);
             Label("LvlNext", levelPanel);
@@ -63,11 +63,11 @@ namespace Player
             Label("Price", product.transform.Find("Collapsed Panel").gameObject);
             product.purchaseHelper = PurchaseHelper;
             store.item = product.gameObject;
-            var restore = Row("Restore", store);
+            var restore = Row("Restore", store, false);
             restore.gameObject.AddComponent<RestoreHelper>().purchaseHelper = PurchaseHelper;
             Label("Text", Btn("RestorePurchases", restore.gameObject, PurchaseHelper, "RestorePurchases").gameObject, "Restore purchases");
             store.restore = restore.gameObject;
-            var promo = Row("Promo", store);
+            var promo = Row("Promo", store, false);
             var promoCode = promo.gameObject.AddComponent<PromocodeProvider>();
             promoCode.Rest = Rest;
             promoCode.PromoCode = Field("PromoCode", promo.gameObject);
@@ -106,13 +106,13 @@ namespace Player
             return list;
         }
 
-        /// <summary>A row template, inactive beside the scroll view: a button the height of a collapsed row.</summary>
-        static ScrollItemController Row(string name, DynamicScrollViewController list)
+        /// <summary>A row template, inactive beside the scroll view, the height of a collapsed row; a button where it is tapped.</summary>
+        static ScrollItemController Row(string name, DynamicScrollViewController list, bool button = true)
         {
             var row = Ui(name, list.gameObject, false);
             ((RectTransform)row.transform).sizeDelta = new Vector2(1000, 200);
             row.AddComponent<Image>();
-            row.AddComponent<Button>();
+            if (button) row.AddComponent<Button>();
             row.AddComponent<LayoutElement>().preferredHeight = 200;
             var item = row.AddComponent<ScrollItemController>();
             item.dynamicScrollView = list;

@@ -90,6 +90,81 @@ namespace Tests
             Assert.Contains("No puzzles found", shown);
         }
 
+        [Fact]
+        public void Share_OpensMessage_WithPuzzleNameAuthorAndAddresses()
+        {
+            using var play = LoggedIn(out _);
+            Upload(play, Register(play, "ann@mail.org").Token, "Moon Walk");
+            var console = Console.Out;
+            var opened = new StringWriter();
+            Console.SetOut(opened);
+            string shown;
+            try { shown = play.Run("wait 2", "click MenuButton", "click IntroIcons/Play", "click Moon Walk", "click Share"); }
+            finally { Console.SetOut(console); }
+
+            Assert.Contains("Screenshot: <Background_Moon>", shown); // the row opened
+            Assert.Equal("open: sms:?body=Try solving this challenging puzzle. Search for \"Moon Walk\" by ann in\nRIDDLE OF PANDORA\n" +
+                "iOS: share.example/ios\nAndroid: share.example/android" + Environment.NewLine, opened.ToString());
+        }
+
+        static void Solve(Play play, string token, int puzzle, int rank) =>
+            Post(play, "PuzzleStat/Add", token, ("PuzzleId", puzzle.ToString()), ("Solved", "true"), ("Rank", rank.ToString()));
+
+        [Fact]
+        public void Leaderboard_RanksUsers_MarksOwnRow_ShowsLevel_RefreshesOnPull()
+        {
+            using var play = LoggedIn(out var me);
+            var ann = Register(play, "ann@mail.org");
+            var bob = Register(play, "bob@mail.org");
+            foreach (var name in new[] { "Level 01", "Level 02", "Level 03" }) Upload(play, ann.Token, name);
+            Solve(play, bob.Token, 1, 10);
+            Solve(play, bob.Token, 2, 10);
+            Solve(play, me.Token, 1, 10);
+            Solve(play, me.Token, 2, 5);
+
+            string shown = Flat(play.Run("wait 2", "click MenuButton", "click IntroIcons/Leaderboard"));
+            Assert.Contains("LvlCurrent: \"1\"|LvlNext: \"2\"|Points: \"15 of 20\"|", shown);
+            Assert.Contains("Name: \"1\"|User: \"bob\"|Points: \"20\"|Name: \"2\"|User: \"me\"|Points: \"15\"|Name: \"3\"|User: \"ann\"|Points: \"0\"|", shown);
+            Assert.Equal(0.75f, Commands.Find("Level(Clone)/Panel/ProgressBar").GetComponent<Image>().fillAmount);
+            Assert.Equal(new[] { false, true, false }, new[] { "1", "2", "3" }.Select(rank => Commands.Find("Content/" + rank + "/Collapsed Panel").GetComponent<Image>().color != Color.white));
+
+            Solve(play, me.Token, 3, 10);
+            shown = Flat(play.Run("pull"));
+            Assert.Contains("LvlCurrent: \"2\"|LvlNext: \"3\"|Points: \"5 of 30\"|", shown);
+            Assert.Contains("Name: \"1\"|User: \"me\"|Points: \"25\"|Name: \"2\"|User: \"bob\"|", shown);
+            Assert.Equal(new[] { "1", "2", "3" }, Rows(shown.Replace("|", "\n")));
+            Assert.Equal(5f / 30, Commands.Find("Level(Clone)/Panel/ProgressBar").GetComponent<Image>().fillAmount, 4);
+            Assert.NotEqual(Color.white, Commands.Find("Content/1/Collapsed Panel").GetComponent<Image>().color);
+        }
+
+        [Fact]
+        public void EditStoreAndTutorials_OpenFromTheMenu_WithTheirRows()
+        {
+            using var play = LoggedIn(out var me, guest: true);
+            Upload(play, me.Token, "My Moon");
+            string folder = Path.Combine(Resources.Folder, "TutorialFiles");
+            var lessons = (Directory.Exists(folder) ? Directory.GetFiles(folder) : new string[0]).Select(Path.GetFileNameWithoutExtension)
+                .Where(n => !n.Contains("Secondary")).OrderBy(n => n, StringComparer.Ordinal).Select(n => n.Substring(3)).ToList();
+
+            Directory.CreateDirectory(Path.Combine(play.DataPath, me.UserId.ToString()));
+            File.WriteAllText(Path.Combine(play.DataPath, me.UserId.ToString(), "puzzle_Draft.xml"), Data); // as the editor keeps one not yet uploaded
+
+            string shown = play.Run("wait 2", "click MenuButton", "click IntroIcons/EditPuzzles");
+            Assert.Equal(new[] { "Draft", "My Moon" }, Rows(shown));
+            Assert.Contains("Date: \"Pending\"", shown);
+            Assert.Contains("Date: \"" + DateTime.Now.ToShortDateString() + "\"", shown);
+
+            shown = play.Run("click Menu", "click Shop");
+            Assert.Equal(new[] { "Pro Version (Unlock all)" }.Concat(lessons.Select(n => n == "Container" ? "Containers (2)" : n)), Rows(shown));
+            Assert.Contains("Price: \"$3.99\"", shown);
+            Assert.Contains("Restore purchases", shown); // a guest's
+            Assert.Contains("Submit: (button)", shown);
+
+            shown = play.Run("click Menu", "click Lessons");
+            Assert.Equal(lessons, Rows(shown));
+            Assert.Contains("Try playing all tutorials or press main menu button to navigate.", shown);
+        }
+
         /// <summary>Puzzle names newest first: Moon Walk, then Level 26 down to Level 01.</summary>
         static IEnumerable<string> Names(int count) => new[] { "Moon Walk" }.Concat(Enumerable.Range(1, count - 1).Reverse().Select(i => $"Level {i:00}"));
 
