@@ -15,7 +15,7 @@ namespace Player
 {
     public partial class Scene
     {
-        /// <summary>The box prefabs and backgrounds that a puzzle's screenshot is drawn with.</summary>
+        /// <summary>The box prefabs that a puzzle's screenshot is drawn with, as the ones in Resources.</summary>
         List<GameObject> _screenshotBoxes;
 
         void BuildLists()

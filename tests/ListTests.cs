@@ -76,7 +76,7 @@ namespace Tests
             string shown = play.Run("wait 2", "click MenuButton", "click IntroIcons/Play");
             Assert.Equal(Names(27).Where(n => n != "Level 02").Take(25), Rows(shown));
             Assert.Contains("Level 05: (button)|Name: \"Level 05\"|UserName: \"ann\"|Dwnld Txt: \"2\"|Dfclt Txt: \"10\"|Star Txt: \"4\"|Rank: \"9\"|", Flat(shown));
-            Assert.Equal(0.9f, Row("Level 05").Find("Collapsed Panel/Rank/FillColor").GetComponent<Image>().fillAmount);
+            Assert.Equal(0.9f, Commands.Find("Level 05/Collapsed Panel/Rank/FillColor").GetComponent<Image>().fillAmount);
 
             Assert.Equal("Level 01", Rows(play.Run("scroll")).Last());                    // the next page
             Assert.Equal("Level 05", Rows(play.Run("type Label Downloads", "click Go Button")).First());
@@ -172,8 +172,7 @@ namespace Tests
         static List<string> Rows(string shown) => shown.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Name: \""))
             .Select(l => l.Substring(7, l.Length - 8)).ToList();
 
-        static string Flat(string shown) => string.Join("|", shown.Split('\n').Select(l => l.Trim())) ;
-
-        static Transform Row(string name) => Commands.Find("Content/" + name).transform;
+        /// <summary>What shows, a line each, without the names of the objects that only hold what shows.</summary>
+        static string Flat(string shown) => string.Join("|", shown.Split('\n').Select(l => l.Trim()).Where(l => l.Contains(": ")));
     }
 }
