@@ -675,7 +675,8 @@ namespace Assets.Scripts
             if (!string.IsNullOrEmpty(_currentGame.NextTutorialName))
             {
                 _currentMove = 0;
-                LoadGame(ref _moves, ref _currentMove, _currentGame.NextTutorialName);
+                _puzzleName = _currentGame.NextTutorialName;
+                LoadGame(ref _moves, ref _currentMove, _puzzleName);
             }
             else
             {
@@ -702,7 +703,8 @@ namespace Assets.Scripts
                 // failures advance to the next lesson when one exists.
                 if (!string.IsNullOrEmpty(_currentGame.NextTutorialName) && id != MessageBoxIds.ReachedMaxMoves)
                 {
-                    LoadGame(ref _moves, ref _currentMove, _currentGame.NextTutorialName);
+                    _puzzleName = _currentGame.NextTutorialName;
+                    LoadGame(ref _moves, ref _currentMove, _puzzleName);
                 }
                 else if (!string.IsNullOrEmpty(_puzzleName))
                 {
