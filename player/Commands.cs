@@ -147,11 +147,11 @@ namespace Player
             Gesture(from, Vector3.Lerp(from, end, 0.5f), end);
         }
 
-        /// <summary>Across the editor's toolbar, below the board, by most of the screen's width.</summary>
+        /// <summary>Across the editor's toolbar (the middle of GameCreateController's _toolBarRect), by most of the screen's width.</summary>
         static void Swipe(int sign)
         {
-            Vector3 start = Cell(0, 1) + new Vector3(0, -GameHelper.Singleton.CellWidth, 0);
-            start.y = Camera.main.WorldToScreenPoint(new Vector3(0, GameHelper.Singleton.LeftLowerCorner.y + GameHelper.Singleton.CellWidth, 0)).y;
+            var g = GameHelper.Singleton;
+            Vector3 start = Camera.main.WorldToScreenPoint(new Vector3(0, g.LeftLowerCorner.y + g.HeightOffset / 2 + g.CellWidth / 2, 0));
             start.x = Screen.width / 2f - sign * Screen.width * 0.35f;
             Gesture(start, start + new Vector3(sign * Screen.width * 0.35f, 0, 0), start + new Vector3(sign * Screen.width * 0.7f, 0, 0));
         }
@@ -230,6 +230,13 @@ namespace Player
             if (sprite != null && sprite.sprite != null && go.GetComponent<BoxController>() == null) parts.Add("<" + sprite.sprite.name + ">");
             bool board = go.GetComponent<BoxController>() != null;
             if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen) return;
+            // A world object out of the camera's view, and the board's boxes and cells, which the board below shows.
+            var box = go.GetComponent<BoxController>();
+            var screen = sprite != null ? Camera.main.WorldToScreenPoint(go.transform.position) : Vector3.zero;
+            if (screen.x < 0 || screen.x > Screen.width || screen.y < 0 || screen.y > Screen.height || box != null && (box.isGameBox || box.Type == BoxTypeEnum.Grid)) return;
+            // A tool of the editor's toolbar or of a game's buttons: locked, or picked (drawn at full size).
+            if (box != null && box.isLocked) parts.Add("(locked)");
+            if ((box != null || go.GetComponent<ButtonController>() != null) && go.transform.localScale.x > GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling * 1.01f) parts.Add("(picked)");
             if (parts.Count > 0 || depth < 2) text.Append(new string(' ', depth * 2)).Append(go.name).Append(parts.Count > 0 ? ": " + string.Join(" ", parts) : "").Append('\n');
             if (board) return;
             foreach (Transform child in go.transform)

@@ -3,6 +3,7 @@
 using System;
 using Assets.Scripts;
 using UnityEngine;
+using UnityEngine.UI;
 
 namespace Player
 {
@@ -10,9 +11,48 @@ namespace Player
     {
         void BuildGames()
         {
+            CreateScreen.AddComponent<GameCreateController>();
+            TutorialScreen.AddComponent<GameTutorialController>();
+            PlayScreen.AddComponent<GamePlayController>();
+            TestScreen.AddComponent<GameTestController>();
+            foreach (var screen in new[] { CreateScreen, TutorialScreen, PlayScreen, TestScreen }) Moves(screen);
+
             foreach (BoxTypeEnum type in Enum.GetValues(typeof(BoxTypeEnum)))
                 if (type != BoxTypeEnum.ProVersion && type != BoxTypeEnum.Container)
                     Prefab("Prefabs/" + type, Box(type));
+            var grid = Prefab("Prefabs/Grid", Obj("Grid"));
+            grid.AddComponent<SpriteRenderer>().sprite = Art("Grid");
+            grid.AddComponent<BoxCollider2D>();
+            grid.AddComponent<BoxController>().Type = BoxTypeEnum.Grid;
+            Prefab("Prefabs/ScrollDot", Obj("ScrollDot")).AddComponent<SpriteRenderer>().sprite = Art("ScrollDot");
+            Prefab("Prefabs/ground", Obj("ground")).AddComponent<SpriteRenderer>().sprite = Art("ground");
+            foreach (var (name, type) in new[] { ("Move", ButtonTypeEnum.Move), ("Trash", ButtonTypeEnum.Delete), ("Test", ButtonTypeEnum.Test),
+                ("Save", ButtonTypeEnum.Save), ("Stop", ButtonTypeEnum.Stop), ("Cloud", ButtonTypeEnum.Cloud), ("ChangeBG", ButtonTypeEnum.ChangeBG), ("Hint", ButtonTypeEnum.Tip) })
+            {
+                var button = Prefab("Prefabs/" + name, Obj(name));
+                button.AddComponent<SpriteRenderer>().sprite = Art(name);
+                button.AddComponent<BoxCollider2D>();
+                button.AddComponent<ButtonController>().Type = type;
+            }
+            foreach (var name in new[] { "Serenity", "Moon", "JungleStorm" })
+            {
+                var background = Prefab("Prefabs/Backgrounds/Background_" + name, Obj("Background_" + name));
+                background.AddComponent<SpriteRenderer>().sprite = Art(name);
+                Ui("Canvas", background).AddComponent<Canvas>();
+            }
+        }
+
+        /// <summary>The moves counter: its panel with the count, minus and plus (the editor) and back (a game).</summary>
+        static void Moves(GameObject screen)
+        {
+            var moves = Ui("Moves", screen);
+            moves.AddComponent<Canvas>();
+            var controller = moves.AddComponent<MovesController>();
+            controller.panel = Ui("Panel", moves);
+            controller.mainText = Label("Count", controller.panel);
+            controller.minusButton = Btn("Minus", controller.panel, controller, "ButtonClickEvent", 0).gameObject;
+            controller.plusButton = Btn("Plus", controller.panel, controller, "ButtonClickEvent", 1).gameObject;
+            controller.backButton = Btn("Back", controller.panel, controller, "ButtonClickEvent", 2).gameObject;
         }
 
         /// <summary>

@@ -180,7 +180,7 @@ namespace Player
             Menu.buttonPanel.anchoredPosition = new Vector2(0, OffScreen);
             Menu.homeButton = Btn("Home", panel, Menu, "HomeButtonClick").gameObject;
             Menu.playButton = Btn("Play", panel, Menu, "SearchButtonClick", true).gameObject;
-            Menu.createButton = Btn("Create", panel, Menu, "CreateButtonClick").gameObject;
+            Menu.createButton = Btn("Create", panel, Menu, "CreateButtonClick", "new").gameObject;
             Menu.editButton = Btn("EditPuzzles", panel, Menu, "EditButtonClick", true).gameObject;
             Menu.statsButton = Btn("Leaderboard", panel, Menu, "StatsButtonClick").gameObject;
             Menu.storeButton = Btn("Shop", panel, Menu, "StoreButtonClick", true).gameObject;
@@ -258,7 +258,7 @@ namespace Player
             intro.myProfileScene = ProfileScreen;
 
             Btn("Play", IntroIcons, Menu, "SearchButtonClick", true);
-            Btn("Create", IntroIcons, Menu, "CreateButtonClick");
+            Btn("Create", IntroIcons, Menu, "CreateButtonClick", "new");
             Btn("EditPuzzles", IntroIcons, Menu, "EditButtonClick", true);
             Btn("Leaderboard", IntroIcons, Menu, "StatsButtonClick");
             Btn("Shop", IntroIcons, Menu, "StoreButtonClick", true);

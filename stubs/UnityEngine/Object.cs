@@ -463,16 +463,20 @@ namespace UnityEngine
             else obj.destroyed = true;
         }
 
-        private static readonly Dictionary<(Type, string), MethodInfo> _methods = new Dictionary<(Type, string), MethodInfo>();
+        private static readonly Dictionary<(Type, string, Type), MethodInfo> _methods = new Dictionary<(Type, string, Type), MethodInfo>();
 
-        internal static MethodInfo Method(Type type, string name)
+        /// <summary>The method of that name; of its overloads, the one that takes the argument's type (as a button's
+        /// persistent call is bound to it), else the one with the fewest parameters.</summary>
+        internal static MethodInfo Method(Type type, string name, Type argument = null)
         {
-            if (!_methods.TryGetValue((type, name), out var m))
+            if (!_methods.TryGetValue((type, name, argument), out var m))
             {
                 for (Type t = type; t != null && m == null; t = t.BaseType)
                     m = t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)
-                        .Where(x => x.Name == name && x.GetParameters().Length <= 1).OrderBy(x => x.GetParameters().Length).FirstOrDefault();
-                _methods[(type, name)] = m;
+                        .Where(x => x.Name == name && x.GetParameters().Length <= 1)
+                        .OrderBy(x => argument != null && x.GetParameters().Length == 1 && x.GetParameters()[0].ParameterType == argument ? 0 : 1)
+                        .ThenBy(x => x.GetParameters().Length).FirstOrDefault();
+                _methods[(type, name, argument)] = m;
             }
             return m;
         }
@@ -480,7 +484,7 @@ namespace UnityEngine
         /// <summary>Calls a script's message method, with its argument when the method takes one.</summary>
         internal static void Call(object target, string name, object[] args = null)
         {
-            var m = Method(target.GetType(), name);
+            var m = Method(target.GetType(), name, args != null && args.Length > 0 ? args[0]?.GetType() : null);
             if (m == null) return;
             var ps = m.GetParameters();
             object[] pass = ps.Length == 0 ? null : new[] { args != null && args.Length > 0 ? Convert(args[0], ps[0].ParameterType) : (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };

@@ -1,0 +1,122 @@
+// The game screens through the player: the editor, saving, testing, uploading, leaving, playing.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Assets.Scripts;
+using Entities;
+using LitJson;
+using UnityEngine;
+using Xunit;
+
+namespace Tests
+{
+    public class GameTests
+    {
+        /// <summary>
+        /// A registered user's game on the intro, logged in as Login's answer leaves it (the token stored before
+        /// the start; IsLoggedIn and UserId set as Login sets them, since the start-up reads neither from the
+        /// token). Before the start, `before` may ask the server as this user.
+        /// </summary>
+        static Play User(Action<Play> before = null)
+        {
+            var play = new Play(start: false);
+            var user = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register", new Dictionary<string, string>
+                { ["Email"] = "maker@example.com", ["Password"] = "secret1", ["ConfirmPassword"] = "secret1", ["DeviceType"] = "Android" }));
+            Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", play.DataPath);
+            PlayerPrefs.SetString("Authorization", user.Token);
+            before?.Invoke(play);
+            play.Start();
+            GameHelper.Singleton.IsLoggedIn = GameHelper.Singleton.IsRegistered = true;
+            GameHelper.Singleton.UserId = user.UserId;
+            play.Run("wait 2");
+            return play;
+        }
+
+        /// <summary>The intro's menu, then its Create icon: the editor with a new puzzle.</summary>
+        static string[] OpenEditor = { "click MenuButton", "click IntroIcons/Create" };
+
+        static Dictionary<string, string> Form(params string[] pairs)
+        {
+            var form = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
+            return form;
+        }
+
+        /// <summary>A saved game's last move: its number and its boxes.</summary>
+        static string Saved(string xml)
+        {
+            var move = Game.GetGame(xml).GameMoves.OrderBy(m => m.Move).Last();
+            return move.Move + " moves: " + string.Join(", ", move.GameBoxes.Select(b => $"{b.Type} {b.Row + 1}x{b.Column + 1}"));
+        }
+
+        /// <summary>10 points from a first solve of another's puzzle: the container item (AcquiredVia.Points).</summary>
+        static void EarnContainer(Play play)
+        {
+            play.Api("Puzzle/Add", Form("Name", "theirs", "Data", "x"));
+            play.Api("PuzzleStat/Add", Form("PuzzleId", "1", "Solved", "true", "Rank", "10"));
+        }
+
+        [Fact]
+        public void EditorPlacesMovesDeletesAndUnlocksBlocks()
+        {
+            using var play = User(EarnContainer);
+            string screen = play.Run(OpenEditor);
+            Assert.Contains("\"1 new item earned\"", screen);
+            Assert.Contains("  Red\n  Purple\n  Incubator: (locked)\n", screen);
+            Assert.Equal("Container", PlayerPrefs.GetString("EarnedBoxes"));
+
+            screen = play.Run("click DroneMessenger(Clone)", "click Red", "cell 1 1", "cell 1 2", "click Blue", "cell 1 3", "cell 2 1",
+                "click Move", "drag 1 2 right", "click Trash", "cell 2 1", "click Plus", "click Plus", "click Minus");
+            Assert.DoesNotContain("DroneMessenger", screen);
+            Assert.Contains("  Move: <Move>\n  Trash: <Trash> (picked)\n", screen);
+            Assert.EndsWith("  .......\n  RBR....\nmoves: 2\n", screen);
+
+            screen = play.Run("swipe left");
+            Assert.Contains("  Drone: (locked)\n  Police: (locked)\n  Magnet: (locked)\n  Bomb: (locked)\n  Clone: (locked)\n  Teleportation: (locked)\n", screen);
+            Assert.DoesNotContain("Blue", screen);
+
+            // The pro item, from a promo code: every block; nothing newly earned is listed.
+            play.Server.AddPromoCode("PRO", "proversion");
+            play.Api("PromoCode/Consume", Form("PromoCode", "PRO"));
+            screen = play.Run("click Menu", "click Home", "click Yes", "click MenuButton", "click IntroIcons/Create", "swipe left");
+            Assert.Contains("  Drone\n  Police\n  Magnet\n  Bomb\n  Clone\n  Teleportation\n", screen);
+            Assert.DoesNotContain("DroneMessenger", screen);
+        }
+
+        /// <summary>A new puzzle of three blue boxes in a row on the bottom row and a green one above the first.</summary>
+        static readonly string[] ThreeBlue = { "click Blue", "cell 1 1", "cell 1 2", "cell 1 3" };
+
+        [Fact]
+        public void SaveAsksForAFreeNameAndWritesThePuzzle()
+        {
+            using var play = User();
+            play.Run(OpenEditor);
+            string screen = play.Run(ThreeBlue);
+            screen = play.Run("click Save");
+            Assert.Contains("\"Please enter puzzle name.\"", screen);
+            screen = play.Run("click Yes");
+            Assert.Contains("\"Name cannot be empty.\"", screen);
+            screen = play.Run("type InputField mine", "click Yes");
+            Assert.Contains("  Edit\n", screen);
+            string file = Path.Combine(play.DataPath, GameHelper.Singleton.UserId.ToString(), "puzzle_mine.xml");
+            Assert.Equal("1 moves: Blue 1x1, Blue 1x2, Blue 1x3", Saved(File.ReadAllText(file)));
+
+            screen = play.Run("click Menu", "click Create", "click Green", "cell 1 1", "cell 1 2", "cell 1 3", "click Save", "type InputField mine", "click Yes");
+            Assert.Contains("\"Puzzle mine already exists.\"", screen);
+            screen = play.Run("type InputField other", "click Yes");
+            Assert.Contains("  Edit\n", screen);
+            Assert.Equal("1 moves: Green 1x1, Green 1x2, Green 1x3", Saved(File.ReadAllText(Path.Combine(Path.GetDirectoryName(file), "puzzle_other.xml"))));
+        }
+
+        [Fact]
+        public void Explore()
+        {
+            using var play = User();
+            var s = play.Run(OpenEditor);
+            s = play.Run("click Blue", "cell 1 1", "cell 1 2", "click Test");
+            Console.WriteLine(s);
+            Assert.Fail(s);
+        }
+    }
+}
