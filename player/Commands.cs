@@ -246,6 +246,8 @@ namespace Player
         static string Board(GameBaseController game)
         {
             var table = (BoxTable)typeof(GameBaseController).GetField("_gameBoxTable", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
+            var teleporters = ((List<GameObject>)typeof(GameBaseController).GetField("_teleportationBoxes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game))
+                .Select(t => t.GetComponent<BoxController>()).ToList();
             var text = new StringBuilder("board:\n");
             for (int row = GameHelper.Singleton.Rows - 1; row >= 0; row--)
             {
@@ -253,7 +255,7 @@ namespace Player
                 for (int column = 0; column < GameHelper.Singleton.Columns; column++)
                 {
                     var box = table[row][column];
-                    text.Append(box == null ? '.' : Letters[box.GetComponent<BoxController>().Type]);
+                    text.Append(box != null ? Letters[box.GetComponent<BoxController>().Type] : teleporters.Any(t => t.Row == row && t.Column == column) ? 'T' : '.');
                 }
                 text.Append('\n');
             }

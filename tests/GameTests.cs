@@ -109,14 +109,78 @@ namespace Tests
             Assert.Equal("1 moves: Green 1x1, Green 1x2, Green 1x3", Saved(File.ReadAllText(Path.Combine(Path.GetDirectoryName(file), "puzzle_other.xml"))));
         }
 
+        static void Pro(Play play)
+        {
+            play.Server.AddPromoCode("PRO", "proversion");
+            play.Api("PromoCode/Consume", Form("PromoCode", "PRO"));
+        }
+
+        [Fact]
+        public void TestRefusesABrokenBoardThenAPuzzleSolvedWithNoMove()
+        {
+            using var play = User(Pro);
+            play.Run(OpenEditor);
+            foreach (var (commands, message) in new[]
+            {
+                ("click Blue|cell 1 1|cell 1 2", "There should be at least 3 of each\ncontainer or drone."),
+                ("cell 1 3|swipe left|click Teleportation|cell 3 5", "There should be 2 teleportation boxes."),
+                ("cell 3 7|click Magnet|cell 5 1|cell 5 2|cell 5 3", "There can be maximum of 2 magnets per puzzle."),
+                ("click Trash|cell 5 3|click Clone|cell 6 1|cell 6 2|cell 6 3", "There can be maximum of 2 clones per puzzle."),
+                ("click Trash|cell 6 3|click Bomb|cell 7 1|cell 7 2|cell 7 3", "There can be maximum of 2 bombs per puzzle."),
+            })
+            {
+                string shown = play.Run(commands.Split('|').Append("click Test").ToArray());
+                Assert.Contains("GameCreate\n", shown);
+                Assert.Contains("Message: \"" + message + "\"", shown);
+                play.Run("click Yes");
+            }
+
+            // The three blue boxes pop at the start: solved with no move.
+            string screen = play.Run("click Trash", "cell 7 3", "click Test");
+            Assert.Contains("GameTest\n", screen);
+            Assert.Contains("\"Game must be solved with at least one move.\"", screen);
+            Assert.EndsWith("  XX.....\n  CC.....\n  MM.....\n  .......\n  ....T.T\n  .......\n  .......\nmoves: 1\n", screen);
+            screen = play.Run("click Yes");
+            Assert.Contains("GameCreate\n", screen);
+            Assert.EndsWith("  XX.....\n  CC.....\n  MM.....\n  .......\n  ....T.T\n  .......\n  BBB....\nmoves: 1\n", screen);
+        }
+
+        /// <summary>In the editor: a puzzle of two moves, solved by swapping the green at 1x3 with the blue at 1x4.</summary>
+        static readonly string[] TwoMoves = { "click Blue", "cell 1 1", "cell 1 2", "cell 1 4", "click Green", "cell 1 3", "cell 1 5", "cell 1 6", "click Plus" };
+
+        [Fact]
+        public void TestPlaysThePuzzleToASolve()
+        {
+            using var play = User();
+            play.Run(OpenEditor);
+            play.Run(TwoMoves);
+            string screen = play.Run("click Test");
+            Assert.Contains("GameTest\n  Moves\n      Count: \"2\"\n      Back: (button)\n  Background_Serenity(Clone): <Serenity>\n", screen);
+            Assert.EndsWith("  BBGBGG.\nmoves: 2\n", screen);
+
+            screen = play.Run("drag 1 2 right");
+            Assert.EndsWith("  BGBBGG.\nmoves: 1\n", screen);
+            screen = play.Run("click Back");
+            Assert.EndsWith("  BBGBGG.\nmoves: 2\n", screen);
+
+            screen = play.Run("click ChangeBG(Clone)");
+            Assert.Contains("  Background_Moon(Clone): <Moon>\n", screen);
+            Assert.DoesNotContain("Serenity", screen);
+            string saved = Path.Combine(play.DataPath, GameHelper.Singleton.UserId.ToString(), "puzzle_game.xml");
+            Assert.Equal(1, Game.GetGame(File.ReadAllText(saved)).BackgroundIndex);
+
+            screen = play.Run("drag 1 3 right");
+            Assert.Contains("\"Congratulations!!! Test is complete.\nYou can now upload your puzzle.\"", screen);
+            Assert.DoesNotContain("Cloud", screen);
+            Assert.EndsWith("  .......\n  .......\nmoves: 1\n", screen);
+            screen = play.Run("click Yes");
+            Assert.Contains("  Cloud(Clone): <Cloud>\n", screen);
+        }
+
         [Fact]
         public void Explore()
         {
-            using var play = User();
-            var s = play.Run(OpenEditor);
-            s = play.Run("click Blue", "cell 1 1", "cell 1 2", "click Test");
-            Console.WriteLine(s);
-            Assert.Fail(s);
+            Assert.Fail();
         }
     }
 }

@@ -5,7 +5,14 @@ using System.Collections;
 
 public class LTDescr
 {
-    public LTDescr setLoopPingPong(int loops = -1) => this;
+    internal System.Action back;
+
+    /// <summary>A tween there and back the given times ends where it began (endless, it is left at its end).</summary>
+    public LTDescr setLoopPingPong(int loops = -1)
+    {
+        if (loops > 0) back?.Invoke();
+        return this;
+    }
 }
 
 public static class LeanTween
@@ -19,8 +26,9 @@ public static class LeanTween
 
     public static LTDescr scale(UnityEngine.GameObject target, UnityEngine.Vector3 to, float time)
     {
+        var from = target.transform.localScale;
         target.transform.localScale = to;
-        return new LTDescr();
+        return new LTDescr { back = () => target.transform.localScale = from };
     }
 
     public static bool isTweening(UnityEngine.GameObject target) => false;
