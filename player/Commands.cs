@@ -143,8 +143,9 @@ namespace Player
                 "left" => (row, column - 1), "right" => (row, column + 1), "up" => (row + 1, column), "down" => (row - 1, column),
                 _ => throw new ArgumentException("drag goes left, right, up or down")
             };
+            // The finger ends a little past the neighbour's centre, as a finger does: a full cell's drag, and off its pivot.
             Vector3 from = Cell(row, column), end = Cell(to.Item1, to.Item2);
-            Gesture(from, Vector3.Lerp(from, end, 0.5f), end);
+            Gesture(from, Vector3.Lerp(from, end, 0.5f), from + (end - from) * 1.2f);
         }
 
         /// <summary>Across the editor's toolbar (the middle of GameCreateController's _toolBarRect), by most of the screen's width.</summary>

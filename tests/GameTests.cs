@@ -177,9 +177,91 @@ namespace Tests
             Assert.Contains("  Cloud(Clone): <Cloud>\n", screen);
         }
 
+        /// <summary>From the editor: the two-move puzzle tested, solved, and the test's end answered.</summary>
+        static readonly string[] Solved = TwoMoves.Concat(new[] { "click Test", "drag 1 3 right", "click Yes" }).ToArray();
+
+        [Fact]
+        public void UploadRefusesBadNamesThenAddsThePuzzle()
+        {
+            using var play = User(p => p.Api("Puzzle/Add", Form("Name", "Taken", "Data", "x")));
+            play.Run(OpenEditor);
+            play.Run(Solved);
+            string screen = play.Run("click Cloud(Clone)");
+            Assert.Contains("\"Please enter puzzle name.\"", screen);
+            screen = play.Run("type InputField my#puzzle", "click Yes");
+            Assert.Contains("\"Puzzle name cannot contain any special characters!\"", screen);
+            screen = play.Run("type InputField mypuzzlenumber16", "click Yes");
+            Assert.Contains("\"Puzzle name can have at most 15 characters\"", screen);
+            screen = play.Run("type InputField taken", "click Yes");
+            Assert.Contains("\"The name taken is taken, please choose another\"", screen);
+            Assert.Contains("InputField: []", screen);
+
+            screen = play.Run("type InputField mypuzzle", "click Yes");
+            Assert.Contains("  Edit\n", screen);
+            Assert.Contains("\"Puzzle mypuzzle is saved\"", screen);
+            var mine = JsonMapper.ToObject<List<Puzzle>>(play.Api("Puzzle/GetAllByUser"));
+            Assert.Equal(new[] { "Taken", "mypuzzle" }, mine.Select(p => p.Name));
+            Assert.Equal("2 moves: Blue 1x1, Blue 1x2, Green 1x3, Blue 1x4, Green 1x5, Green 1x6", Saved(mine[1].Data));
+        }
+
+        [Fact]
+        public void UploadPastTheFreeSlotsTellsOfThePro()
+        {
+            using var play = User(p => { foreach (var name in new[] { "one", "two", "three" }) p.Api("Puzzle/Add", Form("Name", name, "Data", "x")); });
+            play.Run(OpenEditor);
+            play.Run(Solved);
+            string screen = play.Run("click Cloud(Clone)", "type InputField four", "click Yes");
+            Assert.Contains("\"You do not have any more slots left.\nGet the Pro Version to go unlimited!\"", screen);
+            Assert.Contains("GameTest\n", screen);
+            Assert.Equal(3, JsonMapper.ToObject<List<Puzzle>>(play.Api("Puzzle/GetAllByUser")).Count);
+        }
+
+        [Fact]
+        public void LeavingWithChangesAsksFirst()
+        {
+            using var play = User();
+            play.Run(OpenEditor);
+            // The editor: No keeps the puzzle and folds the menu; Yes leaves.
+            string screen = play.Run(ThreeBlue.Concat(new[] { "click Menu", "click Home" }).ToArray());
+            Assert.Contains("\"Are you sure you want to leave this puzzle without saving?\"", screen);
+            screen = play.Run("click No");
+            Assert.Contains("GameCreate\n", screen);
+            Assert.DoesNotContain("ButtonPanel", screen);
+            Assert.EndsWith("  BBB....\nmoves: 1\n", screen);
+            screen = play.Run("click Menu", "click Home", "click Yes");
+            Assert.Contains("  Intro\n", screen);
+            Assert.DoesNotContain("GameCreate", screen);
+
+            // A saved puzzle unchanged leaves at once; changed, it asks.
+            play.Run("click MenuButton", "click IntroIcons/Create", "click Blue", "cell 1 1", "cell 1 2", "cell 1 3", "click Save", "type InputField mine", "click Yes");
+            screen = play.Run("call MainButtons MainButtonsController.CreateButtonClick mine", "click Menu", "click Leaderboard");
+            Assert.Contains("  Stats\n", screen);
+            screen = play.Run("call MainButtons MainButtonsController.CreateButtonClick mine", "click Trash", "cell 1 3", "click Menu", "click Leaderboard");
+            Assert.Contains("\"Are you sure you want to leave this puzzle without saving?\"", screen);
+            screen = play.Run("click Yes");
+            Assert.Contains("  Stats\n", screen);
+
+            // A test: back to the editor without a question; elsewhere, No stays and Yes leaves.
+            screen = play.Run(new[] { "click Menu", "click Create" }.Concat(TwoMoves).Concat(new[] { "click Test", "drag 1 2 right", "click Menu", "click EditPuzzles" }).ToArray());
+            Assert.Contains("\"Are you sure you want to leave this puzzle without saving?\"", screen);
+            screen = play.Run("click No", "click Menu", "click Stop(Clone)");
+            Assert.Contains("GameCreate\n", screen);
+            Assert.EndsWith("  BBGBGG.\nmoves: 2\n", screen);
+            screen = play.Run("click Test", "click Menu", "click EditPuzzles");
+            Assert.Contains("\"Are you sure you want to leave this puzzle without saving?\"", screen);
+            screen = play.Run("click Yes");
+            Assert.Contains("  Edit\n", screen);
+            Assert.DoesNotContain("GameTest", screen);
+        }
+
         [Fact]
         public void Explore()
         {
+            using var play = User();
+            play.Run(OpenEditor);
+            play.Run("click Blue", "cell 1 1", "click Green", "cell 1 2", "click Move", "drag 1 1 right");
+            foreach (var go in UnityEngine.Engine.Objects.Where(g => g.name.StartsWith("Blue 1") || g.name.StartsWith("Green 1") || g.name.StartsWith("Grid 1x")))
+                Console.WriteLine(go.name + " " + go.transform.position.x + " " + go.transform.position.y);
             Assert.Fail();
         }
     }
