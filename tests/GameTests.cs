@@ -13,6 +13,13 @@ namespace Tests
 {
     public class GameTests
     {
+        static Dictionary<string, string> Form(params string[] pairs)
+        {
+            var form = new Dictionary<string, string>();
+            for (int i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
+            return form;
+        }
+
         /// <summary>
         /// A registered user's game on the intro, logged in as Login's answer leaves it (the token stored before
         /// the start; IsLoggedIn and UserId set as Login sets them, since the start-up reads neither from the
@@ -21,8 +28,8 @@ namespace Tests
         static Play User(Action<Play> before = null)
         {
             var play = new Play(start: false);
-            var user = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register", new Dictionary<string, string>
-                { ["Email"] = "maker@example.com", ["Password"] = "secret1", ["ConfirmPassword"] = "secret1", ["DeviceType"] = "Android" }));
+            var user = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
+                Form("Email", "maker@example.com", "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android")));
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", play.DataPath);
             PlayerPrefs.SetString("Authorization", user.Token);
             before?.Invoke(play);
@@ -36,13 +43,6 @@ namespace Tests
         /// <summary>The intro's menu, then its Create icon: the editor with a new puzzle.</summary>
         static string[] OpenEditor = { "click MenuButton", "click IntroIcons/Create" };
 
-        static Dictionary<string, string> Form(params string[] pairs)
-        {
-            var form = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
-            return form;
-        }
-
         /// <summary>A saved game's last move: its number and its boxes.</summary>
         static string Saved(string xml)
         {
@@ -55,6 +55,13 @@ namespace Tests
         {
             play.Api("Puzzle/Add", Form("Name", "theirs", "Data", "x"));
             play.Api("PuzzleStat/Add", Form("PuzzleId", "1", "Solved", "true", "Rank", "10"));
+        }
+
+        /// <summary>The pro item, from a promo code.</summary>
+        static void Pro(Play play)
+        {
+            play.Server.AddPromoCode("PRO", "proversion");
+            play.Api("PromoCode/Consume", Form("PromoCode", "PRO"));
         }
 
         [Fact]
@@ -76,15 +83,14 @@ namespace Tests
             Assert.Contains("  Drone: (locked)\n  Police: (locked)\n  Magnet: (locked)\n  Bomb: (locked)\n  Clone: (locked)\n  Teleportation: (locked)\n", screen);
             Assert.DoesNotContain("Blue", screen);
 
-            // The pro item, from a promo code: every block; nothing newly earned is listed.
-            play.Server.AddPromoCode("PRO", "proversion");
-            play.Api("PromoCode/Consume", Form("PromoCode", "PRO"));
+            // The pro item: every block; nothing newly earned is listed.
+            Pro(play);
             screen = play.Run("click Menu", "click Home", "click Yes", "click MenuButton", "click IntroIcons/Create", "swipe left");
             Assert.Contains("  Drone\n  Police\n  Magnet\n  Bomb\n  Clone\n  Teleportation\n", screen);
             Assert.DoesNotContain("DroneMessenger", screen);
         }
 
-        /// <summary>A new puzzle of three blue boxes in a row on the bottom row and a green one above the first.</summary>
+        /// <summary>In the editor: three blue boxes on the bottom row.</summary>
         static readonly string[] ThreeBlue = { "click Blue", "cell 1 1", "cell 1 2", "cell 1 3" };
 
         [Fact]
@@ -92,8 +98,7 @@ namespace Tests
         {
             using var play = User();
             play.Run(OpenEditor);
-            string screen = play.Run(ThreeBlue);
-            screen = play.Run("click Save");
+            string screen = play.Run(ThreeBlue.Append("click Save").ToArray());
             Assert.Contains("\"Please enter puzzle name.\"", screen);
             screen = play.Run("click Yes");
             Assert.Contains("\"Name cannot be empty.\"", screen);
@@ -107,12 +112,6 @@ namespace Tests
             screen = play.Run("type InputField other", "click Yes");
             Assert.Contains("  Edit\n", screen);
             Assert.Equal("1 moves: Green 1x1, Green 1x2, Green 1x3", Saved(File.ReadAllText(Path.Combine(Path.GetDirectoryName(file), "puzzle_other.xml"))));
-        }
-
-        static void Pro(Play play)
-        {
-            play.Server.AddPromoCode("PRO", "proversion");
-            play.Api("PromoCode/Consume", Form("PromoCode", "PRO"));
         }
 
         [Fact]
@@ -232,7 +231,7 @@ namespace Tests
             Assert.Contains("  Intro\n", screen);
             Assert.DoesNotContain("GameCreate", screen);
 
-            // A saved puzzle unchanged leaves at once; changed, it asks.
+            // A saved puzzle unchanged leaves at once; changed, it asks (opened as the Edit list's item opens it).
             play.Run("click MenuButton", "click IntroIcons/Create", "click Blue", "cell 1 1", "cell 1 2", "cell 1 3", "click Save", "type InputField mine", "click Yes");
             screen = play.Run("call MainButtons MainButtonsController.CreateButtonClick mine", "click Menu", "click Leaderboard");
             Assert.Contains("  Stats\n", screen);
@@ -255,14 +254,38 @@ namespace Tests
         }
 
         [Fact]
-        public void Explore()
+        public void PlayingAPuzzleToASolveEarnsItsPointsAndAsksForARating()
         {
-            using var play = User();
-            play.Run(OpenEditor);
-            play.Run("click Blue", "cell 1 1", "click Green", "cell 1 2", "click Move", "drag 1 1 right");
-            foreach (var go in UnityEngine.Engine.Objects.Where(g => g.name.StartsWith("Blue 1") || g.name.StartsWith("Green 1") || g.name.StartsWith("Grid 1x")))
-                Console.WriteLine(go.name + " " + go.transform.position.x + " " + go.transform.position.y);
-            Assert.Fail();
+            using var play = User(p =>
+            {
+                string author = JsonMapper.ToObject<AuthenticationResponse>(p.Api("Account/Register", Form("Email", "author@example.com", "Password", "secret1",
+                    "ConfirmPassword", "secret1", "DeviceType", "Android"))).Token;
+                var start = new GameMove { Move = 2 };
+                start.GameBoxes.AddRange("BBGBGG".Select((letter, column) => new Box { Type = letter == 'B' ? BoxTypeEnum.Blue : BoxTypeEnum.Green, Column = column }));
+                var game = new Game();
+                game.GameMoves.Add(start);
+                var data = new StringWriter();
+                new System.Xml.Serialization.XmlSerializer(typeof(Game)).Serialize(data, game);
+                p.Api("Puzzle/Add", Form("Name", "theirs", "Data", data.ToString()), author);
+            });
+            // As a list item's play does (DynamicScrollViewController.LoadGame), with the rank it lists.
+            var puzzle = JsonMapper.ToObject<Puzzle>(play.Api("Puzzle/Get/1"));
+            play.Scene.Menu.PlayButtonClick(puzzle, 5, false);
+            string screen = play.Run("wait 1", "drag 1 2 right");
+            Assert.Contains("GamePlay\n  Moves\n      Count: \"1\"\n      Back: (button)\n", screen);
+            Assert.EndsWith("  BGBBGG.\nmoves: 1\n", screen);
+            screen = play.Run("click Back");
+            Assert.EndsWith("  BBGBGG.\nmoves: 2\n", screen);
+
+            screen = play.Run("drag 1 3 right");
+            Assert.Contains("      Caption: \"Points earned\"\n      Points: \"5\"\n", screen);
+            Assert.Contains("\"Please rate the puzzle.\"", screen);
+            Assert.EndsWith("  .......\nmoves: 1\n", screen);
+            screen = play.Run("click Star4");
+            Assert.Contains("  Search\n", screen);
+            Assert.DoesNotContain("GamePlay", screen);
+            var stat = JsonMapper.ToObject<PuzzleStatDetail>(play.Api("PuzzleStat/Get/1"));
+            Assert.Equal((1, 5m, 4m), (stat.Solved, stat.TotalEarned, stat.Rating));
         }
     }
 }
