@@ -176,6 +176,19 @@ namespace Tests
             Assert.Contains("  Cloud(Clone): <Cloud>\n", screen);
         }
 
+        [Fact]
+        public void TestOfASavedPuzzleStepsBackToTheMoveBefore()
+        {
+            using var play = User();
+            play.Run(OpenEditor);
+            play.Run(TwoMoves.Concat(new[] { "click Plus", "click Save", "type InputField mine", "click Yes" }).ToArray());
+            // Opened as the Edit list's item opens it.
+            string screen = play.Run("call MainButtons MainButtonsController.CreateButtonClick mine", "click Test", "drag 1 2 right", "drag 1 3 left");
+            Assert.EndsWith("  BBGBGG.\nmoves: 1\n", screen);
+            screen = play.Run("click Back");
+            Assert.EndsWith("  BGBBGG.\nmoves: 2\n", screen);
+        }
+
         /// <summary>From the editor: the two-move puzzle tested, solved, and the test's end answered.</summary>
         static readonly string[] Solved = TwoMoves.Concat(new[] { "click Test", "drag 1 3 right", "click Yes" }).ToArray();
 

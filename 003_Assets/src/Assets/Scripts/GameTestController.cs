@@ -84,7 +84,8 @@ namespace Assets.Scripts
 
         public override void MovesIncremented(int moves)
         {
-            base.MovesIncremented(moves);
+            // Not the tutorial's reload of the named file, which holds none of the test's moves.
+            _currentMove = moves;
             _doNotReloadBg = true;
             // A null name reloads the working game rather than a named save.
             LoadGame(ref _moves, ref _currentMove, null);
