@@ -231,10 +231,11 @@ namespace Player
             if (sprite != null && sprite.sprite != null && go.GetComponent<BoxController>() == null) parts.Add("<" + sprite.sprite.name + ">");
             bool board = go.GetComponent<BoxController>() != null;
             if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen) return;
-            // A world object out of the camera's view, and the board's boxes and cells, which the board below shows.
+            // On a game screen: what is out of the camera's view, and the board's boxes and cells, which the board below shows.
             var box = go.GetComponent<BoxController>();
-            var screen = sprite != null ? Camera.main.WorldToScreenPoint(go.transform.position) : Vector3.zero;
-            if (screen.x < 0 || screen.x > Screen.width || screen.y < 0 || screen.y > Screen.height || box != null && (box.isGameBox || box.Type == BoxTypeEnum.Grid)) return;
+            var screen = Camera.main.WorldToScreenPoint(go.transform.position);
+            if (go.transform.parent?.gameObject.GetComponent<GameBaseController>() != null && (screen.x < 0 || screen.x > Screen.width || screen.y < 0 || screen.y > Screen.height
+                || box != null && (box.isGameBox || box.Type == BoxTypeEnum.Grid))) return;
             // A tool of the editor's toolbar or of a game's buttons: locked, or picked (drawn at full size).
             if (box != null && box.isLocked) parts.Add("(locked)");
             if ((box != null || go.GetComponent<ButtonController>() != null) && go.transform.localScale.x > GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling * 1.01f) parts.Add("(picked)");
