@@ -3,7 +3,6 @@
 using System;
 using Assets.Scripts;
 using UnityEngine;
-using UnityEngine.UI;
 
 namespace Player
 {
