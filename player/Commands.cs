@@ -142,15 +142,16 @@ namespace Player
                 "left" => (row, column - 1), "right" => (row, column + 1), "up" => (row + 1, column), "down" => (row - 1, column),
                 _ => throw new ArgumentException("drag goes left, right, up or down")
             };
+            // The finger ends a little past the neighbour's centre, as a finger does: a full cell's drag, and off its pivot.
             Vector3 from = Cell(row, column), end = Cell(to.Item1, to.Item2);
-            Gesture(from, Vector3.Lerp(from, end, 0.5f), end);
+            Gesture(from, Vector3.Lerp(from, end, 0.5f), from + (end - from) * 1.2f);
         }
 
-        /// <summary>Across the editor's toolbar, below the board, by most of the screen's width.</summary>
+        /// <summary>Across the editor's toolbar (the middle of GameCreateController's _toolBarRect), by most of the screen's width.</summary>
         static void Swipe(int sign)
         {
-            Vector3 start = Cell(0, 1) + new Vector3(0, -GameHelper.Singleton.CellWidth, 0);
-            start.y = Camera.main.WorldToScreenPoint(new Vector3(0, GameHelper.Singleton.LeftLowerCorner.y + GameHelper.Singleton.CellWidth, 0)).y;
+            var g = GameHelper.Singleton;
+            Vector3 start = Camera.main.WorldToScreenPoint(new Vector3(0, g.LeftLowerCorner.y + g.HeightOffset / 2 + g.CellWidth / 2, 0));
             start.x = Screen.width / 2f - sign * Screen.width * 0.35f;
             Gesture(start, start + new Vector3(sign * Screen.width * 0.35f, 0, 0), start + new Vector3(sign * Screen.width * 0.7f, 0, 0));
         }
@@ -230,13 +231,22 @@ namespace Player
             bool board = go.GetComponent<BoxController>() != null;
             bool scrolled = go.transform.parent != null && go.transform.parent.gameObject.GetComponent<ScrollRect>() != null;
             if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen && !scrolled) return;
-            bool screen = go.transform.parent != null && go.transform.parent.parent == null && go.transform.parent.gameObject.GetComponent<Canvas>() != null;
+            // On a game screen: what is out of the camera's view, and the board's boxes and cells, which the board below shows.
+            var box = go.GetComponent<BoxController>();
+            var at = Camera.main.WorldToScreenPoint(go.transform.position);
+            if (go.transform.parent?.gameObject.GetComponent<GameBaseController>() != null && (at.x < 0 || at.x > Screen.width || at.y < 0 || at.y > Screen.height
+                || box != null && (box.isGameBox || box.Type == BoxTypeEnum.Grid))) return;
+            // A tool of the editor's toolbar or of a game's buttons: locked, or picked (drawn at full size).
+            if (box != null && box.isLocked) parts.Add("(locked)");
+            if ((box != null || go.GetComponent<ButtonController>() != null) && go.transform.localScale.x > GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling * 1.01f) parts.Add("(picked)");
+            bool screen = go.transform.parent != null && go.transform.parent.parent == null && go.transform.parent.gameObject.GetComponent<Canvas>() != null
+                || go.GetComponent<GameBaseController>() != null;
             var inside = new StringBuilder();
             if (!board)
                 foreach (Transform child in go.transform)
                     if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, inside);
-            // An object is named when it shows something, holds something that does, or is a screen.
-            if (parts.Count > 0 || screen || (inside.Length > 0 && depth > 0))
+            // An object is named when it shows something, holds something that does, is a screen or a tool.
+            if (parts.Count > 0 || screen || box != null || (inside.Length > 0 && depth > 0))
                 text.Append(new string(' ', depth * 2)).Append(go.name).Append(parts.Count > 0 ? ": " + string.Join(" ", parts) : "").Append('\n');
             text.Append(inside);
         }
@@ -244,6 +254,8 @@ namespace Player
         static string Board(GameBaseController game)
         {
             var table = (BoxTable)typeof(GameBaseController).GetField("_gameBoxTable", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game);
+            var teleporters = ((List<GameObject>)typeof(GameBaseController).GetField("_teleportationBoxes", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(game))
+                .Select(t => t.GetComponent<BoxController>()).ToList();
             var text = new StringBuilder("board:\n");
             for (int row = GameHelper.Singleton.Rows - 1; row >= 0; row--)
             {
@@ -251,7 +263,7 @@ namespace Player
                 for (int column = 0; column < GameHelper.Singleton.Columns; column++)
                 {
                     var box = table[row][column];
-                    text.Append(box == null ? '.' : Letters[box.GetComponent<BoxController>().Type]);
+                    text.Append(box != null ? Letters[box.GetComponent<BoxController>().Type] : teleporters.Any(t => t.Row == row && t.Column == column) ? 'T' : '.');
                 }
                 text.Append('\n');
             }

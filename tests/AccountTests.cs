@@ -14,19 +14,12 @@ namespace Tests
         // The loading clip ends with the intro at 3 s (2 s have run at the start); its LoginButton leads to Login (or to the profile once logged in).
         const string ToIntro = "wait 2", Intro = "\n  Intro\n", Login = "\n  Login\n", Profile = "\n  MyProfile\n";
 
-        static Dictionary<string, string> Form(params string[] pairs)
-        {
-            var form = new Dictionary<string, string>();
-            for (int i = 0; i < pairs.Length; i += 2) form[pairs[i]] = pairs[i + 1];
-            return form;
-        }
-
         static void NewAccount(Play play, string email, string password) =>
             Assert.True(JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-                Form("Email", email, "Password", password, "ConfirmPassword", password, "DeviceType", "Android"), "")).Success);
+                Play.Form("Email", email, "Password", password, "ConfirmPassword", password, "DeviceType", "Android"), "")).Success);
 
         static AuthenticationResponse LogIn(Play play, string email, string password) =>
-            JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Login", Form("Email", email, "Password", password, "DeviceType", "Android"), ""));
+            JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Login", Play.Form("Email", email, "Password", password, "DeviceType", "Android"), ""));
 
         /// <summary>The user of the token the game keeps, as the server holds it.</summary>
         static User Me(Play play) => JsonMapper.ToObject<User>(play.Api("User"));

@@ -83,7 +83,7 @@ namespace Tests
             using var play = new Play();
             string author = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
                 Play.Form("Email", "maker@ship.io", "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android"), "")).Token;
-            play.Api("Puzzle/Add", Play.Form("Name", "First", "Data", "<g />"), author);
+            play.Api("Puzzle/Add", Play.Form("Name", "First", "Data", Play.PuzzleData), author);
             string player = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
                 Play.Form("Email", "pilot@ship.io", "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android"), "")).Token;
             int puzzle = JsonMapper.ToObject<Puzzle[]>(play.Api("Puzzle/GetAllByUser", null, author)).Single().Id;

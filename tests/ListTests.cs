@@ -36,27 +36,10 @@ namespace Tests
             return play;
         }
 
-        // XmlSerializerWrapper is internal to the game's assembly; the game saves through it.
-        static string Save(Game game) => (string)typeof(Game).Assembly.GetType("Assets.Scripts.XmlSerializerWrapper")
-            .GetMethods().Single(m => m.Name == "SerializeToXml" && m.GetParameters().Length == 1)
-            .MakeGenericMethod(typeof(Game)).Invoke(null, new object[] { game });
-
-        /// <summary>A small valid game: three greens on the bottom row with a gap, one move to close it.</summary>
-        static readonly string Data = Save(SmallGame());
-
-        static Game SmallGame()
-        {
-            var game = new Game { BackgroundIndex = 1 };
-            var move = new GameMove { Move = 1 };
-            foreach (int column in new[] { 0, 1, 3 }) move.GameBoxes.Add(new Assets.Scripts.Box { Type = BoxTypeEnum.Green, Row = 0, Column = column });
-            game.GameMoves.Add(move);
-            return game;
-        }
-
         static Response Post(Play play, string path, string token, params (string key, string value)[] form) =>
             JsonMapper.ToObject<Response>(play.Api(path, form.ToDictionary(f => f.key, f => f.value), token));
 
-        static void Upload(Play play, string token, string name) => Assert.True(Post(play, "Puzzle/Add", token, ("Name", name), ("Data", Data)).Success);
+        static void Upload(Play play, string token, string name) => Assert.True(Post(play, "Puzzle/Add", token, ("Name", name), ("Data", Play.PuzzleData)).Success);
 
         [Fact]
         public void Search_ShowsPuzzles_ByTermSortAndSolved_NextPageOnScroll_RefreshOnPull()
@@ -147,7 +130,7 @@ namespace Tests
                 .Where(n => !n.Contains("Secondary")).OrderBy(n => n, StringComparer.Ordinal).Select(n => n.Substring(3)).ToList();
 
             Directory.CreateDirectory(Path.Combine(play.DataPath, me.UserId.ToString()));
-            File.WriteAllText(Path.Combine(play.DataPath, me.UserId.ToString(), "puzzle_Draft.xml"), Data); // as the editor keeps one not yet uploaded
+            File.WriteAllText(Path.Combine(play.DataPath, me.UserId.ToString(), "puzzle_Draft.xml"), Play.PuzzleData); // as the editor keeps one not yet uploaded
 
             string shown = play.Run("wait 2", "click MenuButton", "click IntroIcons/EditPuzzles");
             Assert.Equal(new[] { "Draft", "My Moon" }, Rows(shown));

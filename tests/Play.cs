@@ -82,6 +82,23 @@ namespace Tests
             return form;
         }
 
+        // XmlSerializerWrapper is internal to the game's assembly; the game saves through it.
+        public static string Save(Game game) => (string)typeof(Game).Assembly.GetType("Assets.Scripts.XmlSerializerWrapper")
+            .GetMethods().Single(m => m.Name == "SerializeToXml" && m.GetParameters().Length == 1)
+            .MakeGenericMethod(typeof(Game)).Invoke(null, new object[] { game });
+
+        /// <summary>A small valid game: three greens on the bottom row with a gap, one move to close it.</summary>
+        public static readonly string PuzzleData = Save(SmallGame());
+
+        static Game SmallGame()
+        {
+            var game = new Game { BackgroundIndex = 1 };
+            var move = new GameMove { Move = 1 };
+            foreach (int column in new[] { 0, 1, 3 }) move.GameBoxes.Add(new Assets.Scripts.Box { Type = BoxTypeEnum.Green, Row = 0, Column = column });
+            game.GameMoves.Add(move);
+            return game;
+        }
+
         /// <summary>Plays as a new guest from the intro, as a user does.</summary>
         public string Guest() => Run("click LoginButton", "click Guest", "click Yes");
 
