@@ -138,8 +138,9 @@ namespace UnityEngine
 
     public static class Application
     {
-        public static string persistentDataPath => Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH")
-            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PuzzleGame");
+        /// <summary>The folder, made if missing, as the engine makes it.</summary>
+        public static string persistentDataPath => Directory.CreateDirectory(Environment.GetEnvironmentVariable("PERSISTENT_DATA_PATH")
+            ?? Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "PuzzleGame")).FullName;
 
         public static RuntimePlatform platform { get; set; } = RuntimePlatform.LinuxPlayer;
 
