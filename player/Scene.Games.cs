@@ -73,12 +73,12 @@ namespace Player
             Anim(Obj("ShatterAnimation", box), ("Shatter", 0.5f, null));
             if (type == BoxTypeEnum.Police) Obj("Levitation", box).AddComponent<SpriteRenderer>();
             if (type == BoxTypeEnum.Teleportation) Obj("warp", box).AddComponent<SpriteRenderer>();
-            Ui("Canvas", box, false).AddComponent<Canvas>();
+            Label("Owned", Ui("Canvas", box, false).AddComponent<Canvas>().gameObject, "Owned");
             if (type == BoxTypeEnum.Red)
             {
                 var purple = Obj("Purple", box);
                 purple.AddComponent<SpriteRenderer>().sprite = Art("Purple");
-                Ui("Canvas", purple, false).AddComponent<Canvas>();
+                Label("Owned", Ui("Canvas", purple, false).AddComponent<Canvas>().gameObject, "Owned");
             }
             Arrow<ArrowLeftController>(box, Assets.Scripts.Arrow.arrow_left);
             Arrow<ArrowRightController>(box, Assets.Scripts.Arrow.arrow_right);
