@@ -44,6 +44,13 @@ namespace Tests
             Assert.DoesNotContain("\n  Intro\n", shown);
             Assert.Equal(SceneTypeEnum.Search, GameHelper.Singleton.LoadedScene);
 
+            foreach (var (button, screen) in new[] { ("EditPuzzles", "Edit"), ("Leaderboard", "Stats"), ("Shop", "Store"), ("Lessons", "Tutorials"), ("Create", "GameCreate"), ("Play", "Search") })
+            {
+                shown = play.Run("click Menu", "click ButtonPanel/" + button, "click Yes"); // Yes closes a first visit's message
+                Assert.Contains("\n" + (screen.StartsWith("Game") ? "" : "  ") + screen + "\n", shown);
+                Assert.DoesNotContain("ButtonPanel", shown); // the menu folds away
+            }
+
             shown = play.Run("click Menu", "click Home");
             Assert.Contains("\n  Intro\n", shown);
             Assert.DoesNotContain("\n  Search\n", shown);
