@@ -190,7 +190,13 @@ namespace Player
                 .FirstOrDefault(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1))
                 ?? throw new ArgumentException(parts[0] + " has no " + parts[1]);
             object[] args = argument == null ? null : new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
-            method.Invoke(component, args);
+            try { method.Invoke(component, args); }
+            catch (TargetInvocationException e)
+            {
+                // As the engine does with a script's exception: logged, and the game goes on.
+                Engine.Errors.Add(e.InnerException);
+                Console.WriteLine("error: " + e.InnerException);
+            }
         }
         #endregion
 
