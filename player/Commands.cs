@@ -244,7 +244,8 @@ namespace Player
                 || box != null && (box.isGameBox || box.Type == BoxTypeEnum.Grid))) return;
             // A tool of the editor's toolbar or of a game's buttons: locked, or picked (drawn at full size).
             if (box != null && box.isLocked) parts.Add("(locked)");
-            if ((box != null || go.GetComponent<ButtonController>() != null) && go.transform.localScale.x > GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling * 1.01f) parts.Add("(picked)");
+            bool inGame = go.transform.parent?.gameObject.GetComponent<GameBaseController>() != null;
+            if (inGame && (box != null || go.GetComponent<ButtonController>() != null) && go.transform.localScale.x > GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling * 1.01f) parts.Add("(picked)");
             bool screen = go.transform.parent != null && go.transform.parent.parent == null && go.transform.parent.gameObject.GetComponent<Canvas>() != null
                 || go.GetComponent<GameBaseController>() != null;
             var inside = new StringBuilder();
