@@ -267,6 +267,11 @@ namespace Player
                 }
                 text.Append('\n');
             }
+            // A box's hint: its arrow child that shows (a lesson's box to move and the way to move it)
+            foreach (var box in table.SelectMany(r => r).Where(b => b != null).Select(b => b.GetComponent<BoxController>()))
+                foreach (Transform arrow in box.transform)
+                    if (arrow.name.StartsWith("arrow_") && arrow.gameObject.activeSelf)
+                        text.Append($"hint: {Letters[box.Type]} {box.Row + 1} {box.Column + 1} {arrow.name.Substring(6)}\n");
             var moves = game.transform.Find("Moves")?.GetComponent<MovesController>();
             if (moves != null && moves.mainText != null) text.Append("moves: ").Append(moves.mainText.text).Append('\n');
             return text.ToString();

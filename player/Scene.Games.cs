@@ -76,7 +76,7 @@ namespace Player
             Label("Owned", Ui("Canvas", box, false).AddComponent<Canvas>().gameObject, "Owned");
             if (type == BoxTypeEnum.Red)
             {
-                var purple = Obj("Purple", box);
+                var purple = Obj("Purple", box, false);
                 purple.AddComponent<SpriteRenderer>().sprite = Art("Purple");
                 Label("Owned", Ui("Canvas", purple, false).AddComponent<Canvas>().gameObject, "Owned");
             }
