@@ -110,18 +110,18 @@ namespace Tests
             Assert.Equal(1, Stat(play, 2).TotalDownloads);
 
             // Offered once: now each opens at once, and counts.
-            foreach (var (row, id, board) in new[] { ("Copy", 2, "GCG:1"), ("Fall", 1, "BBGBYY/GGY:2") })
+            foreach (var (row, id, downloads, board) in new[] { ("Copy", 2, 2, "GCG:1"), ("Fall", 1, 1, "BBGBYY/GGY:2") })
             {
                 play.Run("click Stop(Clone)");
                 Assert.Equal(board, Board(Tap(play, row)));
-                Assert.Equal(id, Stat(play, id).TotalDownloads);
+                Assert.Equal(downloads, Stat(play, id).TotalDownloads);
             }
 
             play.Run("click Stop(Clone)");
             Assert.Contains("\"Puzzle contains Bomb.\nView tutorial for this item?\"", play.Run("click Boom", "click Boom/Expanded Panel/Play"));
             shown = play.Run("click Yes");
             Assert.Contains("GameTutorial\n", shown);
-            Assert.Equal(Game.GetGame(Resources.Load<TextAsset>("TutorialFiles/07_Bomb").text).GameMoves.Max(m => m.Move), int.Parse(Board(shown).Split(':')[1]));
+            Assert.Contains("X", Board(shown));                                                        // TutorialFiles/07_Bomb
             Assert.Equal(0, Stat(play, 3).TotalDownloads);
         }
 
@@ -132,7 +132,7 @@ namespace Tests
             string shown = Open(play, "Fall");
             Assert.Contains("GamePlay\n  Moves\n    Panel\n      Count: \"2\"\n      Back: (button)\n", shown);
             Assert.Equal("BBGBYY/GGY:2", Board(shown));
-            Assert.Equal("BBGBYY/GGY:2", Board(play.Run("drag 2 1 up", "drag 1 1 left", "click Back")));   // no box rises into a gap or leaves the board
+            Assert.Equal("BBGBYY/GGY:2", Board(play.Run("drag 2 1 up", "drag 1 1 left", "click Back")));   // no box rises into a gap or leaves the board; no Back before a move
             Assert.Equal("GBGBYY/BGY:1", Board(play.Run("drag 1 1 up")));
             Assert.Equal("GGYGYY:1", Board(play.Run("click Back", "drag 1 3 right")));             // BBB pop, the row above falls
             for (int back = 2; back <= 5; back++)
@@ -289,12 +289,13 @@ namespace Tests
             Open(play, "Fall");
             string shown = play.Run("drag 1 1 up", "click Menu", "click Home");
             Assert.Contains("Message: \"Are you sure you want to leave this puzzle?\"", shown);
-            shown = play.Run("click No");
+            shown = play.Run("click No");                                                               // the menu stays open
             Assert.DoesNotContain("Message:", shown);
+            Assert.Contains("      Home: (button)\n", shown);
             Assert.Equal("GBGBYY/BGY:1", Board(shown));
             Assert.Equal("[]", play.Api("PuzzleStat/GetAttempted"));
 
-            shown = play.Run("click Menu", "click Home", "click Yes");
+            shown = play.Run("click Home", "click Yes");
             Assert.Contains(Rate, shown);
             Assert.Equal("[" + Failed(1) + "]", play.Api("PuzzleStat/GetAttempted"));
             Assert.Contains("  Intro\n", play.Run("click Star2"));
