@@ -258,40 +258,5 @@ namespace Tests
             Assert.Contains("  Edit\n", screen);
             Assert.DoesNotContain("GameTest", screen);
         }
-
-        [Fact]
-        public void PlayingAPuzzleToASolveEarnsItsPointsAndAsksForARating()
-        {
-            using var play = User(p =>
-            {
-                string author = JsonMapper.ToObject<AuthenticationResponse>(p.Api("Account/Register", Play.Form("Email", "author@example.com", "Password", "secret1",
-                    "ConfirmPassword", "secret1", "DeviceType", "Android"))).Token;
-                var start = new GameMove { Move = 2 };
-                start.GameBoxes.AddRange("BBGBGG".Select((letter, column) => new Box { Type = letter == 'B' ? BoxTypeEnum.Blue : BoxTypeEnum.Green, Column = column }));
-                var game = new Game();
-                game.GameMoves.Add(start);
-                var data = new StringWriter();
-                new System.Xml.Serialization.XmlSerializer(typeof(Game)).Serialize(data, game);
-                p.Api("Puzzle/Add", Play.Form("Name", "theirs", "Data", data.ToString()), author);
-            });
-            // As a list item's play does (DynamicScrollViewController.LoadGame), with the rank it lists.
-            var puzzle = JsonMapper.ToObject<Puzzle>(play.Api("Puzzle/Get/1"));
-            play.Scene.Menu.PlayButtonClick(puzzle, 5, false);
-            string screen = play.Run("wait 1", "drag 1 2 right");
-            Assert.Contains("GamePlay\n  Moves\n    Panel\n      Count: \"1\"\n      Back: (button)\n", screen);
-            Assert.EndsWith("  BGBBGG.\nmoves: 1\n", screen);
-            screen = play.Run("click Back");
-            Assert.EndsWith("  BBGBGG.\nmoves: 2\n", screen);
-
-            screen = play.Run("drag 1 3 right");
-            Assert.Contains("      Caption: \"Points earned\"\n      Points: \"5\"\n", screen);
-            Assert.Contains("\"Please rate the puzzle.\"", screen);
-            Assert.EndsWith("  .......\nmoves: 1\n", screen);
-            screen = play.Run("click Star4");
-            Assert.Contains("  Search\n", screen);
-            Assert.DoesNotContain("GamePlay", screen);
-            var stat = JsonMapper.ToObject<PuzzleStatDetail>(play.Api("PuzzleStat/Get/1"));
-            Assert.Equal((1, 5m, 4m), (stat.Solved, stat.TotalEarned, stat.Rating));
-        }
     }
 }

@@ -75,7 +75,7 @@ namespace Tests
         /// <summary>The board `show` printed, bottom row first as the puzzles are written, with the moves left.</summary>
         static string Board(string shown)
         {
-            var lines = shown.Substring(shown.LastIndexOf("board:\n") + 7).TrimEnd('\n').Split('\n');
+            var lines = shown.Substring(shown.LastIndexOf("board:\n") + 7).TrimEnd('\n').Split('\n').Where(l => !l.StartsWith("hint:")).ToArray();
             return string.Join("/", lines.Take(lines.Length - 1).Reverse().Select(l => l.Trim().TrimEnd('.'))).TrimEnd('/') + ":" + lines.Last().Substring(7);
         }
 
