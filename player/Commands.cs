@@ -75,8 +75,22 @@ namespace Player
         #endregion
 
         #region Input
+        /// <summary>What the engine's UI would not let a tap reach: a button under an open message box's block panel, or out of sight.</summary>
+        static void Reachable(GameObject go)
+        {
+            var box = Engine.Objects.Select(g => g.GetComponent<MessageBoxController>()).FirstOrDefault(m => m != null && m.blockPanel != null && m.blockPanel.activeInHierarchy);
+            for (var t = go.transform; t != null; t = t.parent)
+            {
+                if (box != null && t == box.transform) return;
+                bool scrolled = t.parent != null && t.parent.gameObject.GetComponent<ScrollRect>() != null;
+                if (t is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen && !scrolled) throw new ArgumentException(go.name + " is out of sight");
+            }
+            if (box != null && go.transform is RectTransform) throw new ArgumentException("the message box is in the way of " + go.name);
+        }
+
         static void Click(GameObject go)
         {
+            Reachable(go);
             var button = go.GetComponent<Button>();
             var toggle = go.GetComponent<Toggle>();
             if (button != null)
