@@ -11,12 +11,10 @@ namespace Tests
 {
     public class AccountTests
     {
-        // The loading clip ends with the intro at 3 s (2 s have run at the start); its LoginButton leads to Login (or to the profile once logged in).
+        // The loading clip ends with the intro at 1.5 s (2 s have run at the start); its LoginButton leads to Login (or to the profile once logged in).
         const string ToIntro = "wait 2", Intro = "\n  Intro\n", Login = "\n  Login\n", Profile = "\n  MyProfile\n";
 
-        static void NewAccount(Play play, string email, string password) =>
-            Assert.True(JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-                Play.Form("Email", email, "Password", password, "ConfirmPassword", password, "DeviceType", "Android"), "")).Success);
+        static void NewAccount(Play play, string email, string password) => Assert.True(play.Register(email, password).Success);
 
         static AuthenticationResponse LogIn(Play play, string email, string password) =>
             JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Login", Play.Form("Email", email, "Password", password, "DeviceType", "Android"), ""));

@@ -17,21 +17,15 @@ namespace Tests
 {
     public class EditTests
     {
-        static AuthenticationResponse Register(Play play, string email) => JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-            Play.Form("Email", email, "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android"), ""));
-
         /// <summary>
-        /// A registered user's game as Login leaves it (the token stored, the flags and the user in GameHelper),
-        /// with the puzzles uploaded and the pending ones written as the editor writes them; the answer is
+        /// A registered user logged in through the Login screen, with the puzzles uploaded and the pending ones written as the editor writes them; the answer is
         /// the user's folder.
         /// </summary>
         static string Maker(Play play, string[] uploaded, params string[] pending)
         {
-            var me = Register(play, "me@mail.org");
-            PlayerPrefs.SetString("Authorization", me.Token);
-            var g = GameHelper.Singleton;
-            (g.IsLoggedIn, g.IsRegistered, g.UserId, g.UserName) = (true, true, me.UserId, me.UserName);
-            foreach (var name in uploaded) play.Api("Puzzle/Add", Play.Form("Name", name, "Data", Play.PuzzleData));
+            var me = play.Register("me@mail.org");
+            foreach (var name in uploaded) play.Api("Puzzle/Add", Play.Form("Name", name, "Data", Play.PuzzleData), me.Token);
+            play.LogIn("me@mail.org");
             string folder = Path.Combine(play.DataPath, me.UserId.ToString());
             Directory.CreateDirectory(folder);
             foreach (var name in pending) File.WriteAllText(Path.Combine(folder, "puzzle_" + name + ".xml"), Play.PuzzleData);
@@ -110,7 +104,7 @@ namespace Tests
         {
             using var play = new Play();
             Maker(play, new[] { "Moon" });
-            string ann = Register(play, "ann@mail.org").Token, bob = Register(play, "bob@mail.org").Token;
+            string ann = play.Register("ann@mail.org").Token, bob = play.Register("bob@mail.org").Token;
             play.Api("Puzzle/AddDownloadCount", Play.Form("PuzzleId", "1"), ann);
             play.Api("PuzzleStat/Add", Play.Form("PuzzleId", "1", "Solved", "true", "Rank", "5"), ann);
             play.Api("PuzzleRate/Add", Play.Form("PuzzleId", "1", "Rate", "4"), ann);

@@ -14,22 +14,18 @@ namespace Tests
     public class GameTests
     {
         /// <summary>
-        /// A registered user's game on the intro, logged in as Login's answer leaves it (the token stored before
-        /// the start; IsLoggedIn and UserId set as Login sets them, since the start-up reads neither from the
-        /// token). Before the start, `before` may ask the server as this user.
+        /// A registered user's game on the intro, logged in through the Login screen. Before the start, `before`
+        /// may ask the server as this user.
         /// </summary>
         static Play User(Action<Play> before = null)
         {
             var play = new Play(start: false);
-            var user = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-                Play.Form("Email", "maker@example.com", "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android")));
+            var user = play.Register("maker@example.com");
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", play.DataPath);
             PlayerPrefs.SetString("Authorization", user.Token);
             before?.Invoke(play);
             play.Start();
-            GameHelper.Singleton.IsLoggedIn = GameHelper.Singleton.IsRegistered = true;
-            GameHelper.Singleton.UserId = user.UserId;
-            play.Run("wait 2");
+            play.LogIn("maker@example.com");
             return play;
         }
 

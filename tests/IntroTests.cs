@@ -88,15 +88,13 @@ namespace Tests
         public void EarnedBoxes_ShowTheCountOfBoxesThePointsUnlocked()
         {
             using var play = new Play();
-            string author = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-                Play.Form("Email", "maker@ship.io", "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android"), "")).Token;
+            string author = play.Register("maker@ship.io").Token;
             play.Api("Puzzle/Add", Play.Form("Name", "First", "Data", Play.PuzzleData), author);
-            string player = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-                Play.Form("Email", "pilot@ship.io", "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android"), "")).Token;
+            string player = play.Register("pilot@ship.io").Token;
             int puzzle = JsonMapper.ToObject<Puzzle[]>(play.Api("Puzzle/GetAllByUser", null, author)).Single().Id;
             play.Api("PuzzleStat/Add", Play.Form("PuzzleId", puzzle.ToString(), "Solved", "true", "Rank", "10"), player);
 
-            string shown = play.Run("click LoginButton", "type Email pilot@ship.io", "type Password secret1", "click LogIn");
+            string shown = play.LogIn("pilot@ship.io");
             Assert.Contains("Notification\n      Text: \"1\"", shown); // the intro's badge
             Assert.Contains("Count: \"1\"", shown); // the menu's
         }

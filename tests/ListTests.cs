@@ -18,21 +18,16 @@ namespace Tests
 {
     public class ListTests
     {
-        static AuthenticationResponse Register(Play play, string email) => JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-            new Dictionary<string, string> { ["Email"] = email, ["Password"] = "secret1", ["ConfirmPassword"] = "secret1", ["DeviceType"] = "Android" }, ""));
-
         /// <summary>
-        /// The game started with a user logged in, as Login leaves it (the token in PlayerPrefs, the flags
-        /// and the user in GameHelper): nothing at start-up logs in without the Login screen.
+        /// The game started and a user logged in through the Login screen, as a guest or with email.
         /// </summary>
         static Play LoggedIn(out AuthenticationResponse me, bool guest = false)
         {
             var play = new Play();
-            me = guest ? JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/AutoRegister", new Dictionary<string, string> { ["DeviceType"] = "Android" }, ""))
-                       : Register(play, "me@mail.org");
-            PlayerPrefs.SetString("Authorization", me.Token);
+            if (guest) play.Guest();
+            else { play.Register("me@mail.org"); play.LogIn("me@mail.org"); }
             var g = GameHelper.Singleton;
-            (g.IsLoggedIn, g.IsRegistered, g.UserId, g.UserName) = (true, !guest, me.UserId, me.UserName);
+            me = new AuthenticationResponse(PlayerPrefs.GetString("Authorization"), null, g.UserName, g.UserId.Value);
             return play;
         }
 
@@ -45,7 +40,7 @@ namespace Tests
         public void Search_ShowsPuzzles_ByTermSortAndSolved_NextPageOnScroll_RefreshOnPull()
         {
             using var play = LoggedIn(out var me);
-            var ann = Register(play, "ann@mail.org");
+            var ann = play.Register("ann@mail.org");
             play.Server.AddPromoCode("PRO", "proversion");
             Post(play, "PromoCode/Consume", ann.Token, ("PromoCode", "PRO"));
             for (int i = 1; i <= 26; i++) Upload(play, ann.Token, $"Level {i:00}");
@@ -77,7 +72,7 @@ namespace Tests
         public void Share_OpensMessage_WithPuzzleNameAuthorAndAddresses()
         {
             using var play = LoggedIn(out _);
-            Upload(play, Register(play, "ann@mail.org").Token, "Moon Walk");
+            Upload(play, play.Register("ann@mail.org").Token, "Moon Walk");
             var console = Console.Out;
             var opened = new StringWriter();
             Console.SetOut(opened);
@@ -97,8 +92,8 @@ namespace Tests
         public void Leaderboard_RanksUsers_MarksOwnRow_ShowsLevel_RefreshesOnPull()
         {
             using var play = LoggedIn(out var me);
-            var ann = Register(play, "ann@mail.org");
-            var bob = Register(play, "bob@mail.org");
+            var ann = play.Register("ann@mail.org");
+            var bob = play.Register("bob@mail.org");
             foreach (var name in new[] { "Level 01", "Level 02", "Level 03" }) Upload(play, ann.Token, name);
             Solve(play, bob.Token, 1, 10);
             Solve(play, bob.Token, 2, 10);

@@ -8,6 +8,8 @@ using System.Net.Http;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using Assets.Scripts;
+using Entities;
+using LitJson;
 using Player;
 using UnityEngine;
 
@@ -98,6 +100,14 @@ namespace Tests
             game.GameMoves.Add(move);
             return game;
         }
+
+        /// <summary>A new account, made through the server as the Register screen makes one.</summary>
+        public AuthenticationResponse Register(string email, string password = "secret1") => JsonMapper.ToObject<AuthenticationResponse>(
+            Api("Account/Register", Form("Email", email, "Password", password, "ConfirmPassword", password, "DeviceType", "Android"), ""));
+
+        /// <summary>Logs in from the intro with email and password, as a user does.</summary>
+        public string LogIn(string email, string password = "secret1") =>
+            Run("click LoginButton", "type Email " + email, "type Password " + password, "click LogIn");
 
         /// <summary>Plays as a new guest from the intro, as a user does.</summary>
         public string Guest() => Run("click LoginButton", "click Guest", "click Yes");

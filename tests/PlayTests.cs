@@ -54,8 +54,7 @@ namespace Tests
             var play = new Play();
             play.Run("wait 2");
             play.Guest();
-            string author = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register", Play.Form("Email", "ann@mail.org", "Password", "secret1",
-                "ConfirmPassword", "secret1", "DeviceType", "Android"), "")).Token;
+            string author = play.Register("ann@mail.org").Token;
             foreach (var (name, game) in puzzles) Assert.Contains("\"Success\":true", play.Api("Puzzle/Add", Play.Form("Name", name, "Data", Play.Save(game)), author));
             play.Run("click MenuButton", "click IntroIcons/Play");
             return play;

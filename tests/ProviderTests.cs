@@ -28,8 +28,7 @@ namespace Tests
             play = new Play(server: server, start: false);
             Environment.SetEnvironmentVariable("PERSISTENT_DATA_PATH", play.DataPath);
             UnityEngine.Debug.enabled = false;
-            me = JsonMapper.ToObject<AuthenticationResponse>(play.Api("Account/Register",
-                new Dictionary<string, string> { ["Email"] = "pilot@moon.io", ["Password"] = "secret1", ["ConfirmPassword"] = "secret1" }));
+            me = play.Register("pilot@moon.io");
             PlayerPrefs.SetString("Authorization", me.Token);
         }
 

@@ -116,8 +116,9 @@ namespace Tests
         public void Store_ForARegisteredUser_HasNoRestoreRow()
         {
             using var play = new Play();
-            Assert.Contains("\"Success\":true", play.Api("Account/Register", Play.Form("Email", "pilot@ship.io", "Password", "secret1", "ConfirmPassword", "secret1", "DeviceType", "Android"), ""));
-            string shown = play.Run("wait 2", "click LoginButton", "type Email pilot@ship.io", "type Password secret1", "click LogIn", "click MenuButton", "click IntroIcons/Shop");
+            Assert.True(play.Register("pilot@ship.io").Success);
+            play.LogIn("pilot@ship.io");
+            string shown = play.Run("click MenuButton", "click IntroIcons/Shop");
             Assert.Contains("Name: \"" + Pro + "\"", shown);
             Assert.Contains("Submit: (button)", shown);
             Assert.DoesNotContain("RestorePurchases", shown);
