@@ -194,7 +194,6 @@ namespace UnityEngine
         }
 
         public static GameObject FindWithTag(string tag) => Engine.Scene.FirstOrDefault(g => g.tag == tag && g.activeInHierarchy);
-        public static GameObject FindGameObjectWithTag(string tag) => FindWithTag(tag);
 
         internal static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
@@ -300,7 +299,6 @@ namespace UnityEngine
             }
         }
 
-        public bool isActiveAndEnabled => running;
         internal override void CopyState(Component from) => _enabled = ((Behaviour)from)._enabled;
 
         internal void Wake()
@@ -328,10 +326,6 @@ namespace UnityEngine
             c.Advance();
             return c;
         }
-
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() => Engine.coroutines.ForEach(c => { if (c.owner == this) c.done = true; });
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }

@@ -99,8 +99,6 @@ namespace UnityEngine
     public class AudioSource : Behaviour
     {
         public AudioClip clip;
-        public float volume = 1;
-        public bool mute, loop;
         public bool isPlaying { get; private set; }
         public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
@@ -142,8 +140,6 @@ namespace UnityEngine
         private float _time;
         private bool _fresh;
 
-        public string CurrentClip => _clip?.name;
-
         void OnEnable() => Begin(runtimeAnimatorController.animationClips.FirstOrDefault(), 0);
 
         public void Play(string stateName, int layer = -1, float normalizedTime = 0)
@@ -155,7 +151,6 @@ namespace UnityEngine
         void Begin(AnimationClip clip, float at) { _clip = clip; _time = at; _fresh = true; }
 
         public void SetBool(string name, bool value) => _bools[name] = value;
-        public bool GetBool(string name) => _bools.TryGetValue(name, out var v) && v;
 
         internal void Tick(float dt)
         {

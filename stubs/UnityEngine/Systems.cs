@@ -19,7 +19,6 @@ namespace UnityEngine
     {
         public TouchPhase phase { get; set; }
         public Vector2 position { get; set; }
-        public int fingerId { get; set; }
     }
 
     /// <summary>The player sets the touches and the mouse position for a frame.</summary>
@@ -28,7 +27,6 @@ namespace UnityEngine
         public static Touch[] touches { get; set; } = new Touch[0];
         public static int touchCount => touches.Length;
         public static Vector3 mousePosition { get; set; }
-        public static Touch GetTouch(int index) => touches[index];
     }
 
     public static class Screen
@@ -126,8 +124,6 @@ namespace UnityEngine
 
         public static bool HasKey(string key) => Read().ContainsKey(key);
         public static void DeleteKey(string key) { var p = Read(); if (p.Remove(key)) Write(p); }
-        public static void DeleteAll() => Write(new Dictionary<string, string>());
-        public static void Save() { }
         public static string GetString(string key, string defaultValue = "") => Read().TryGetValue(key, out var v) && v.StartsWith("s:") ? v.Substring(2) : defaultValue;
         public static void SetString(string key, string value) => Set(key, "s:" + value);
         public static int GetInt(string key, int defaultValue = 0) => Read().TryGetValue(key, out var v) && v.StartsWith("i:") ? int.Parse(v.Substring(2)) : defaultValue;
@@ -151,8 +147,6 @@ namespace UnityEngine
     {
         public static bool enabled = Environment.GetEnvironmentVariable("QUIET_LOG") == null;
         public static void Log(object message) { if (enabled) Console.WriteLine("log: " + message); }
-        public static void LogError(object message) => Console.WriteLine("error: " + message);
-        public static void LogWarning(object message) => Log(message);
     }
 
     public class TextAsset : Object

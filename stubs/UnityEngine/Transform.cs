@@ -17,7 +17,6 @@ namespace UnityEngine
         public int childCount => children.Count;
         public Transform GetChild(int index) => children[index];
         public IEnumerator GetEnumerator() => children.ToList().GetEnumerator();
-        public Transform root => _parent == null ? this : _parent.root;
 
         public void SetParent(Transform p) => SetParent(p, true);
 
@@ -62,11 +61,7 @@ namespace UnityEngine
             }
         }
 
-        public Vector3 eulerAngles { get => rotation.eulerAngles; set => rotation = Quaternion.Euler(value); }
-        public Vector3 localEulerAngles { get => localRotation.eulerAngles; set => localRotation = Quaternion.Euler(value); }
         public Vector3 up => rotation * Vector3.up;
-        public Vector3 right => rotation * Vector3.right;
-        public Vector3 forward => rotation * Vector3.forward;
 
         static Quaternion Inverse(Quaternion q) => new Quaternion(-q.x, -q.y, -q.z, q.w);
 
@@ -80,8 +75,6 @@ namespace UnityEngine
             rotation = q * rotation;
         }
 
-        public void Translate(Vector3 by) => position += by;
-
         /// <summary>Finds a child by name, or by a path of names separated by '/', inactive ones too.</summary>
         public Transform Find(string path)
         {
@@ -93,11 +86,6 @@ namespace UnityEngine
             }
             return t;
         }
-
-        public void SetAsLastSibling() { if (_parent != null) { _parent.children.Remove(this); _parent.children.Add(this); } }
-        public void SetAsFirstSibling() { if (_parent != null) { _parent.children.Remove(this); _parent.children.Insert(0, this); } }
-        public int GetSiblingIndex() => _parent == null ? 0 : _parent.children.IndexOf(this);
-        public void SetSiblingIndex(int i) { if (_parent != null) { _parent.children.Remove(this); _parent.children.Insert(System.Math.Min(i, _parent.children.Count), this); } }
     }
 
     /// <summary>A UI object's transform: its anchored position is its local x,y, its rect from sizeDelta.</summary>

@@ -23,8 +23,6 @@ namespace UnityEngine.Events
         internal List<(Object target, string method, object argument)> persistent = new List<(Object, string, object)>();
 
         public void AddPersistentListener(Object target, string method, object argument = null) => persistent.Add((target, method, argument));
-        public int GetPersistentEventCount() => persistent.Count;
-        public string GetPersistentMethodName(int index) => persistent[index].method;
 
         protected void InvokePersistent()
         {
@@ -148,8 +146,6 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
             }
         }
-
-        public float verticalNormalizedPosition { get => _normalizedPosition.y; set => normalizedPosition = new Vector2(_normalizedPosition.x, value); }
     }
 
     public class VerticalLayoutGroup : Behaviour { }
