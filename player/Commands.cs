@@ -75,6 +75,10 @@ namespace Player
         #endregion
 
         #region Input
+        /// <summary>A UI object slid above the screen's top edge; a list's content scrolls past it and stays in sight.</summary>
+        static bool OutOfSight(Transform t) => t is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen
+            && !(t.parent != null && t.parent.gameObject.GetComponent<ScrollRect>() != null);
+
         /// <summary>What the engine's UI would not let a tap reach: a button under an open message box's block panel, or out of sight.</summary>
         static void Reachable(GameObject go)
         {
@@ -82,8 +86,7 @@ namespace Player
             for (var t = go.transform; t != null; t = t.parent)
             {
                 if (box != null && t == box.transform) return;
-                bool scrolled = t.parent != null && t.parent.gameObject.GetComponent<ScrollRect>() != null;
-                if (t is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen && !scrolled) throw new ArgumentException(go.name + " is out of sight");
+                if (OutOfSight(t)) throw new ArgumentException(go.name + " is out of sight");
             }
             if (box != null && go.transform is RectTransform) throw new ArgumentException("the message box is in the way of " + go.name);
         }
@@ -249,8 +252,7 @@ namespace Player
             var sprite = go.GetComponent<SpriteRenderer>();
             if (sprite != null && sprite.sprite != null && go.GetComponent<BoxController>() == null) parts.Add("<" + sprite.sprite.name + ">");
             bool board = go.GetComponent<BoxController>() != null;
-            bool scrolled = go.transform.parent != null && go.transform.parent.gameObject.GetComponent<ScrollRect>() != null;
-            if (go.transform is RectTransform rect && rect.anchoredPosition.y >= Scene.OffScreen && !scrolled) return;
+            if (OutOfSight(go.transform)) return;
             // On a game screen: what is out of the camera's view, and the board's boxes and cells, which the board below shows.
             var box = go.GetComponent<BoxController>();
             var at = Camera.main.WorldToScreenPoint(go.transform.position);

@@ -1,6 +1,8 @@
 // The console player's scene (see Scene.cs): the four game screens and the prefabs they load: the boxes,
 // the grid cell, the tool buttons, the ground and the backgrounds.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using Assets.Scripts;
 using UnityEngine;
 
@@ -8,6 +10,9 @@ namespace Player
 {
     public partial class Scene
     {
+        /// <summary>The box prefabs, one a box type, as Resources hands them out.</summary>
+        public List<GameObject> BoxPrefabs;
+
         void BuildGames()
         {
             CreateScreen.AddComponent<GameCreateController>();
@@ -16,9 +21,8 @@ namespace Player
             TestScreen.AddComponent<GameTestController>();
             foreach (var screen in new[] { CreateScreen, TutorialScreen, PlayScreen, TestScreen }) Moves(screen);
 
-            foreach (BoxTypeEnum type in Enum.GetValues(typeof(BoxTypeEnum)))
-                if (type != BoxTypeEnum.ProVersion && type != BoxTypeEnum.Container)
-                    Prefab("Prefabs/" + type, Box(type));
+            BoxPrefabs = Enum.GetValues(typeof(BoxTypeEnum)).Cast<BoxTypeEnum>().Where(t => t != BoxTypeEnum.ProVersion && t != BoxTypeEnum.Container)
+                .Select(t => Prefab("Prefabs/" + t, Box(t))).ToList();
             var grid = Prefab("Prefabs/Grid", Obj("Grid"));
             grid.AddComponent<SpriteRenderer>().sprite = Art("Grid");
             grid.AddComponent<BoxCollider2D>();

@@ -2,9 +2,7 @@
 // Tutorials), each a DynamicScrollViewController with its ItemProvider, its scroll view (child 0 the
 // content) and its row templates, inactive, with the children the scripts find by name; the search
 // bar's Go button and solved filter; the Pro prefab that the store loads.
-using System;
 using System.Collections.Generic;
-using System.Linq;
 using Assets.Scripts;
 using Assets.Scripts.Providers;
 using Assets.Scripts.Providers.Account;
@@ -15,14 +13,8 @@ namespace Player
 {
     public partial class Scene
     {
-        /// <summary>The box prefabs that a puzzle's screenshot is drawn with, as the ones in Resources.</summary>
-        List<GameObject> _screenshotBoxes;
-
         void BuildLists()
         {
-            _screenshotBoxes = Enum.GetValues(typeof(BoxTypeEnum)).Cast<BoxTypeEnum>()
-                .Where(t => t != BoxTypeEnum.ProVersion && t != BoxTypeEnum.Container).Select(t => Engine.Asset(Box(t))).ToList();
-
             var search = List(SearchScreen, SceneTypeEnum.Search);
             search.puzzleProvider = Providers.GetComponent<PuzzleProvider>();
             search.item = PuzzleRow(search, false).gameObject;
@@ -163,7 +155,7 @@ namespace Player
             item.screenshot = Img("Screenshot", expanded);
             ((RectTransform)item.screenshot.transform).sizeDelta = new Vector2(420, 480);
             var shot = item.screenshot.gameObject.AddComponent<ScreenshotController>();
-            shot.Boxes = _screenshotBoxes;
+            shot.Boxes = BoxPrefabs;
             shot.Backgrounds = new List<Sprite> { Art("Background_Serenity"), Art("Background_Moon"), Art("Background_JungleStorm") };
             if (mine)
             {

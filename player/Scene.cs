@@ -32,8 +32,8 @@ namespace Player
             var scene = new Scene();
             scene.BuildCore();
             scene.BuildAccount();
-            scene.BuildLists();
             scene.BuildGames();
+            scene.BuildLists();
             scene.BuildPrefabs();
             scene.Wire();
             Engine.EndLoad();
