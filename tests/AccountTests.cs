@@ -22,7 +22,6 @@ namespace Tests
         /// <summary>The user of the token the game keeps, as the server holds it.</summary>
         static User Me(Play play) => JsonMapper.ToObject<User>(play.Api("User"));
 
-        static string Message(string text) => "Message: \"" + text + "\"";
 
         [Fact]
         public void LogIn_WithEmailAndPassword_AfterAShortPasswordIsRefused()
@@ -31,7 +30,7 @@ namespace Tests
             NewAccount(play, "pilot@ship.io", "secret1");
 
             string shown = play.Run(ToIntro, "click LoginButton", "type Email pilot@ship.io", "type Password 12345", "click LogIn");
-            Assert.Contains(Message("Password must have 6 to 12 characters!"), shown);
+            Assert.Contains(Play.Message("Password must have 6 to 12 characters!"), shown);
             Assert.Contains("LogIn: (button, can't be pressed)", shown);
 
             shown = play.Run("click Yes", "type Password secret1", "click LogIn");
@@ -48,12 +47,12 @@ namespace Tests
             var guest = Me(play);
             Assert.Null(guest.Email);
             Assert.StartsWith("Ship-", guest.UserName);
-            Assert.Contains(Message("Welcome Captain!!! You are assigned to fly space ship " + guest.UserName + "."), shown);
+            Assert.Contains(Play.Message("Welcome Captain!!! You are assigned to fly space ship " + guest.UserName + "."), shown);
             Assert.Contains(Intro, play.Run("click Yes"));
 
             var again = new Play(play.DataPath, play.Server);
             shown = again.Run(ToIntro, "click LoginButton", "click Guest");
-            Assert.Contains(Message("Welcome Captain!!! You are assigned to fly space ship " + guest.UserName + "."), shown);
+            Assert.Contains(Play.Message("Welcome Captain!!! You are assigned to fly space ship " + guest.UserName + "."), shown);
             Assert.Equal(guest.Id, Me(again).Id);
         }
 
@@ -63,11 +62,11 @@ namespace Tests
             using var play = new Play();
             string shown = play.Run(ToIntro, "click LoginButton", "click Register",
                 "type Email new@ship.io", "type Password secret1", "type ConfirmPassword secret2", "click SignUp");
-            Assert.Contains(Message("Password must match with confirmation password."), shown);
+            Assert.Contains(Play.Message("Password must match with confirmation password."), shown);
             Assert.False(LogIn(play, "new@ship.io", "secret1").Success);
 
             shown = play.Run("click Yes", "type ConfirmPassword secret1", "click SignUp");
-            Assert.Contains(Message("Captain, your ship new is safe now!!!"), shown);
+            Assert.Contains(Play.Message("Captain, your ship new is safe now!!!"), shown);
             Assert.Contains(Intro, play.Run("click Yes"));
             Assert.Equal("new@ship.io", Me(play).Email);
             Assert.True(LogIn(play, "new@ship.io", "secret1").Success);
@@ -80,7 +79,7 @@ namespace Tests
             NewAccount(play, "pilot@ship.io", "secret1");
 
             string shown = play.Run(ToIntro, "click LoginButton", "type ResetEmail pilot@ship.io", "click ResetPassword");
-            Assert.Contains(Message("A password reset link was sent to pilot@ship.io"), shown);
+            Assert.Contains(Play.Message("A password reset link was sent to pilot@ship.io"), shown);
             Assert.Contains(Login, shown);
             Assert.False(PlayerPrefs.HasKey("Authorization"));
             Assert.True(LogIn(play, "pilot@ship.io", "secret1").Success);
@@ -91,7 +90,7 @@ namespace Tests
         {
             using var play = new Play();
             string shown = play.Run(ToIntro, "click MenuButton", "click Facebook");
-            Assert.Contains(Message("Facebook login is cancelled."), shown);
+            Assert.Contains(Play.Message("Facebook login is cancelled."), shown);
 
             Environment.SetEnvironmentVariable("FB_USER_ID", "fb-77");
             Environment.SetEnvironmentVariable("FB_EMAIL", "fb@ship.io");
@@ -123,7 +122,7 @@ namespace Tests
             Assert.DoesNotContain("Save:", shown);
 
             shown = play.Run("type UserName Captain", "type Email cap@ship.io", "type Password secret1", "type ConfirmPassword secret1", "click Register");
-            Assert.Contains(Message("Your profile has been successfully updated"), shown);
+            Assert.Contains(Play.Message("Your profile has been successfully updated"), shown);
             Assert.Contains(Intro, play.Run("click Yes"));
             Assert.Equal(("Captain", "cap@ship.io"), (Me(play).UserName, Me(play).Email));
             Assert.False(PlayerPrefs.HasKey("GuestToken"));
@@ -144,12 +143,12 @@ namespace Tests
             Assert.DoesNotContain("Password:", shown);
 
             shown = play.Run("type UserName Flyer", "click Save");
-            Assert.Contains(Message("Your profile has been successfully updated"), shown);
+            Assert.Contains(Play.Message("Your profile has been successfully updated"), shown);
             Assert.Equal("Flyer", Me(play).UserName);
 
             string token = PlayerPrefs.GetString("Authorization");
             shown = play.Run("click Yes", "click LoginButton", "click LogOut", "click Yes");
-            Assert.Contains(Message("You are logged out successfully."), shown);
+            Assert.Contains(Play.Message("You are logged out successfully."), shown);
             Assert.False(PlayerPrefs.HasKey("Authorization"));
             Assert.Equal("Unauthorized", JsonMapper.ToObject<Response>(play.Api("User", null, token)).Message);
             Assert.Contains(Login, play.Run("click Yes", "click LoginButton"));
@@ -178,10 +177,10 @@ namespace Tests
             using var play = new Play();
             NewAccount(play, "pilot@ship.io", "secret1");
 
-            Assert.Contains(Message("Email cannot be empty!"), play.Run(ToIntro, "click LoginButton", "type Password secret1", "click LogIn"));
-            Assert.Contains(Message("Password cannot be empty!"), play.Run("click Yes", "type Email pilot@ship.io", "type Password", "click LogIn"));
+            Assert.Contains(Play.Message("Email cannot be empty!"), play.Run(ToIntro, "click LoginButton", "type Password secret1", "click LogIn"));
+            Assert.Contains(Play.Message("Password cannot be empty!"), play.Run("click Yes", "type Email pilot@ship.io", "type Password", "click LogIn"));
             string shown = play.Run("click Yes", "type Password secret2", "click LogIn");
-            Assert.Contains(Message("Invalid email or password"), shown);
+            Assert.Contains(Play.Message("Invalid email or password"), shown);
             Assert.Contains("Guest: (button, can't be pressed)", shown);
             shown = play.Run("click Yes");
             Assert.Contains("Guest: (button)", shown);
@@ -202,7 +201,7 @@ namespace Tests
 
             using var again = new Play(dataPath); // the same device, a server started afresh
             string shown = again.Run(ToIntro, "click LoginButton", "click Guest");
-            Assert.Contains(Message("Welcome Captain!!! You are assigned to fly space ship " + Me(again).UserName + "."), shown);
+            Assert.Contains(Play.Message("Welcome Captain!!! You are assigned to fly space ship " + Me(again).UserName + "."), shown);
             Assert.NotEqual(oldToken, PlayerPrefs.GetString("GuestToken"));
             Assert.Equal(PlayerPrefs.GetString("GuestToken"), PlayerPrefs.GetString("Authorization"));
         }
@@ -215,7 +214,7 @@ namespace Tests
 
             string shown = play.Run(ToIntro, "click LoginButton", "click Register",
                 "type Email pilot@ship.io", "type Password secret2", "type ConfirmPassword secret2", "click SignUp");
-            Assert.Contains(Message("The email pilot@ship.io is already registered"), shown);
+            Assert.Contains(Play.Message("The email pilot@ship.io is already registered"), shown);
             Assert.Contains("SignUp: (button, can't be pressed)", shown);
             Assert.False(LogIn(play, "pilot@ship.io", "secret2").Success);
             Assert.Contains(Login, play.Run("click Yes", "click GoBack"));
@@ -229,8 +228,8 @@ namespace Tests
             string guestName = Me(play).UserName;
 
             string shown = play.Run("click LoginButton", "type Email cap@ship", "type Password secret1", "type ConfirmPassword secret1", "click Register");
-            Assert.Contains(Message("Email is not valid."), shown);
-            Assert.Contains(Message("Username cannot be empty!"), play.Run("click Yes", "type UserName", "click Register"));
+            Assert.Contains(Play.Message("Email is not valid."), shown);
+            Assert.Contains(Play.Message("Username cannot be empty!"), play.Run("click Yes", "type UserName", "click Register"));
             Assert.Null(Me(play).Email);
 
             shown = play.Run("click Yes", "click LogOut", "click No");
@@ -242,7 +241,7 @@ namespace Tests
 
             play.Run("click LoginButton");
             play.Api("Account/Logout");
-            Assert.Contains(Message("You have already logged out."), play.Run("click LogOut", "click Yes"));
+            Assert.Contains(Play.Message("You have already logged out."), play.Run("click LogOut", "click Yes"));
             Assert.Contains(Intro, play.Run("click Yes"));
         }
 
@@ -252,7 +251,7 @@ namespace Tests
             using var play = new Play();
             play.Run(ToIntro, "click LoginButton");
             play.Server.Stop();
-            string down = Message("Server is not available!");
+            string down = Play.Message("Server is not available!");
 
             Assert.Contains(down, play.Run("type Email pilot@ship.io", "type Password secret1", "click LogIn"));
             Assert.Contains(down, play.Run("click Yes", "click Guest"));

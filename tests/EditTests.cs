@@ -38,35 +38,28 @@ namespace Tests
 
         static List<string> Mine(Play play) => JsonMapper.ToObject<List<Puzzle>>(play.Api("Puzzle/GetAllByUser")).Select(p => p.Name).ToList();
 
-        /// <summary>The rows the list shows, top first: the texts of their Name labels.</summary>
-        static List<string> Rows(string shown) => shown.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Name: \""))
-            .Select(l => l.Substring(7, l.Length - 8)).ToList();
-
-        /// <summary>What shows, a line each, without the names of the objects that only hold what shows.</summary>
-        static string Flat(string shown) => string.Join("|", shown.Split('\n').Select(l => l.Trim()).Where(l => l.Contains(": ")));
-
         [Fact]
         public void PendingAndUploadedListed_APendingOneOpensInTheEditor_SavesBackAndUploadsUnderItsName()
         {
             using var play = new Play();
             string folder = Maker(play, new[] { "Moon" }, "Draft", "game"); // puzzle_game.xml: the editor's unnamed working copy
             string shown = play.Run(OpenEdit);
-            Assert.Equal(new[] { "Draft", "Moon" }, Rows(shown));
+            Assert.Equal(new[] { "Draft", "Moon" }, Play.Rows(shown));
             Assert.Contains("Name: \"Draft\"|Date: \"Pending\"|Delete Button: (button)|Moon: (button)|Name: \"Moon\"|Date: \"" + System.DateTime.Now.ToShortDateString() +
-                "\"|Delete Button: (button)|Expand: <expand>|Title: \"Edit\"", Flat(shown));
+                "\"|Delete Button: (button)|Expand: <expand>|Title: \"Edit\"", Play.Flat(shown));
             Assert.Contains("Screenshot: <Background_Moon>", play.Run("click Moon")); // an uploaded row opens in place
 
             shown = play.Run("click Draft");
             Assert.Contains("Title: \"Create\"", shown);
             Assert.EndsWith("  GG.G...\nmoves: 1\n", shown);
             shown = play.Run("click Plus", "click Save"); // saved under its name, without asking one
-            Assert.Equal(new[] { "Draft", "Moon" }, Rows(shown));
+            Assert.Equal(new[] { "Draft", "Moon" }, Play.Rows(shown));
             Assert.DoesNotContain("MSG_PANEL", shown);
             Assert.Equal(2, Game.GetGame(File.ReadAllText(Path.Combine(folder, "puzzle_Draft.xml"))).GameMoves.Max(m => m.Move));
 
             shown = play.Run("click Draft", "click Test", "drag 1 4 left", "click Yes", "click Cloud(Clone)");
-            Assert.Contains("Message: \"Puzzle Draft is saved\"", Flat(shown));
-            Assert.Equal(new[] { "Moon", "Draft" }, Rows(shown));
+            Assert.Contains("Message: \"Puzzle Draft is saved\"", Play.Flat(shown));
+            Assert.Equal(new[] { "Moon", "Draft" }, Play.Rows(shown));
             Assert.Equal(new[] { "Moon", "Draft" }, Mine(play));
             Assert.False(File.Exists(Path.Combine(folder, "puzzle_Draft.xml")));
         }
@@ -82,19 +75,19 @@ namespace Tests
             Assert.Contains("Message: \"Are you sure you want to delete this puzzle?\"", shown);
             shown = play.Run("click Yes");
             Assert.Contains("Message: \"No such puzzle\"", shown);
-            Assert.Equal(new[] { "Draft", "Moon", "Sun" }, Rows(shown));
+            Assert.Equal(new[] { "Draft", "Moon", "Sun" }, Play.Rows(shown));
 
             shown = play.Run("click Yes", "click Menu", "click Leaderboard", "click Menu", "click EditPuzzles", Delete("Draft"), "click No");
-            Assert.Equal(new[] { "Draft", "Sun" }, Rows(shown));
+            Assert.Equal(new[] { "Draft", "Sun" }, Play.Rows(shown));
             Assert.True(File.Exists(draft));
             shown = play.Run(Delete("Draft"), "click Yes");
-            Assert.Equal(new[] { "Sun" }, Rows(shown));
+            Assert.Equal(new[] { "Sun" }, Play.Rows(shown));
             Assert.DoesNotContain("MSG_PANEL", shown);
             Assert.False(File.Exists(draft));
 
             shown = play.Run(Delete("Sun"), "click Yes");
             Assert.Contains("Message: \"Puzzle Sun is deleted\"", shown);
-            Assert.Empty(Rows(shown));
+            Assert.Empty(Play.Rows(shown));
             Assert.Contains("No puzzles yet", shown);
             Assert.Empty(Mine(play));
         }
@@ -110,16 +103,16 @@ namespace Tests
             play.Api("PuzzleRate/Add", Play.Form("PuzzleId", "1", "Rate", "4"), ann);
             play.Api("PuzzleStat/Add", Play.Form("PuzzleId", "1", "Solved", "false", "Rank", "5"), bob);
 
-            string shown = Flat(play.Run(OpenEdit.Concat(new[] { "click Moon", "click Stats" }).ToArray()));
+            string shown = Play.Flat(play.Run(OpenEdit.Concat(new[] { "click Moon", "click Stats" }).ToArray()));
             Assert.Contains("Points: \"5\"|Difficulty: \"6.7\"|Solved: \"1\"|Rating: \"4\"|Downloads: \"1\"|Rank: \"7.4\"|Stats: (button)|Text: \"Screenshot\"", shown);
             Assert.DoesNotContain("Screenshot:", shown);
             Assert.Equal(0.74f, Commands.Find("Stats Panel/RankDisplay/FillColor").GetComponent<Image>().fillAmount);
 
-            shown = Flat(play.Run("click Stats"));
+            shown = Play.Flat(play.Run("click Stats"));
             Assert.Contains("Screenshot: <Background_Moon>", shown);
             Assert.DoesNotContain("Points", shown);
             play.Api("PuzzleStat/Add", Play.Form("PuzzleId", "1", "Solved", "true", "Rank", "5"), bob);
-            shown = Flat(play.Run("click Stats"));
+            shown = Play.Flat(play.Run("click Stats"));
             Assert.Contains("Points: \"10\"|Difficulty: \"3.3\"|Solved: \"2\"|Rating: \"4\"|Downloads: \"1\"|Rank: \"5.6\"|", shown);
             Assert.Equal(0.56f, Commands.Find("Stats Panel/RankDisplay/FillColor").GetComponent<Image>().fillAmount);
         }

@@ -19,7 +19,6 @@ namespace Tests
         /// <summary>The first lesson as it opens: its board (top rows empty), its hinted box and the moves left.</summary>
         const string ContainerBoard = "  ...P...\n  RRPR.PP\nhint: P 1 3 right\nmoves: 2\n";
 
-        static string Message(string text) => "Message: \"" + text + "\"";
 
         /// <summary>A new guest on the Tutorials screen, its first visit's message closed.</summary>
         static Play InLessons()
@@ -39,7 +38,7 @@ namespace Tests
             play.Guest();
             string shown = play.Run("click MenuButton", "click IntroIcons/Lessons");
             Assert.Contains("Title: \"Tutorials\"", shown);
-            Assert.Contains(Message("Try playing all tutorials or press main menu button to navigate.") + "\n    Yes: (button)\n      Text: \"OK\"\n", shown);
+            Assert.Contains(Play.Message("Try playing all tutorials or press main menu button to navigate.") + "\n    Yes: (button)\n      Text: \"OK\"\n", shown);
             Assert.True(GameHelper.Singleton.TutorialSceneHasBeenSeen);
 
             shown = play.Run("click Yes");
@@ -85,7 +84,7 @@ namespace Tests
                     shown = play.Run("drag " + hint.Groups[1].Value, "wait 2"); // a warp takes a while
                     continue;
                 }
-                Assert.Contains(Message("Success!!! Puzzle is solved!"), shown);
+                Assert.Contains(Play.Message("Success!!! Puzzle is solved!"), shown);
                 solved++;
                 shown = play.Run("click Yes");
             }
@@ -106,21 +105,21 @@ namespace Tests
             Assert.EndsWith(ContainerBoard, shown);
             // a drag was made: leaving asks first
             shown = play.Run("click Stop(Clone)");
-            Assert.Contains(Message("Are you sure you want to leave this puzzle?"), shown);
+            Assert.Contains(Play.Message("Are you sure you want to leave this puzzle?"), shown);
             Assert.Contains(List, play.Run("click Yes"));
 
             // the last move spent without clearing the board: the lesson again from its start
             const string incubator = "  ..I.G..\n  IIG.GG.\nhint: G 2 5 left\nmoves: 1\n";
             Assert.EndsWith(incubator, play.Run("click Incubator"));
             shown = play.Run("drag 1 1 right");
-            Assert.Contains(Message("You reached maximum number of moves. Please try again."), shown);
+            Assert.Contains(Play.Message("You reached maximum number of moves. Please try again."), shown);
             Assert.EndsWith("  ..I.G..\n  IIG.GG.\nmoves: 0\n", shown);
             Assert.EndsWith(incubator, play.Run("click Yes"));
 
             // a drone flown off the top: the code opens the next lesson (Police) on any failure but running out of moves
             play.Run("click Stop(Clone)", "click Yes", "click Drone");
             shown = play.Run("drag 1 3 right");
-            Assert.Contains(Message("Drones cannot fly away. Please try again."), shown);
+            Assert.Contains(Play.Message("Drones cannot fly away. Please try again."), shown);
             Assert.EndsWith("  .LL....\n  .......\n  L......\nhint: L 1 1 up\nmoves: 2\n", play.Run("click Yes"));
         }
     }

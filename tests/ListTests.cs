@@ -31,10 +31,10 @@ namespace Tests
             return play;
         }
 
-        static Response Post(Play play, string path, string token, params (string key, string value)[] form) =>
-            JsonMapper.ToObject<Response>(play.Api(path, form.ToDictionary(f => f.key, f => f.value), token));
+        static Response Post(Play play, string path, string token, params string[] form) =>
+            JsonMapper.ToObject<Response>(play.Api(path, Play.Form(form), token));
 
-        static void Upload(Play play, string token, string name) => Assert.True(Post(play, "Puzzle/Add", token, ("Name", name), ("Data", Play.PuzzleData)).Success);
+        static void Upload(Play play, string token, string name) => Assert.True(Post(play, "Puzzle/Add", token, "Name", name, "Data", Play.PuzzleData).Success);
 
         [Fact]
         public void Search_ShowsPuzzles_ByTermSortAndSolved_NextPageOnScroll_RefreshOnPull()
@@ -42,29 +42,29 @@ namespace Tests
             using var play = LoggedIn(out var me);
             var ann = play.Register("ann@mail.org");
             play.Server.AddPromoCode("PRO", "proversion");
-            Post(play, "PromoCode/Consume", ann.Token, ("PromoCode", "PRO"));
+            Post(play, "PromoCode/Consume", ann.Token, "PromoCode", "PRO");
             for (int i = 1; i <= 26; i++) Upload(play, ann.Token, $"Level {i:00}");
             Upload(play, ann.Token, "Moon Walk");
-            Post(play, "Puzzle/AddDownloadCount", me.Token, ("PuzzleId", "5"));
-            Post(play, "Puzzle/AddDownloadCount", me.Token, ("PuzzleId", "5"));
-            Post(play, "PuzzleRate/Add", me.Token, ("PuzzleId", "5"), ("Rate", "4"));
-            Post(play, "PuzzleStat/Add", me.Token, ("PuzzleId", "2"), ("Solved", "true"), ("Rank", "5"));
+            Post(play, "Puzzle/AddDownloadCount", me.Token, "PuzzleId", "5");
+            Post(play, "Puzzle/AddDownloadCount", me.Token, "PuzzleId", "5");
+            Post(play, "PuzzleRate/Add", me.Token, "PuzzleId", "5", "Rate", "4");
+            Post(play, "PuzzleStat/Add", me.Token, "PuzzleId", "2", "Solved", "true", "Rank", "5");
 
             // Newest first, 25 a page, without the puzzle this user solved; each row with its figures.
             string shown = play.Run("wait 2", "click MenuButton", "click IntroIcons/Play");
-            Assert.Equal(Names(27).Where(n => n != "Level 02").Take(25), Rows(shown));
-            Assert.Contains("Level 05: (button)|Name: \"Level 05\"|UserName: \"ann\"|Dwnld Txt: \"2\"|Dfclt Txt: \"10\"|Star Txt: \"4\"|Rank: \"9\"|", Flat(shown));
+            Assert.Equal(Names(27).Where(n => n != "Level 02").Take(25), Play.Rows(shown));
+            Assert.Contains("Level 05: (button)|Name: \"Level 05\"|UserName: \"ann\"|Dwnld Txt: \"2\"|Dfclt Txt: \"10\"|Star Txt: \"4\"|Rank: \"9\"|", Play.Flat(shown));
             Assert.Equal(0.9f, Commands.Find("Level 05/Collapsed Panel/Rank/FillColor").GetComponent<Image>().fillAmount);
 
-            Assert.Equal("Level 01", Rows(play.Run("scroll")).Last());                    // the next page
-            Assert.Equal("Level 05", Rows(play.Run("type Label Downloads", "click Go Button")).First());
-            Assert.Equal(26, Rows(play.Run("scroll")).Count);
-            Assert.Equal(new[] { "Moon Walk" }, Rows(play.Run("type InputField moon", "click Go Button")));
+            Assert.Equal("Level 01", Play.Rows(play.Run("scroll")).Last());                    // the next page
+            Assert.Equal("Level 05", Play.Rows(play.Run("type Label Downloads", "click Go Button")).First());
+            Assert.Equal(26, Play.Rows(play.Run("scroll")).Count);
+            Assert.Equal(new[] { "Moon Walk" }, Play.Rows(play.Run("type InputField moon", "click Go Button")));
             Upload(play, ann.Token, "Moon Dust");
-            Assert.Equal(new[] { "Moon Dust", "Moon Walk" }, Rows(play.Run("pull")));
-            Assert.Equal(new[] { "Level 02" }, Rows(play.Run("type InputField", "click Solved")));
+            Assert.Equal(new[] { "Moon Dust", "Moon Walk" }, Play.Rows(play.Run("pull")));
+            Assert.Equal(new[] { "Level 02" }, Play.Rows(play.Run("type InputField", "click Solved")));
             shown = play.Run("type InputField Sun", "click Go Button");
-            Assert.Empty(Rows(shown));
+            Assert.Empty(Play.Rows(shown));
             Assert.Contains("No puzzles found", shown);
         }
 
@@ -86,7 +86,7 @@ namespace Tests
         }
 
         static void Solve(Play play, string token, int puzzle, int rank) =>
-            Post(play, "PuzzleStat/Add", token, ("PuzzleId", puzzle.ToString()), ("Solved", "true"), ("Rank", rank.ToString()));
+            Post(play, "PuzzleStat/Add", token, "PuzzleId", puzzle.ToString(), "Solved", "true", "Rank", rank.ToString());
 
         [Fact]
         public void Leaderboard_RanksUsers_MarksOwnRow_ShowsLevel_RefreshesOnPull()
@@ -100,17 +100,17 @@ namespace Tests
             Solve(play, me.Token, 1, 10);
             Solve(play, me.Token, 2, 5);
 
-            string shown = Flat(play.Run("wait 2", "click MenuButton", "click IntroIcons/Leaderboard"));
+            string shown = Play.Flat(play.Run("wait 2", "click MenuButton", "click IntroIcons/Leaderboard"));
             Assert.Contains("LvlCurrent: \"1\"|LvlNext: \"2\"|Points: \"15 of 20\"|", shown);
             Assert.Contains("Name: \"1\"|User: \"bob\"|Points: \"20\"|Name: \"2\"|User: \"me\"|Points: \"15\"|Name: \"3\"|User: \"ann\"|Points: \"0\"|", shown);
             Assert.Equal(0.75f, Commands.Find("Level(Clone)/Panel/ProgressBar").GetComponent<Image>().fillAmount);
             Assert.Equal(new[] { false, true, false }, new[] { "1", "2", "3" }.Select(rank => Commands.Find("Content/" + rank + "/Collapsed Panel").GetComponent<Image>().color != Color.white));
 
             Solve(play, me.Token, 3, 10);
-            shown = Flat(play.Run("pull"));
+            shown = Play.Flat(play.Run("pull"));
             Assert.Contains("LvlCurrent: \"2\"|LvlNext: \"3\"|Points: \"5 of 30\"|", shown);
             Assert.Contains("Name: \"1\"|User: \"me\"|Points: \"25\"|Name: \"2\"|User: \"bob\"|", shown);
-            Assert.Equal(new[] { "1", "2", "3" }, Rows(shown.Replace("|", "\n")));
+            Assert.Equal(new[] { "1", "2", "3" }, Play.Rows(shown.Replace("|", "\n")));
             Assert.Equal(5f / 30, Commands.Find("Level(Clone)/Panel/ProgressBar").GetComponent<Image>().fillAmount, 4);
             Assert.NotEqual(Color.white, Commands.Find("Content/1/Collapsed Panel").GetComponent<Image>().color);
         }
@@ -128,29 +128,22 @@ namespace Tests
             File.WriteAllText(Path.Combine(play.DataPath, me.UserId.ToString(), "puzzle_Draft.xml"), Play.PuzzleData); // as the editor keeps one not yet uploaded
 
             string shown = play.Run("wait 2", "click MenuButton", "click IntroIcons/EditPuzzles");
-            Assert.Equal(new[] { "Draft", "My Moon" }, Rows(shown));
+            Assert.Equal(new[] { "Draft", "My Moon" }, Play.Rows(shown));
             Assert.Contains("Date: \"Pending\"", shown);
             Assert.Contains("Date: \"" + DateTime.Now.ToShortDateString() + "\"", shown);
 
             shown = play.Run("click Menu", "click Shop");
-            Assert.Equal(new[] { "Pro Version (Unlock all)" }.Concat(lessons.Select(n => n == "Container" ? "Containers (2)" : n)), Rows(shown));
+            Assert.Equal(new[] { "Pro Version (Unlock all)" }.Concat(lessons.Select(n => n == "Container" ? "Containers (2)" : n)), Play.Rows(shown));
             Assert.Contains("Price: \"$3.99\"", shown);
             Assert.Contains("Restore purchases", shown); // a guest's
             Assert.Contains("Submit: (button)", shown);
 
             shown = play.Run("click Menu", "click Lessons");
-            Assert.Equal(lessons, Rows(shown));
+            Assert.Equal(lessons, Play.Rows(shown));
             Assert.Contains("Try playing all tutorials or press main menu button to navigate.", shown);
         }
 
         /// <summary>Puzzle names newest first: Moon Walk, then Level 26 down to Level 01.</summary>
         static IEnumerable<string> Names(int count) => new[] { "Moon Walk" }.Concat(Enumerable.Range(1, count - 1).Reverse().Select(i => $"Level {i:00}"));
-
-        /// <summary>The rows the list shows, top first: the texts of their Name labels.</summary>
-        static List<string> Rows(string shown) => shown.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Name: \""))
-            .Select(l => l.Substring(7, l.Length - 8)).ToList();
-
-        /// <summary>What shows, a line each, without the names of the objects that only hold what shows.</summary>
-        static string Flat(string shown) => string.Join("|", shown.Split('\n').Select(l => l.Trim()).Where(l => l.Contains(": ")));
     }
 }

@@ -101,6 +101,16 @@ namespace Tests
             return game;
         }
 
+        /// <summary>The line `show` prints for an open message box's text.</summary>
+        public static string Message(string text) => "Message: \"" + text + "\"";
+
+        /// <summary>The rows the list shows, top first: the texts of their Name labels.</summary>
+        public static List<string> Rows(string shown) => shown.Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("Name: \""))
+            .Select(l => l.Substring(7, l.Length - 8)).ToList();
+
+        /// <summary>What shows, a line each, without the names of the objects that only hold what shows.</summary>
+        public static string Flat(string shown) => string.Join("|", shown.Split('\n').Select(l => l.Trim()).Where(l => l.Contains(": ")));
+
         /// <summary>A new account, made through the server as the Register screen makes one.</summary>
         public AuthenticationResponse Register(string email, string password = "secret1") => JsonMapper.ToObject<AuthenticationResponse>(
             Api("Account/Register", Form("Email", email, "Password", password, "ConfirmPassword", password, "DeviceType", "Android"), ""));

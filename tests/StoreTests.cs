@@ -37,7 +37,6 @@ namespace Tests
         /// <summary>The item names the server holds for the game's user.</summary>
         static string[] Held(Play play) => JsonMapper.ToObject<UserItem[]>(play.Api("Item/GetUsers")).Select(i => i.Name).OrderBy(n => n).ToArray();
 
-        static string Message(string text) => "Message: \"" + text + "\"";
 
         static void Grant(Play play, params string[] items)
         {
@@ -64,7 +63,7 @@ namespace Tests
 
             UnityPurchasing.ApproveNextPurchase();
             shown = play.Run("click Drone");
-            Assert.Contains(Message("Thank you! drone is yours"), shown);
+            Assert.Contains(Play.Message("Thank you! drone is yours"), shown);
             Assert.Equal(new[] { false, true }, Owned(Pro, "Drone"));
             Assert.Equal(new[] { "bomb", "drone" }, Held(play));
 
@@ -83,7 +82,7 @@ namespace Tests
             Assert.Equal((false, false), (Owned("Containers (2)")[0], purple()));
 
             UnityPurchasing.ApproveNextPurchase();
-            Assert.Contains(Message("Thank you! container is yours"), play.Run("click Containers (2)"));
+            Assert.Contains(Play.Message("Thank you! container is yours"), play.Run("click Containers (2)"));
             Assert.Equal((true, true), (Owned("Containers (2)")[0], purple()));
             Assert.Equal(new[] { "container" }, Held(play));
 
@@ -129,12 +128,12 @@ namespace Tests
         {
             using var play = InStore();
             string shown = play.Run("click Submit");
-            Assert.Contains(Message("Please enter a promocode"), shown);
+            Assert.Contains(Play.Message("Please enter a promocode"), shown);
             Assert.Contains("Submit: (button, can't be pressed)", shown);
 
             shown = play.Run("click Yes", "type PromoCode NOPE", "click Submit");
             string refused = JsonMapper.ToObject<Response>(play.Api("PromoCode/Consume", Play.Form("PromoCode", "NOPE"))).Message;
-            Assert.Contains(Message(refused), shown);
+            Assert.Contains(Play.Message(refused), shown);
 
             play.Server.AddPromoCode("CODE", "bomb", "clone");
             shown = play.Run("click Yes", "type PromoCode CODE", "click Submit", "click Yes");
