@@ -207,13 +207,7 @@ namespace Player
                 .FirstOrDefault(m => m.Name == parts[1] && m.GetParameters().Length == (argument == null ? 0 : 1))
                 ?? throw new ArgumentException(parts[0] + " has no " + parts[1]);
             object[] args = argument == null ? null : new[] { Convert.ChangeType(argument, method.GetParameters()[0].ParameterType, CultureInfo.InvariantCulture) };
-            try { method.Invoke(component, args); }
-            catch (TargetInvocationException e)
-            {
-                // As the engine does with a script's exception: logged, and the game goes on.
-                Engine.Errors.Add(e.InnerException);
-                Console.WriteLine("error: " + e.InnerException);
-            }
+            Engine.Invoke(method, component, args);
         }
         #endregion
 
@@ -251,21 +245,20 @@ namespace Player
             if (image != null && image.sprite != null && image.enabled) parts.Add("<" + image.sprite.name + ">");
             var sprite = go.GetComponent<SpriteRenderer>();
             if (sprite != null && sprite.sprite != null && go.GetComponent<BoxController>() == null) parts.Add("<" + sprite.sprite.name + ">");
-            bool board = go.GetComponent<BoxController>() != null;
             if (OutOfSight(go.transform)) return;
             // On a game screen: what is out of the camera's view, and the board's boxes and cells, which the board below shows.
             var box = go.GetComponent<BoxController>();
             var at = Camera.main.WorldToScreenPoint(go.transform.position);
-            if (go.transform.parent?.gameObject.GetComponent<GameBaseController>() != null && (at.x < 0 || at.x > Screen.width || at.y < 0 || at.y > Screen.height
+            bool inGame = go.transform.parent?.gameObject.GetComponent<GameBaseController>() != null;
+            if (inGame && (at.x < 0 || at.x > Screen.width || at.y < 0 || at.y > Screen.height
                 || box != null && (box.isGameBox || box.Type == BoxTypeEnum.Grid))) return;
             // A tool of the editor's toolbar or of a game's buttons: locked, or picked (drawn at full size).
             if (box != null && box.isLocked) parts.Add("(locked)");
-            bool inGame = go.transform.parent?.gameObject.GetComponent<GameBaseController>() != null;
             if (inGame && (box != null || go.GetComponent<ButtonController>() != null) && go.transform.localScale.x > GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling * 1.01f) parts.Add("(picked)");
             bool screen = go.transform.parent != null && go.transform.parent.parent == null && go.transform.parent.gameObject.GetComponent<Canvas>() != null
                 || go.GetComponent<GameBaseController>() != null;
             var inside = new StringBuilder();
-            if (!board)
+            if (box == null)
                 foreach (Transform child in go.transform)
                     if (child.gameObject.activeSelf) Describe(child.gameObject, depth + 1, inside);
             // An object is named when it shows something, holds something that does, is a screen or a tool.

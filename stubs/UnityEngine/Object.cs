@@ -482,6 +482,12 @@ namespace UnityEngine
             if (m == null) return;
             var ps = m.GetParameters();
             object[] pass = ps.Length == 0 ? null : new[] { args != null && args.Length > 0 ? Convert(args[0], ps[0].ParameterType) : (ps[0].ParameterType.IsValueType ? Activator.CreateInstance(ps[0].ParameterType) : null) };
+            Invoke(m, target, pass);
+        }
+
+        /// <summary>Runs a script's method as the engine does: a coroutine that it returns is started, an exception is logged.</summary>
+        public static void Invoke(MethodInfo m, object target, object[] pass)
+        {
             try
             {
                 var result = m.Invoke(target, pass);
