@@ -79,29 +79,12 @@ namespace Tests
         /// <summary>LoadGameData's board: the game boxes in the table, the teleporters beside it.</summary>
         static (BoxTable, List<GameObject>) Build(GameMove state)
         {
-            Engine.BeginLoad();
-            var gh = GameHelper.Singleton;
-            gh.CellWidth = 1; gh.BoxScale = 1;
-            gh.BoxFlewAway = gh.GlassBoxBroke = gh.InTransfer = gh.Popping = gh.Cloning = gh.MsgBox = gh.MainPanelExpanded = false;
-            new GameObject("Main Camera").AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
-            var table = new BoxTable(gh.Rows, gh.Columns);
-            foreach (var b in state.GameBoxes) table[b.Row][b.Column] = Place(b.Type, b.Row, b.Column, b.IsCracked != 0);
-            var teleports = state.TeleportationBoxes.Select(b => Place(b.Type, b.Row, b.Column, false)).ToList();
+            Board.Clear();
+            var table = new BoxTable(GameHelper.Singleton.Rows, GameHelper.Singleton.Columns);
+            foreach (var b in state.GameBoxes) table[b.Row][b.Column] = Board.Place(b.Type, b.Row, b.Column, b.IsCracked != 0);
+            var teleports = state.TeleportationBoxes.Select(b => Board.Place(b.Type, b.Row, b.Column)).ToList();
             Engine.EndLoad();
             return (table, teleports);
-        }
-
-        static GameObject Place(BoxTypeEnum type, int row, int column, bool cracked)
-        {
-            var go = new GameObject($"{type} {row + 1}x{column + 1}");
-            go.SetActive(false); // Awake once the type is set
-            go.transform.position = new Vector3(column, row, type == Teleportation ? 1 : 0);
-            go.AddComponent<SpriteRenderer>();
-            var box = go.AddComponent<BoxController>();
-            box.Type = type; box.isGameBox = true; box.isCracked = cracked;
-            box.SetCoordinates(row, column);
-            go.SetActive(true);
-            return go;
         }
 
         /// <summary>GetCurrentGameMove: the board as the game saves it.</summary>
@@ -160,7 +143,7 @@ namespace Tests
         static void Copy(BoxTable table, BoxController clone, BoxTypeEnum type)
         {
             Object.Destroy(clone.gameObject);
-            table[clone.Row][clone.Column] = Place(type, clone.Row, clone.Column, false);
+            table[clone.Row][clone.Column] = Board.Place(type, clone.Row, clone.Column);
         }
 
         /// <summary>

@@ -17,30 +17,39 @@ namespace Tests.Rules
             ['c'] = BoxTypeEnum.Clone, ['i'] = BoxTypeEnum.Incubator,
         };
 
-        /// <summary>Clears the scene, sets the grid state the table reads, places the boxes, then runs lifecycle.</summary>
-        public static BoxTable Of(string picture)
+        /// <summary>Clears the scene and sets the grid state the table reads; lifecycle is held back until EndLoad.</summary>
+        public static void Clear()
         {
             Engine.BeginLoad();
             var gh = GameHelper.Singleton;
             gh.CellWidth = 1; gh.BoxScale = 1;
             gh.BoxFlewAway = gh.GlassBoxBroke = gh.InTransfer = gh.Popping = gh.Cloning = gh.MsgBox = gh.MainPanelExpanded = false;
             new GameObject("Main Camera").AddComponent<Camera>().transform.position = new Vector3(0, 0, -10);
+        }
 
+        /// <summary>A game box in its cell (a teleporter behind the boxes).</summary>
+        public static GameObject Place(BoxTypeEnum type, int row, int column, bool cracked = false)
+        {
+            var go = new GameObject($"{type} {row + 1}x{column + 1}");
+            go.SetActive(false); // Awake once the type is set
+            go.transform.position = new Vector3(column, row, type == BoxTypeEnum.Teleportation ? 1 : 0);
+            go.AddComponent<SpriteRenderer>();
+            var box = go.AddComponent<BoxController>();
+            box.Type = type; box.isGameBox = true; box.isCracked = cracked;
+            box.SetCoordinates(row, column);
+            go.SetActive(true);
+            return go;
+        }
+
+        /// <summary>Clears the scene, places the boxes, then runs lifecycle.</summary>
+        public static BoxTable Of(string picture)
+        {
+            Clear();
             string[] lines = picture.Split('/').Reverse().ToArray();
             var table = new BoxTable(lines.Length, lines[0].Length);
             for (int row = 0; row < lines.Length; row++)
                 for (int column = 0; column < lines[row].Length; column++)
-                {
-                    if (lines[row][column] == '.') continue;
-                    var go = new GameObject($"{lines[row][column]} {row + 1}x{column + 1}");
-                    go.transform.position = new Vector3(column, row, 0);
-                    go.AddComponent<SpriteRenderer>();
-                    var box = go.AddComponent<BoxController>();
-                    box.Type = Types[lines[row][column]];
-                    box.isGameBox = true;
-                    box.SetCoordinates(row, column);
-                    table[row][column] = go;
-                }
+                    if (lines[row][column] != '.') table[row][column] = Place(Types[lines[row][column]], row, column);
             Engine.EndLoad();
             Assert.Empty(Engine.Errors);
             return table;
