@@ -207,7 +207,7 @@ namespace Assets.Scripts
             {
                 if (GameHelper.Singleton.SelectedButton == ButtonTypeEnum.None)
                 {
-                    // A tap on an empty cell with Tools selected reports the cell to the handler.
+                    // A tap on an empty cell with no tool button selected reports the cell to the handler.
                     // The handler must be subscribed.
                     OnMouseDownEnd(Row, Column);
                 }

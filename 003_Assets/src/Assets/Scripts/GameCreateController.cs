@@ -105,7 +105,7 @@ namespace Assets.Scripts
                         _boxes.First(x => x.GetComponent<BoxController>().Type == type).GetComponent<BoxController>().Enable(true);
                     }
 
-                    // Only items bought through world levels and not yet recorded count as newly
+                    // Only items unlocked by the user's points and not yet recorded count as newly
                     // earned, so each one triggers the notice once.
                     if (item.AcquiredVia == AcquiredVia.Points && !GameHelper.Singleton.EarnedBoxes.Contains(type))
                     {
