@@ -64,7 +64,6 @@ namespace UnityEngine
         internal bool isAsset;
         private bool _active = true;
         public string tag = "Untagged";
-        public int layer;
 
         public GameObject() : this("New Game Object") { }
 
@@ -81,7 +80,6 @@ namespace UnityEngine
         public bool activeSelf => _active;
         public bool active { get => activeInHierarchy; set => SetActive(value); }
         public bool activeInHierarchy => _active && !destroyed && (transform.parent == null || transform.parent.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -197,7 +195,7 @@ namespace UnityEngine
 
         internal static GameObject CopyHierarchy(GameObject source, Dictionary<Object, Object> map)
         {
-            var copy = new GameObject(source.name) { _active = source._active, tag = source.tag, layer = source.layer };
+            var copy = new GameObject(source.name) { _active = source._active, tag = source.tag };
             map[source] = copy;
             if (source.transform is RectTransform) copy.AddComponent<RectTransform>();
             map[source.transform] = copy.transform;
@@ -279,7 +277,6 @@ namespace UnityEngine
         public T[] GetComponentsInChildren<T>(bool includeInactive = false) => gameObject.GetComponentsInChildren<T>(includeInactive);
         public T GetComponentInParent<T>() => gameObject.GetComponentInParent<T>();
         public void SendMessage(string methodName, object value = null) => gameObject.SendMessage(methodName, value);
-        public bool CompareTag(string t) => gameObject.tag == t;
     }
 
     public class Behaviour : Component
@@ -381,10 +378,10 @@ namespace UnityEngine
         /// <summary>The exceptions that scripts threw since the scene was loaded.</summary>
         public static readonly List<Exception> Errors = new List<Exception>();
 
-        internal static IEnumerable<GameObject> Scene => objects.Where(g => !g.isAsset && !g.destroyed).ToList();
+        internal static List<GameObject> Scene => objects.Where(g => !g.isAsset && !g.destroyed).ToList();
 
         /// <summary>The scene's objects, in the order they were made.</summary>
-        public static IReadOnlyList<GameObject> Objects => Scene.ToList();
+        public static IReadOnlyList<GameObject> Objects => Scene;
 
         /// <summary>Takes a prefab out of the scene: it is never part of it and gets no lifecycle.</summary>
         public static GameObject Asset(GameObject prefab)

@@ -21,7 +21,7 @@ namespace UnityEngine
         public Bounds bounds => new Bounds(transform.position, Vector3.Scale(sprite?.size ?? Vector2.one, transform.lossyScale));
     }
 
-    public enum TextureFormat { RGB24, RGBA32, ARGB32 }
+    public enum TextureFormat { RGB24 }
 
     public class Texture : Object
     {
@@ -37,7 +37,7 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        public Texture2D(int width, int height, TextureFormat format = TextureFormat.RGBA32, bool mipChain = true) { this.width = width; this.height = height; }
+        public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; }
         public void ReadPixels(Rect source, int destX, int destY) { }
         public void Apply(bool updateMipmaps = true) { }
         public byte[] EncodeToJPG() => EncodeToPNG();
@@ -79,7 +79,6 @@ namespace UnityEngine
     public class ParticleSystem : Component
     {
         public bool isPlaying { get; private set; } = true;
-        public void Play() => isPlaying = true;
         public void Stop() => isPlaying = false;
     }
 

@@ -181,8 +181,9 @@ namespace UnityEngine
         {
             path = Norm(path);
             if (_assets.TryGetValue(path, out var asset) && type.IsInstanceOfType(asset)) return asset;
-            string file = Directory.Exists(Path.GetDirectoryName(Path.Combine(Folder, path)))
-                ? Directory.GetFiles(Path.GetDirectoryName(Path.Combine(Folder, path))).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).Equals(Path.GetFileName(path), StringComparison.OrdinalIgnoreCase))
+            string dir = Path.GetDirectoryName(Path.Combine(Folder, path));
+            string file = Directory.Exists(dir)
+                ? Directory.GetFiles(dir).FirstOrDefault(f => Path.GetFileNameWithoutExtension(f).Equals(Path.GetFileName(path), StringComparison.OrdinalIgnoreCase))
                 : null;
             if (file != null && type.IsAssignableFrom(typeof(TextAsset))) return Text(file);
             string name = Path.GetFileName(path);

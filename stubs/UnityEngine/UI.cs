@@ -51,8 +51,6 @@ namespace UnityEngine.Events
     {
         private readonly List<UnityAction<T0>> _listeners = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => _listeners.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => _listeners.Remove(call);
-        public void RemoveAllListeners() => _listeners.Clear();
         public void Invoke(T0 arg) { InvokePersistent(); foreach (var l in _listeners.ToList()) l(arg); }
     }
 }
@@ -165,11 +163,7 @@ namespace UnityEngine.EventSystems
         void OnDisable() { if (current == this) current = null; }
     }
 
-    public class PointerEventData
-    {
-        public Vector2 position;
-        public Vector2 delta;
-    }
+    public class PointerEventData { }
 
     public interface IEndDragHandler
     {

@@ -13,27 +13,21 @@ namespace UnityEngine
     {
         private readonly List<KeyValuePair<string, string>> _fields = new List<KeyValuePair<string, string>>();
         public void AddField(string fieldName, string value) => _fields.Add(new KeyValuePair<string, string>(fieldName, value));
-        public void AddField(string fieldName, int value) => AddField(fieldName, value.ToString());
         public byte[] data => Encoding.UTF8.GetBytes(string.Join("&", _fields.Select(f => WebUtility.UrlEncode(f.Key) + "=" + WebUtility.UrlEncode(f.Value))));
-        public Dictionary<string, string> headers => new Dictionary<string, string> { ["Content-Type"] = "application/x-www-form-urlencoded" };
     }
 
-    public class WWW : IDisposable
+    public class WWW
     {
         static readonly HttpClient _client = new HttpClient { Timeout = TimeSpan.FromSeconds(20) };
 
-        public string url { get; }
         public string text { get; private set; } = "";
-        public byte[] bytes { get; private set; } = new byte[0];
         public string error { get; private set; }
-        public bool isDone => true;
 
         public WWW(string url) : this(url, null, null) { }
         public WWW(string url, byte[] postData) : this(url, postData, null) { }
 
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             try
             {
                 var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
@@ -43,11 +37,9 @@ namespace UnityEngine
                     request.Content.Headers.TryAddWithoutValidation("Content-Type", "application/x-www-form-urlencoded");
                 }
                 if (headers != null)
-                    foreach (var h in headers)
-                        if (!request.Headers.TryAddWithoutValidation(h.Key, h.Value)) request.Content?.Headers.TryAddWithoutValidation(h.Key, h.Value);
+                    foreach (var h in headers) request.Headers.TryAddWithoutValidation(h.Key, h.Value);
                 using var response = _client.Send(request);
-                bytes = response.Content.ReadAsByteArrayAsync().Result;
-                text = Encoding.UTF8.GetString(bytes);
+                text = Encoding.UTF8.GetString(response.Content.ReadAsByteArrayAsync().Result);
                 if (!response.IsSuccessStatusCode) error = (int)response.StatusCode + " " + response.ReasonPhrase;
             }
             catch (Exception e)
@@ -57,6 +49,5 @@ namespace UnityEngine
         }
 
         public static string EscapeURL(string s) => WebUtility.UrlEncode(s);
-        public void Dispose() { }
     }
 }
