@@ -153,7 +153,7 @@ namespace Player
             item.expandItemRT = (RectTransform)expanded.transform;
             item.expandItemRT.sizeDelta = new Vector2(1000, 600);
             item.screenshot = Img("Screenshot", expanded);
-            ((RectTransform)item.screenshot.transform).sizeDelta = new Vector2(420, 480);
+            ((RectTransform)item.screenshot.transform).sizeDelta = new Vector2(500, 480);
             var shot = item.screenshot.gameObject.AddComponent<ScreenshotController>();
             shot.Boxes = BoxPrefabs;
             shot.Backgrounds = new List<Sprite> { Art("Background_Serenity"), Art("Background_Moon"), Art("Background_JungleStorm") };

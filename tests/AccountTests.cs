@@ -127,6 +127,11 @@ namespace Tests
             Assert.Equal(("Captain", "cap@ship.io"), (Me(play).UserName, Me(play).Email));
             Assert.False(PlayerPrefs.HasKey("GuestToken"));
             Assert.True(LogIn(play, "cap@ship.io", "secret1").Success);
+
+            play.Server.Stop(); // the profile cannot be read: its OK leads back to the intro, from where it opens again
+            Assert.Contains(Play.Message("Server is not available!"), play.Run("click LoginButton"));
+            Assert.Contains(Intro, play.Run("click Yes"));
+            Assert.Contains(Profile, play.Run("click Yes", "click LoginButton"));
         }
 
         [Fact]

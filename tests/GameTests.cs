@@ -59,6 +59,7 @@ namespace Tests
             using var play = User(EarnContainer);
             string screen = play.Run(OpenEditor);
             Assert.Contains("\"1 new item earned\"", screen);
+            Assert.Equal("Container", GameObject.Find("DroneMessenger(Clone)").GetComponent<DroneMessengerController>()._item.sprite.name); // the earned block's art
             Assert.Contains("  Red\n  Purple\n  Incubator: (locked)\n", screen);
             Assert.Equal("Container", PlayerPrefs.GetString("EarnedBoxes"));
 

@@ -23,6 +23,8 @@ namespace Tests
             Assert.True(g.CellWidth > 0 && g.CellSpacing > 0);
             Assert.Equal(g.CellWidth, g.BoxScale, 3); // a blank box is one unit wide
             Assert.Equal(g.ScreenWidth, (g.RightUpperCorner - g.LeftLowerCorner).x, 3);
+            Assert.True(Screen.width < 0.65f * Screen.height); // a narrow screen: the columns and their gaps fill its width
+            Assert.Equal(g.ScreenWidth, g.Columns * g.CellWidth + (g.Columns + 1) * g.CellSpacing, 3);
 
             shown = play.Run("wait 2");
             Assert.Contains("\n  Intro\n", shown);

@@ -81,8 +81,10 @@ namespace Tests
             finally { Console.SetOut(console); }
 
             Assert.Contains("Screenshot: <Background_Moon>", shown); // the row opened
-            Assert.Equal("open: sms:?body=Try solving this challenging puzzle. Search for \"Moon Walk\" by ann in\nRIDDLE OF PANDORA\n" +
-                "iOS: share.example/ios\nAndroid: share.example/android" + Environment.NewLine, opened.ToString());
+            Assert.Equal("open: sms:?body=Try%20solving%20this%20challenging%20puzzle.%20Search%20for%20%22Moon%20Walk%22%20by%20ann%20in%0ARIDDLE%20OF%20PANDORA%0A" +
+                "iOS%3A%20share.example%2Fios%0AAndroid%3A%20share.example%2Fandroid" + Environment.NewLine, opened.ToString());
+            // The screenshot, 500 by 480, holds 8 rows of 60 from its bottom, and 7 columns with the 10 left over between and beside them.
+            Assert.Equal(new Vector3(0, -210, 0), GameObject.Find("Green 1x4").transform.localPosition);
         }
 
         static void Solve(Play play, string token, int puzzle, int rank) =>

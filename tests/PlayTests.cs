@@ -276,6 +276,8 @@ namespace Tests
             Assert.Equal("[" + Failed(1) + "]", play.Api("PuzzleStat/GetAttempted"));
             Assert.Equal("BBGBYY/GGY:2", Board(play.Run("click Yes")));
             Assert.Contains(Rate, play.Run("drag 1 3 right", "drag 1 3 right"));
+            play.Server.Stop(); // a rating that fails leaves the stars to tap again
+            Assert.Contains(Rate, play.Run("click Star4"));
         }
 
         [Fact]

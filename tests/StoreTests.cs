@@ -159,7 +159,7 @@ namespace Tests
             var g = GameHelper.Singleton;
             int width = (int)(Screen.width * g.CellWidth * g.Columns / g.ScreenWidth);    // the board's columns, in screen pixels
             Assert.Equal("IHDR", System.Text.Encoding.ASCII.GetString(png, 12, 4));
-            Assert.Equal((1049, 1198), (width, width * g.Rows / g.Columns));
+            Assert.Equal((956, 1092), (width, width * g.Rows / g.Columns));
             Assert.Equal((width, width * g.Rows / g.Columns), (Int(16), Int(20)));
         }
     }

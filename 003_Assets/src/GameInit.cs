@@ -50,7 +50,7 @@ public class GameInit : MonoBehaviour
             Camera.main.orthographicSize = 6.0f;
         }
 
-        GameObject blueBox = Resources.Load("Prefabs\\Blue", typeof(GameObject)) as GameObject;
+        GameObject blueBox = Resources.Load("Prefabs/Blue", typeof(GameObject)) as GameObject;
         float boxWidth = blueBox.GetComponent<SpriteRenderer>().bounds.size.x;
 
         Bounds bounds =
@@ -62,8 +62,8 @@ public class GameInit : MonoBehaviour
         GameHelper.Singleton.RightUpperCorner = bounds.max;
 
         // On wider screens the cell size is set by height: rows plus 4 extra cells for header and
-        // toolbar. On narrow screens it is set by width, with 10% of the width shared out as
-        // spacing.
+        // toolbar. On narrow screens it is set by width, each of the Columns + 1 gaps a tenth of
+        // the width over the columns.
         if (screenRatio >= minRatio)
         {
             cellWidth = (GameHelper.Singleton.ScreenHeight / (GameHelper.Singleton.Rows + 4));
@@ -72,7 +72,7 @@ public class GameInit : MonoBehaviour
         else
         {
             cellSpacing = (0.1f * GameHelper.Singleton.ScreenWidth / (GameHelper.Singleton.Columns));
-            cellWidth = (GameHelper.Singleton.ScreenWidth - cellSpacing * 2) / (GameHelper.Singleton.Columns);
+            cellWidth = (GameHelper.Singleton.ScreenWidth - cellSpacing * (GameHelper.Singleton.Columns + 1)) / (GameHelper.Singleton.Columns);
         }
 
         // Sprites are scaled so a blue box sprite fills exactly one cell.

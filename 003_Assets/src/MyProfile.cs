@@ -135,7 +135,7 @@ public class MyProfile : MonoBehaviour
         // text it last had.
         if (GameHelper.Singleton.PreviousScene == SceneTypeEnum.Intro)
         {
-            ContinueBtn.GetComponentInChildren<Text>().text = "Go back"; 
+            ContinueBtn.GetComponentInChildren<Text>(true).text = "Go back"; 
         }
     }
 
@@ -146,6 +146,10 @@ public class MyProfile : MonoBehaviour
         if (GameHelper.Singleton.PreviousScene == SceneTypeEnum.Intro)
         {
             LoadIntroScene();            
+        }
+        else
+        {
+            LoadPreviousScene();
         }
     }
 
@@ -187,7 +191,7 @@ public class MyProfile : MonoBehaviour
         }
         else
         {
-            MessageBoxController.Show(MessageBoxIds.ServerIsNotResponding, MsgBoxButtons.OK, MessageBoxOKResponse);             
+            MessageBoxController.Show(MessageBoxIds.ServerIsNotResponding, MsgBoxButtons.OK, MessageBoxOKResponse2);             
         }
     }
 

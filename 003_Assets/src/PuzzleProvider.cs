@@ -52,12 +52,13 @@ public class PuzzleProvider : MonoBehaviour
 
     private void PuzzlesFetchCallback(string response, bool success, bool loginRequired)
     {
+        PuzzleFetchSource fetchSource = fetchSourceQueue.Dequeue();
         if (success)
         {
             List<PuzzleExtended> puzzles = JsonMapper.ToObject<List<PuzzleExtended>>(response);
             if (onFetchPuzzlesCallback != null)
             {
-                onFetchPuzzlesCallback(puzzles, fetchSourceQueue.Dequeue());
+                onFetchPuzzlesCallback(puzzles, fetchSource);
             }
         }
         else

@@ -38,7 +38,14 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         public Texture2D(int width, int height, TextureFormat format, bool mipChain) { this.width = width; this.height = height; }
-        public void ReadPixels(Rect source, int destX, int destY) { }
+        /// <summary>As the engine, refuses a region past the active render texture or past this texture.</summary>
+        public void ReadPixels(Rect source, int destX, int destY)
+        {
+            var from = RenderTexture.active;
+            if (source.x < 0 || source.y < 0 || from != null && (source.x + source.width > from.width || source.y + source.height > from.height)
+                || destX + source.width > width || destY + source.height > height)
+                throw new ArgumentException("Trying to read pixels out of bounds");
+        }
         public void Apply(bool updateMipmaps = true) { }
         public byte[] EncodeToJPG() => EncodeToPNG();
 

@@ -164,7 +164,7 @@ namespace UnityEngine
         static readonly Dictionary<string, Object> _assets = new Dictionary<string, Object>(StringComparer.OrdinalIgnoreCase);
         public static string Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
 
-        static string Norm(string path) => path.Replace('\\', '/').Trim('/');
+        static string Norm(string path) => path.Trim('/');
 
         internal static void Clear() => _assets.Clear();
 

@@ -33,6 +33,28 @@ namespace Tests.Rules
             Assert.False(GameHelper.Singleton.Popping);
         }
 
+        [Fact]
+        public void APoppedBox_HidesItsChildrenOnce_BurstsForItsClip_ThenGoes()
+        {
+            Board.Clear();
+            var box = Board.Place(BoxTypeEnum.Green, 0, 0);
+            var crack = new GameObject("Crack");
+            crack.transform.SetParent(box.transform);
+            Player.Scene.Anim(box, ("BoxBurstAnimation", 0.5f, null));
+            Engine.EndLoad();
+
+            box.GetComponent<BoxController>().Destroy();
+            Board.Run(1);
+            Assert.False(crack.activeSelf);
+            crack.SetActive(true);
+            Board.Run(5);
+            Assert.True(crack.activeSelf); // one burst: nothing hides the children again
+            Assert.True(GameHelper.Singleton.Popping);
+            Board.Run(10);
+            Assert.True(box == null);
+            Assert.False(GameHelper.Singleton.Popping);
+        }
+
         [Theory]
         [InlineData("g/r/./.", "././g/r", false)]    // boxes fall as far as the gap goes
         [InlineData("aldm/....", "aldm/....", false)] // asteroids, police, drones and magnets stay

@@ -97,10 +97,10 @@ namespace Assets.Scripts
             Move();
             if(!GameHelper.Singleton.MsgBox)
             Drag();
-            // The destroy flag is still true on each later frame, so the coroutine can be started
-            // again while it runs.
+            // The flag is cleared as the coroutine starts, so it runs once.
             if (_destroy)
             {
+                _destroy = false;
                 StartCoroutine(DestroyCoroutine());
             }
         }
@@ -311,12 +311,13 @@ namespace Assets.Scripts
 
         /// <summary>
         /// The displacement adds onto the current target, so moves queued before the glide ends
-        /// stack up. The start point stays as it was.
+        /// stack up. The glide goes on from where the box is now.
         /// </summary>
         public void MoveCumulatively(Vector2 displacement)
         {
             GameHelper.Singleton.InTransfer = true;
             _startTime = Time.time;
+            _startMarker = transform.position;
             _endMarker += displacement;
            _journeyLength = Vector2.Distance(_startMarker, _endMarker);
         }

@@ -52,7 +52,7 @@ namespace Assets.Scripts
             // items earned". An empty list fails when the code reads index 0.
             _itemsEarnedTxt.text = String.Format("{0} new item{1} earned", itemsEarned.Count, itemsEarned.Count > 1 ? "s" : string.Empty);
             // Sprites are loaded from Resources by the enum name of the block type.
-            Sprite _itemSprite = Resources.Load(String.Format("Images\\Blocks\\{0}", itemsEarned[0].ToString()), typeof(Sprite)) as Sprite;
+            Sprite _itemSprite = Resources.Load(String.Format("Images/Blocks/{0}", itemsEarned[0].ToString()), typeof(Sprite)) as Sprite;
             _item.sprite = _itemSprite;
             // Setting MsgBox here blocks taps on boxes and buttons until the drone is dismissed.
             // Points-earned does not set it.
@@ -82,7 +82,7 @@ namespace Assets.Scripts
                 _ebIndex--;
             }
 
-            Sprite _itemSprite = Resources.Load(String.Format("Images\\Blocks\\{0}", _earnedBoxes[_ebIndex].ToString()), typeof(Sprite)) as Sprite;
+            Sprite _itemSprite = Resources.Load(String.Format("Images/Blocks/{0}", _earnedBoxes[_ebIndex].ToString()), typeof(Sprite)) as Sprite;
             _item.sprite = _itemSprite;
         }
 
@@ -98,7 +98,7 @@ namespace Assets.Scripts
                 _ebIndex++;
             }
 
-            Sprite _itemSprite = Resources.Load(String.Format("Images\\Blocks\\{0}", _earnedBoxes[_ebIndex].ToString()), typeof(Sprite)) as Sprite;
+            Sprite _itemSprite = Resources.Load(String.Format("Images/Blocks/{0}", _earnedBoxes[_ebIndex].ToString()), typeof(Sprite)) as Sprite;
             _item.sprite = _itemSprite;
         }
 

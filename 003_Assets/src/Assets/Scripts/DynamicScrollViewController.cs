@@ -72,21 +72,21 @@ namespace Assets.Scripts
         }
 
         /// <summary>
-        /// Restarts paging at page 0 with the current search settings. It does not reset
-        /// _shouldFetchPuzzles, so after the last page has been reached, scroll paging stays off.
+        /// Restarts paging at page 0 with the current search settings, and scroll paging with it.
         /// </summary>
         public void ReFetchPuzzles()
         {
             if (!_fetchingPuzzles)
             {
                 _fetchingPuzzles = true;
+                _shouldFetchPuzzles = true;
                 var searchSetting = GetSearchSetting();
                 _pageIndex = 0;
                 searchSetting.PageIndex = _pageIndex;
                 // Destroy is deferred to the end of the frame, so the old rows are still children
                 // until then.
                 ClearScrollContent();
-                puzzleProvider.FetchPuzzles(searchSetting, PuzzleFetchSource.ViaScroll);
+                puzzleProvider.FetchPuzzles(searchSetting, PuzzleFetchSource.ViaSearch);
             }
         }
 
@@ -348,8 +348,7 @@ namespace Assets.Scripts
             {
                 // Progress within the current level. For example, with a total of 150, a current
                 // mark of 100 and a next mark of 200, the panel shows "50 of 100" and the bar
-                // fills 0.5. If the next mark equals the current mark, the decimal division throws
-                // DivideByZeroException.
+                // fills 0.5. If the next mark equals the current mark, the bar is full.
                 var total = userStatDetail.TotalEarned + userStatDetail.TotalRetention + userStatDetail.TotalWon;
                 var divisor = total - (decimal)userStatDetail.CurrentLevelMark;
                 var dividor = (decimal)(userStatDetail.NextLevelMark - userStatDetail.CurrentLevelMark);
@@ -366,7 +365,7 @@ namespace Assets.Scripts
                 points.text = string.Format("{0} of {1}", divisor, dividor);
 
                 var progressBar = panelTransform.Find("ProgressBar").GetComponent<Image>();
-                progressBar.fillAmount = (float)(divisor / dividor);
+                progressBar.fillAmount = dividor == 0 ? 1 : (float)(divisor / dividor);
 
                 this.userStats.onGetUserStatCallback -= handler;
             };
@@ -437,7 +436,7 @@ namespace Assets.Scripts
             _fetchingPuzzles = false;
 
             // An empty page marks the end of the results. No further scroll fetches happen until
-            // FetchPuzzles resets _shouldFetchPuzzles.
+            // FetchPuzzles or ReFetchPuzzles resets _shouldFetchPuzzles.
             if (puzzles.Count() == 0)
             {
                 _shouldFetchPuzzles = false;

@@ -48,19 +48,19 @@ namespace Assets.Scripts
         private void Awake()
         {
             _boxes = new System.Collections.Generic.List<GameObject>();
-            _boxes.Add(Resources.Load("Prefabs\\Blue", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Green", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Yellow", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Red", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Purple", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Incubator", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Asteroid", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Drone", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Police", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Magnet", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Bomb", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Clone", typeof(GameObject)) as GameObject);
-            _boxes.Add(Resources.Load("Prefabs\\Teleportation", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Blue", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Green", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Yellow", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Red", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Purple", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Incubator", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Asteroid", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Drone", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Police", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Magnet", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Bomb", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Clone", typeof(GameObject)) as GameObject);
+            _boxes.Add(Resources.Load("Prefabs/Teleportation", typeof(GameObject)) as GameObject);
 
             //Find components
             _mainButtonsController = GameObject.FindWithTag("MainButtons").GetComponent<MainButtonsController>();
@@ -79,9 +79,9 @@ namespace Assets.Scripts
             {
                 //Backgrounds
                 _backgrounds = new System.Collections.Generic.List<GameObject>();
-                _backgrounds.Add(Resources.Load("Prefabs\\Backgrounds\\Background_Serenity", typeof(GameObject)) as GameObject);
-                _backgrounds.Add(Resources.Load("Prefabs\\Backgrounds\\Background_Moon", typeof(GameObject)) as GameObject);
-                _backgrounds.Add(Resources.Load("Prefabs\\Backgrounds\\Background_JungleStorm", typeof(GameObject)) as GameObject);
+                _backgrounds.Add(Resources.Load("Prefabs/Backgrounds/Background_Serenity", typeof(GameObject)) as GameObject);
+                _backgrounds.Add(Resources.Load("Prefabs/Backgrounds/Background_Moon", typeof(GameObject)) as GameObject);
+                _backgrounds.Add(Resources.Load("Prefabs/Backgrounds/Background_JungleStorm", typeof(GameObject)) as GameObject);
             }
 
             _movesController.SetTotalMoves(3);

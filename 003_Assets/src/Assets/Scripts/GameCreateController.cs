@@ -30,16 +30,16 @@ namespace Assets.Scripts
         {
             // The prefabs loaded here are templates; the render methods below swap each list entry
             // for the instance they create.
-            _gridBox = Resources.Load("Prefabs\\Grid", typeof(GameObject)) as GameObject;
-            _scrollDot = Resources.Load("Prefabs\\ScrollDot", typeof(GameObject)) as GameObject;
+            _gridBox = Resources.Load("Prefabs/Grid", typeof(GameObject)) as GameObject;
+            _scrollDot = Resources.Load("Prefabs/ScrollDot", typeof(GameObject)) as GameObject;
 
-            _scrollDot = Resources.Load("Prefabs\\ScrollDot", typeof(GameObject)) as GameObject;
+            _scrollDot = Resources.Load("Prefabs/ScrollDot", typeof(GameObject)) as GameObject;
 
             _buttons = new List<GameObject>();
-            _buttons.Add(Resources.Load("Prefabs\\Move", typeof(GameObject)) as GameObject);
-            _buttons.Add(Resources.Load("Prefabs\\Trash", typeof(GameObject)) as GameObject);
-            _buttons.Add(Resources.Load("Prefabs\\Test", typeof(GameObject)) as GameObject);
-            _buttons.Add(Resources.Load("Prefabs\\Save", typeof(GameObject)) as GameObject);
+            _buttons.Add(Resources.Load("Prefabs/Move", typeof(GameObject)) as GameObject);
+            _buttons.Add(Resources.Load("Prefabs/Trash", typeof(GameObject)) as GameObject);
+            _buttons.Add(Resources.Load("Prefabs/Test", typeof(GameObject)) as GameObject);
+            _buttons.Add(Resources.Load("Prefabs/Save", typeof(GameObject)) as GameObject);
 
             _gridTable = new BoxTable();
 
@@ -120,7 +120,7 @@ namespace Assets.Scripts
             // One messenger lists every box earned in this pass.
             if (earnedBoxes.Count > 0)
             {
-                GameObject droneMessenger = Resources.Load("Prefabs\\DroneMessenger", typeof(GameObject)) as GameObject;
+                GameObject droneMessenger = Resources.Load("Prefabs/DroneMessenger", typeof(GameObject)) as GameObject;
                 droneMessenger = Instantiate<GameObject>(droneMessenger, new Vector3(0, 0, 0), Quaternion.identity);
                 droneMessenger.GetComponent<DroneMessengerController>().ShowItemsEarned(earnedBoxes);
             }

@@ -82,9 +82,8 @@ namespace Assets.Scripts
 
         public override int GetHashCode()
         {
-            // Depends on list order, while Equals does not, so equal moves with reordered boxes
-            // can hash differently.
-            return 13 ^ Move ^ string.Join(",", GameBoxes.Select(x => x.GetHashCode().ToString()).ToArray()).GetHashCode() ^ string.Join(",", TeleportationBoxes.Select(x => x.GetHashCode().ToString()).ToArray()).GetHashCode();
+            // Distinct hashes in order, as Equals ignores order and duplicates.
+            return 13 ^ Move ^ string.Join(",", GameBoxes.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x).Select(x => x.ToString()).ToArray()).GetHashCode() ^ string.Join(",", TeleportationBoxes.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x).Select(x => x.ToString()).ToArray()).GetHashCode();
         }
     }
 }

@@ -26,7 +26,7 @@ namespace Assets.Scripts
         {
             base.AwakeInternal();
 
-            _hint = Resources.Load("Prefabs\\Hint", typeof (GameObject)) as GameObject;
+            _hint = Resources.Load("Prefabs/Hint", typeof (GameObject)) as GameObject;
 
             float x;
             float y = GameHelper.Singleton.RightUpperCorner.y - GameHelper.Singleton.CellWidth / 2 - GameHelper.Singleton.CellSpacing - GameHelper.Singleton.HeightOffset;
@@ -63,7 +63,7 @@ namespace Assets.Scripts
             GameHelper.Singleton.LoadedScene = SceneTypeEnum.Play;
             // A new drone is made on every enable and destroyed in OnDisableInternal, so each play
             // session owns exactly one.
-            drone = Resources.Load("Prefabs\\DroneMessenger", typeof (GameObject)) as GameObject;
+            drone = Resources.Load("Prefabs/DroneMessenger", typeof (GameObject)) as GameObject;
             drone = Instantiate(drone, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
             _mainButtonsController.OnSceneChange += GameController_OnSceneChange;
             // Steps back are counted per session, so the five-step threshold starts again from

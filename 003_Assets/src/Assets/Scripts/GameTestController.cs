@@ -21,8 +21,8 @@ namespace Assets.Scripts
         {
             base.AwakeInternal();
 
-            CloudButton = Resources.Load("Prefabs\\Cloud", typeof (GameObject)) as GameObject;
-            BgButton = Resources.Load("Prefabs\\ChangeBG", typeof (GameObject)) as GameObject;
+            CloudButton = Resources.Load("Prefabs/Cloud", typeof (GameObject)) as GameObject;
+            BgButton = Resources.Load("Prefabs/ChangeBG", typeof (GameObject)) as GameObject;
 
             float x;
             float y = GameHelper.Singleton.RightUpperCorner.y - GameHelper.Singleton.CellWidth/2 - GameHelper.Singleton.CellSpacing - GameHelper.Singleton.HeightOffset;

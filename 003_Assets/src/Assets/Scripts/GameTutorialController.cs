@@ -34,20 +34,20 @@ namespace Assets.Scripts
             // The three backgrounds are created once here and kept in _backgrounds. Each one's
             // canvas needs the main camera assigned as its world camera so that it renders in
             // world space.
-            var background = Instantiate(Resources.Load("Prefabs\\Backgrounds\\Background_Serenity", typeof(GameObject)) as GameObject);
+            var background = Instantiate(Resources.Load("Prefabs/Backgrounds/Background_Serenity", typeof(GameObject)) as GameObject);
             background.transform.SetParent(transform);
             background.transform.Find("Canvas").GetComponent<Canvas>().worldCamera = Camera.main;
             _backgrounds.Add(background);
-            background = Instantiate(Resources.Load("Prefabs\\Backgrounds\\Background_Moon", typeof(GameObject)) as GameObject);
+            background = Instantiate(Resources.Load("Prefabs/Backgrounds/Background_Moon", typeof(GameObject)) as GameObject);
             background.transform.SetParent(transform);
             background.transform.Find("Canvas").GetComponent<Canvas>().worldCamera = Camera.main;
             _backgrounds.Add(background);
-            background = Instantiate(Resources.Load("Prefabs\\Backgrounds\\Background_JungleStorm", typeof(GameObject)) as GameObject);
+            background = Instantiate(Resources.Load("Prefabs/Backgrounds/Background_JungleStorm", typeof(GameObject)) as GameObject);
             background.transform.SetParent(transform);
             background.transform.Find("Canvas").GetComponent<Canvas>().worldCamera = Camera.main;
             _backgrounds.Add(background);
 
-            _ground = (Resources.Load("Prefabs\\ground", typeof(GameObject)) as GameObject);
+            _ground = (Resources.Load("Prefabs/ground", typeof(GameObject)) as GameObject);
             // The ground is sized to 1.5 cells plus one spacing, in box scale. For example, with
             // CellWidth 1, CellSpacing 0.1 and BoxScale 1, the scale is (1.5 + 0.1) * 1 / 1 = 1.6.
             var scale = ((GameHelper.Singleton.CellWidth * 1.5f + GameHelper.Singleton.CellSpacing) * GameHelper.Singleton.BoxScale) / GameHelper.Singleton.CellWidth;
@@ -56,7 +56,7 @@ namespace Assets.Scripts
             _ground = Instantiate(_ground, new Vector2(0, GameHelper.Singleton.HeightOffset / 2 + GameHelper.Singleton.LeftLowerCorner.y + (GameHelper.Singleton.CellWidth * 1.5f + GameHelper.Singleton.CellSpacing) / 2), Quaternion.identity);
             _ground.GetComponent<Transform>().localScale = new Vector2(scale, scale);
             _ground.transform.SetParent(transform);
-            _stopButton = (Resources.Load("Prefabs\\Stop", typeof(GameObject)) as GameObject);
+            _stopButton = (Resources.Load("Prefabs/Stop", typeof(GameObject)) as GameObject);
 
             // The stop button sits in the top-left tool slot: half a cell below the upper edge,
             // and half a scaled tool box plus tool spacing right of the left edge.

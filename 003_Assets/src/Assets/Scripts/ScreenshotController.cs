@@ -82,8 +82,8 @@ namespace Assets.Scripts
         {
             // Positions are local to this rect, measured from its centre, hence the half-size
             // subtraction.
-            float x = _cellWidth / 2 + column * _cellWidth + _spacing - GetComponent<RectTransform>().rect.width / 2;
-            float y = _cellWidth / 2 + row * _cellWidth + _spacing - GetComponent<RectTransform>().rect.height / 2;
+            float x = _cellWidth / 2 + column * _cellWidth + (column + 1) * _spacing - GetComponent<RectTransform>().rect.width / 2;
+            float y = _cellWidth / 2 + row * _cellWidth - GetComponent<RectTransform>().rect.height / 2;
             float z = (type == BoxTypeEnum.Teleportation ? 1 : 0);
             Vector3 newPosition = new Vector3(x, y, z);
             // The first box prefab whose controller has this type is used; types with no prefab

@@ -26,6 +26,7 @@ namespace Assets.Scripts
         {
             bytes = tex.EncodeToPNG();
         }
+        Object.Destroy(tex);
 
         FileStream file = new FileStream(pngShotPath,FileMode.Create);
         BinaryWriter binary = new BinaryWriter(file);
@@ -58,7 +59,7 @@ namespace Assets.Scripts
         Camera.main.targetTexture = renderTexture;
         Camera.main.Render();
         RenderTexture.active = renderTexture;
-        tex.ReadPixels(new Rect(x, y, width, height), 0, 0);
+        tex.ReadPixels(new Rect(x, y, tex.width, tex.height), 0, 0);
         tex.Apply(false);
         Camera.main.targetTexture = null;
         RenderTexture.active = null;

@@ -465,7 +465,7 @@ namespace Assets.Scripts
                 GameHelper.Singleton.GameUrlOnAndroid);
 
             // The recipient is empty, so the messaging app asks the user to choose one.
-            string uri = string.Format("sms:{0}?body={1}", string.Empty, message);
+            string uri = string.Format("sms:{0}?body={1}", string.Empty, MyEscapeURL(message));
             Application.OpenURL(uri);
         }
 

@@ -26,7 +26,7 @@ namespace Assets.Scripts.Providers
 
         private void RatePuzzleCallback(string response, bool success, bool loginRequired)
         {
-            Response addRateResponse = JsonMapper.ToObject<Response>(response);
+            Response addRateResponse = success ? JsonMapper.ToObject<Response>(response) : new Response();
             if (onPuzzleRateCallback != null)
             {
                 onPuzzleRateCallback(addRateResponse);

@@ -67,7 +67,10 @@ namespace Assets.Scripts.Providers
             {
                 if (response == null)
                 {
-                    _onGetPuzzleStatDetailCallback(null);
+                    if (_onGetPuzzleStatDetailCallback != null)
+                    {
+                        _onGetPuzzleStatDetailCallback(null);
+                    }
                 }
                 else
                 {
