@@ -75,7 +75,7 @@ namespace Assets.Scripts
             // http://stackoverflow.com/questions/8831126/why-gethashcode-of-string-returns-different-values-for-same-string
             return 13
                 ^ BackgroundIndex
-                ^ String.Join(",", GameMoves.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x).Select(x => x.ToString()).ToArray()).GetHashCode();
+                ^ String.Join(",", GameMoves.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x)).GetHashCode();
         }
     }
 }

@@ -83,7 +83,7 @@ namespace Assets.Scripts
         public override int GetHashCode()
         {
             // Distinct hashes in order, as Equals ignores order and duplicates.
-            return 13 ^ Move ^ string.Join(",", GameBoxes.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x).Select(x => x.ToString()).ToArray()).GetHashCode() ^ string.Join(",", TeleportationBoxes.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x).Select(x => x.ToString()).ToArray()).GetHashCode();
+            return 13 ^ Move ^ string.Join(",", GameBoxes.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x)).GetHashCode() ^ string.Join(",", TeleportationBoxes.Select(x => x.GetHashCode()).Distinct().OrderBy(x => x)).GetHashCode();
         }
     }
 }
