@@ -42,7 +42,7 @@ namespace Assets.Scripts
         private bool _off;
         private float _cameraZ;
         private Vector3 _originalPosition;
-        private Vector3 _priveiousTouchPosition;
+        private Vector3 _previousTouchPosition;
         private bool _dragging;
         private bool _selected;
         private bool _destroy;
@@ -166,7 +166,7 @@ namespace Assets.Scripts
             {
                 // The mouse position is used here as the position of the single touch.
                 Vector3 touchPosition = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
-                _priveiousTouchPosition = Camera.main.ScreenToWorldPoint(touchPosition);
+                _previousTouchPosition = Camera.main.ScreenToWorldPoint(touchPosition);
                 _originalPosition = transform.position;
 
                 _dragging = true;
@@ -176,8 +176,8 @@ namespace Assets.Scripts
             {
                 Vector3 touchPosition = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
                 touchPosition = Camera.main.ScreenToWorldPoint(touchPosition);
-                Vector3 touchDelta = touchPosition - _priveiousTouchPosition;
-                _priveiousTouchPosition = touchPosition;
+                Vector3 touchDelta = touchPosition - _previousTouchPosition;
+                _previousTouchPosition = touchPosition;
                 // The box is drawn at z -1 while it is dragged.
                 transform.position = new Vector3(transform.position.x + touchDelta.x, transform.position.y + touchDelta.y, -1);
             }

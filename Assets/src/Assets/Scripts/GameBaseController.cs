@@ -147,7 +147,7 @@ namespace Assets.Scripts
 
         #region Helper methods
 
-        protected void MessageBoxOKResposnse(MessageBoxIds id, DialogResult btn)
+        protected void MessageBoxOKResponse(MessageBoxIds id, DialogResult btn)
         {
             GameHelper.Singleton.SelectedButton = ButtonTypeEnum.None;
             MessageBoxController.Close();
@@ -206,7 +206,7 @@ namespace Assets.Scripts
 
             if (goBox != null)
             {
-                GameObject boxGameObject = Instantiate(goBox.gameObject, spawnPosition, transform.rotation) as GameObject;
+                GameObject boxGameObject = Instantiate(goBox.gameObject, spawnPosition, transform.rotation);
                 // The name uses one-based row and column, so the box at row 0, column 2 is called
                 // "... 1x3".
                 boxGameObject.name = string.Format("{0} {1}x{2}", goBox.name, row + 1, column + 1);

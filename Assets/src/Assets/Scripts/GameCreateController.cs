@@ -21,7 +21,7 @@ namespace Assets.Scripts
         private float _cameraZ;                                                 // Distance from camera to this game object
         private Rect _toolBarRect;                                              // Holds rectangle representing coordinates of the entire tools bar
         private Vector3 _originalPosition;                                      // Temporarily holds original position of the first box during the scroll
-        private Vector3 _priveiousTouchPosition;                                // Holds position of the previous touch
+        private Vector3 _previousTouchPosition;                                // Holds position of the previous touch
         private float _startTime;                                               // Holds time of the start of the scroll event
         private bool _scrollingDrag;                                            // Indicator that we are scrolling
         #endregion Fields
@@ -204,7 +204,7 @@ namespace Assets.Scripts
                     // The first box's start position is the reference for how far the whole
                     // toolbar was dragged.
                     _originalPosition = _boxes[0].gameObject.transform.position;
-                    _priveiousTouchPosition = _tPos;
+                    _previousTouchPosition = _tPos;
                     GameHelper.Singleton.Scrolling = true;
                     _scrollingDrag = true;
                     _startTime = Time.time;
@@ -216,8 +216,8 @@ namespace Assets.Scripts
                 // the first touch on devices.
                 Vector3 _mPos = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
                 _mPos = Camera.main.ScreenToWorldPoint(_mPos);
-                float delta = _mPos.x - _priveiousTouchPosition.x;
-                _priveiousTouchPosition = _mPos;
+                float delta = _mPos.x - _previousTouchPosition.x;
+                _previousTouchPosition = _mPos;
                 BoxMove(delta);
             }
             else if (_scrollingDrag)
@@ -355,23 +355,23 @@ namespace Assets.Scripts
                     // two each.
                     if (!_gameBoxTable.IsValid() || _gameBoxTable.IsCleared())
                     {
-                        MessageBoxController.Show(MessageBoxIds.ThreeBoxesMinError, MsgBoxButtons.OK, MessageBoxOKResposnse);
+                        MessageBoxController.Show(MessageBoxIds.ThreeBoxesMinError, MsgBoxButtons.OK, MessageBoxOKResponse);
                     }
                     else if (_teleportationBoxes.Count > 0 && _teleportationBoxes.Count != 2)
                     {
-                        MessageBoxController.Show(MessageBoxIds.TwoTeleportationBoxesError, MsgBoxButtons.OK, MessageBoxOKResposnse);
+                        MessageBoxController.Show(MessageBoxIds.TwoTeleportationBoxesError, MsgBoxButtons.OK, MessageBoxOKResponse);
                     }
                     else if(_gameBoxTable.GetNumberOfBoxTypes(BoxTypeEnum.Magnet) > 2)
                     {
-                        MessageBoxController.Show(MessageBoxIds.Max2ofMagnets, MsgBoxButtons.OK, MessageBoxOKResposnse);
+                        MessageBoxController.Show(MessageBoxIds.Max2ofMagnets, MsgBoxButtons.OK, MessageBoxOKResponse);
                     }
                     else if (_gameBoxTable.GetNumberOfBoxTypes(BoxTypeEnum.Clone) > 2)
                     {
-                        MessageBoxController.Show(MessageBoxIds.Max2ofClones, MsgBoxButtons.OK, MessageBoxOKResposnse);
+                        MessageBoxController.Show(MessageBoxIds.Max2ofClones, MsgBoxButtons.OK, MessageBoxOKResponse);
                     }
                     else if (_gameBoxTable.GetNumberOfBoxTypes(BoxTypeEnum.Bomb) > 2)
                     {
-                        MessageBoxController.Show(MessageBoxIds.Max2OfBombs, MsgBoxButtons.OK, MessageBoxOKResposnse);
+                        MessageBoxController.Show(MessageBoxIds.Max2OfBombs, MsgBoxButtons.OK, MessageBoxOKResponse);
                     }
                     else
                     {
@@ -381,11 +381,11 @@ namespace Assets.Scripts
                     }
                     break;
                 case ButtonTypeEnum.Save:
-                    // An unnamed puzzle asks for a name first. MessageBoxSaveResposnse finishes
+                    // An unnamed puzzle asks for a name first. MessageBoxSaveResponse finishes
                     // the save.
                     if (string.IsNullOrEmpty(_puzzleName))
                     {
-                        MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameRequired, "Please enter puzzle name.", MessageBoxSaveResposnse);
+                        MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameRequired, "Please enter puzzle name.", MessageBoxSaveResponse);
                     }
                     else
                     {
@@ -400,12 +400,12 @@ namespace Assets.Scripts
             ResetBoxesAndButtons(type);
         }
 
-        private IEnumerator LoadTest(string _puzzleName)
+        private IEnumerator LoadTest(string puzzleName)
         {
             SpinnerController.Show();
             // The half-second wait lets the spinner appear before the scene switch.
             yield return new WaitForSeconds(0.5f);
-            _mainButtonsController.TestButtonClick(_puzzleName);
+            _mainButtonsController.TestButtonClick(puzzleName);
         }
 
         private void ResetBoxesAndButtons(ButtonTypeEnum type = ButtonTypeEnum.None)
@@ -424,7 +424,7 @@ namespace Assets.Scripts
             }
         }
 
-        private void MessageBoxSaveResposnse(MessageBoxIds id, DialogResult btn, string input)
+        private void MessageBoxSaveResponse(MessageBoxIds id, DialogResult btn, string input)
         {
             MessageBoxController.Close();
             if (btn == DialogResult.YES_OK)
@@ -434,11 +434,11 @@ namespace Assets.Scripts
                 // cancelled.
                 if (string.IsNullOrEmpty(input))
                 {
-                    MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameCannotBeEmpty, "Name cannot be empty.", MessageBoxSaveResposnse);
+                    MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameCannotBeEmpty, "Name cannot be empty.", MessageBoxSaveResponse);
                 }
                 else if (System.IO.File.Exists(System.IO.Path.Combine(GameHelper.Singleton.PuzzlePath, string.Format("puzzle_{0}.xml", input))))
                 {
-                    MessageBoxController.ShowInput(MessageBoxIds.PuzzleAlreadyExists, string.Format("Puzzle {0} already exists.", input), MessageBoxSaveResposnse);
+                    MessageBoxController.ShowInput(MessageBoxIds.PuzzleAlreadyExists, string.Format("Puzzle {0} already exists.", input), MessageBoxSaveResponse);
                 }
                 else
                 {

@@ -30,11 +30,11 @@ namespace Assets.Scripts
 
             float x;
             float y = GameHelper.Singleton.RightUpperCorner.y - GameHelper.Singleton.CellWidth / 2 - GameHelper.Singleton.CellSpacing - GameHelper.Singleton.HeightOffset;
-            Vector2 touchPos;
+            Vector2 buttonPosition;
             x = GameHelper.Singleton.LeftLowerCorner.x + GameHelper.Singleton.CellWidth * GameHelper.Singleton.ToolBoxScaling * 1.5f + GameHelper.Singleton.ToolsSpacing * 2;
-            touchPos = new Vector2(x, y);
-            _hint = Instantiate(_hint, touchPos,
-                       Quaternion.identity) as GameObject;
+            buttonPosition = new Vector2(x, y);
+            _hint = Instantiate(_hint, buttonPosition,
+                       Quaternion.identity);
             _hint.gameObject.transform.localScale = new Vector3(GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling,
                 GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling, 0);
             _hint.GetComponent<ButtonController>().OnSelect += OnButtonSelect;
@@ -64,7 +64,7 @@ namespace Assets.Scripts
             // A new drone is made on every enable and destroyed in OnDisableInternal, so each play
             // session owns exactly one.
             drone = Resources.Load("Prefabs/DroneMessenger", typeof (GameObject)) as GameObject;
-            drone = Instantiate(drone, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+            drone = Instantiate(drone, new Vector3(0, 0, 0), Quaternion.identity);
             _mainButtonsController.OnSceneChange += GameController_OnSceneChange;
             // Steps back are counted per session, so the five-step threshold starts again from
             // zero on each enable.
@@ -142,7 +142,7 @@ namespace Assets.Scripts
                 // player rates a puzzle at most once.
                 if (!GameHelper.Singleton.AttemptedPuzzles.Any(x => x.PuzzleId == _loadedPuzzle.Id))
                     MessageBoxController.ShowRating(MessageBoxIds.RatePuzzle, "Please rate the puzzle.",
-                        MessageBoxRatingResposnse, false);
+                        MessageBoxRatingResponse, false);
                 else
                     MessageBoxController.Show(MessageBoxIds.PuzzleWasAlreadyRated, MsgBoxButtons.OK,
                         delegate(MessageBoxIds id, DialogResult result)
@@ -192,14 +192,14 @@ namespace Assets.Scripts
                     Game game = Game.GetGame(_loadedPuzzle.Data);
                     // The hint box depends on the current move, so pressing the hint mid-game
                     // shows the arrow for the next step from that point.
-                    Box b = game.GetHintBox(_currentMove);
-                    GameObject boxGo = _gameBoxTable[b.Row][b.Column];
+                    Box hintBox = game.GetHintBox(_currentMove);
+                    GameObject boxGo = _gameBoxTable[hintBox.Row][hintBox.Column];
                     // The table cell may be empty, and in that case no arrow is shown.
                     if (boxGo != null)
                     {
                         BoxController boxController = boxGo.GetComponent<BoxController>();
-                        boxController.MoveArrow = b.MoveArrow;
-                        boxController.transform.Find(b.MoveArrow.ToString()).gameObject.SetActive(true);
+                        boxController.MoveArrow = hintBox.MoveArrow;
+                        boxController.transform.Find(hintBox.MoveArrow.ToString()).gameObject.SetActive(true);
                     }
                     break;
             }
@@ -218,7 +218,7 @@ namespace Assets.Scripts
                 PuzzleId = _loadedPuzzle.Id,
                 Solved = false
             }, () => {
-                    MessageBoxController.ShowRating(MessageBoxIds.RatePuzzle, "Please rate the puzzle.", MessageBoxRatingResposnse, true);
+                    MessageBoxController.ShowRating(MessageBoxIds.RatePuzzle, "Please rate the puzzle.", MessageBoxRatingResponse, true);
                 }, 
                 () => {
                     ChangeScene(collapseButtonClick);
@@ -227,12 +227,12 @@ namespace Assets.Scripts
             AddFailedPuzzleStat();
         }
 
-        protected override void MessageBoxGameEndResposnse(MessageBoxIds id, DialogResult btn)
+        protected override void MessageBoxGameEndResponse(MessageBoxIds id, DialogResult btn)
         {
             MessageBoxController.Close();
         }
 
-        private void MessageBoxRatingResposnse(MessageBoxIds id, int starRating)
+        private void MessageBoxRatingResponse(MessageBoxIds id, int starRating)
         {
             DeleteLoadedGameTempFile(_loadedPuzzle.Name);
             // The handler is added just before the request and removed on its first callback, so
@@ -256,7 +256,7 @@ namespace Assets.Scripts
                 ChangeScene(true);
             }
             else
-                MessageBoxController.Show(MessageBoxIds.RatingFail, MsgBoxButtons.OK, MessageBoxOKResposnse, true);
+                MessageBoxController.Show(MessageBoxIds.RatingFail, MsgBoxButtons.OK, MessageBoxOKResponse, true);
         }
 
         void CheckForNewEarnedBox(IEnumerable<UserItem> items)
@@ -264,8 +264,8 @@ namespace Assets.Scripts
             // This handler removes itself so each GetUserItems call triggers only one earned-box
             // check.
             itemProvider.onGetUserItemsCallback -= CheckForNewEarnedBox;
-            List<BoxTypeEnum> newItemCount = GameHelper.CheckForNewEarnedBox(items);
-            if (newItemCount.Count > 0) _mainButtonsController.GetComponent<MainButtonsController>().SetEarnedBoxesNotification(newItemCount.Count);
+            List<BoxTypeEnum> newEarnedBoxes = GameHelper.CheckForNewEarnedBox(items);
+            if (newEarnedBoxes.Count > 0) _mainButtonsController.GetComponent<MainButtonsController>().SetEarnedBoxesNotification(newEarnedBoxes.Count);
         }
 
         void OnApplicationPause(bool pauseStatus)

@@ -26,12 +26,12 @@ namespace Assets.Scripts
 
             float x;
             float y = GameHelper.Singleton.RightUpperCorner.y - GameHelper.Singleton.CellWidth/2 - GameHelper.Singleton.CellSpacing - GameHelper.Singleton.HeightOffset;
-            Vector2 touchPos;
+            Vector2 buttonPosition;
             x = GameHelper.Singleton.LeftLowerCorner.x + GameHelper.Singleton.CellWidth*GameHelper.Singleton.ToolBoxScaling*1.5f +
                 GameHelper.Singleton.ToolsSpacing * 2;
-            touchPos = new Vector2(x, y);
-            BgButton = Instantiate(BgButton, touchPos,
-                       Quaternion.identity) as GameObject;
+            buttonPosition = new Vector2(x, y);
+            BgButton = Instantiate(BgButton, buttonPosition,
+                       Quaternion.identity);
             BgButton.gameObject.transform.localScale = new Vector3(GameHelper.Singleton.BoxScale*GameHelper.Singleton.ToolBoxScaling, GameHelper.Singleton.BoxScale*GameHelper.Singleton.ToolBoxScaling, 0);
             BgButton.GetComponent<ButtonController>().OnSelect += OnButtonSelect;
             BgButton.transform.parent = transform;
@@ -40,14 +40,14 @@ namespace Assets.Scripts
             // more cell width and one more spacing.
             x = GameHelper.Singleton.LeftLowerCorner.x + GameHelper.Singleton.CellWidth * GameHelper.Singleton.ToolBoxScaling * 2.5f +
                 GameHelper.Singleton.ToolsSpacing * 3;
-            touchPos = new Vector2(x, y);
-            CloudButton = Instantiate(CloudButton, touchPos,
-                       Quaternion.identity) as GameObject;
+            buttonPosition = new Vector2(x, y);
+            CloudButton = Instantiate(CloudButton, buttonPosition,
+                       Quaternion.identity);
             CloudButton.gameObject.transform.localScale = new Vector3(GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling, GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling, 0);
             CloudButton.GetComponent<ButtonController>().OnSelect += OnButtonSelect;
             CloudButton.transform.parent = transform;
 
-            // Upload stays hidden until a test solve finishes in MessageBoxGameEndResposnse.
+            // Upload stays hidden until a test solve finishes in MessageBoxGameEndResponse.
             CloudButton.SetActive(false);
         }
 
@@ -118,11 +118,11 @@ namespace Assets.Scripts
                     // name straight away.
                     if (!String.IsNullOrEmpty(_puzzleName))
                     {
-                        MessageBoxSaveResposnse(MessageBoxIds.PuzzleNameRequired, DialogResult.YES_OK, _puzzleName);
+                        MessageBoxSaveResponse(MessageBoxIds.PuzzleNameRequired, DialogResult.YES_OK, _puzzleName);
                     }
                     else
                         MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameRequired, "Please enter puzzle name.",
-                                                       MessageBoxSaveResposnse);
+                                                       MessageBoxSaveResponse);
                     break;
             }
         }
@@ -137,9 +137,9 @@ namespace Assets.Scripts
             {
                 if (response.StatusCode == Entities.ResponseStatusCode.MaximumPuzzleQuotaReached)
                     MessageBoxController.Show(MessageBoxIds.NoMoreSlotsAvailable, MsgBoxButtons.OK,
-                                              MessageBoxOKResposnse, true);
+                                              MessageBoxOKResponse, true);
                 else
-                    MessageBoxController.ShowInput(MessageBoxIds.SaveResponse, response.Message, MessageBoxSaveResposnse);
+                    MessageBoxController.ShowInput(MessageBoxIds.SaveResponse, response.Message, MessageBoxSaveResponse);
             }
             else 
             {
@@ -152,11 +152,11 @@ namespace Assets.Scripts
                 }
                 _mainButtonsController.EditButtonClick(true);
                 MessageBoxController.Show(MessageBoxIds.SaveError, response.Message, MsgBoxButtons.OK,
-                                          MessageBoxOKResposnse, true);
+                                          MessageBoxOKResponse, true);
             }
         }
 
-        protected override void MessageBoxGameEndResposnse(MessageBoxIds id, DialogResult btn)
+        protected override void MessageBoxGameEndResponse(MessageBoxIds id, DialogResult btn)
         {
             CloudButton.SetActive(true);
             AnimateCloud();
@@ -187,11 +187,11 @@ namespace Assets.Scripts
             {
                 _canUploadGame = true;
                 _movesController.SetActive(false);
-                MessageBoxController.Show(MessageBoxIds.TestComplete, MsgBoxButtons.OK, MessageBoxGameEndResposnse, true);          
+                MessageBoxController.Show(MessageBoxIds.TestComplete, MsgBoxButtons.OK, MessageBoxGameEndResponse, true);          
             }
         }
 
-        private void MessageBoxSaveResposnse(MessageBoxIds id, DialogResult btn, string input)
+        private void MessageBoxSaveResponse(MessageBoxIds id, DialogResult btn, string input)
         {
             MessageBoxController.Close();
             //check for specials
@@ -201,17 +201,17 @@ namespace Assets.Scripts
                 if (String.IsNullOrEmpty(input))
                 {
                     MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameCannotBeEmpty, "Name cannot be empty.",
-                                                  MessageBoxSaveResposnse);
+                                                  MessageBoxSaveResponse);
                 }
                 else if (input.IndexOfAny(specialCharacters.ToCharArray()) > -1)
                 {   
                     MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameCannotContainSpecialCharacters,
-                                                  MessageBoxSaveResposnse);
+                                                  MessageBoxSaveResponse);
                 }
                 else if (input.Length > 15)
                 {
                     MessageBoxController.ShowInput(MessageBoxIds.PuzzleNameCharacterLimit,
-                                                  MessageBoxSaveResposnse);
+                                                  MessageBoxSaveResponse);
                 }
                 else
                 {

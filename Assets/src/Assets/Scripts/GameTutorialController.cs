@@ -22,7 +22,7 @@ namespace Assets.Scripts
         protected GameObject _movingBox2;
         protected Vector3 _mb1OriginalPosition;
         protected Vector3 _mb2OriginalPosition;
-        protected Vector3 _priveiousTouchPosition;
+        protected Vector3 _previousTouchPosition;
         protected float _cameraZ;
         protected GameObject _ground;
         protected GameObject _stopButton;
@@ -141,7 +141,7 @@ namespace Assets.Scripts
 
             if (GameHelper.Singleton.BoxFlewAway)
             {
-                MessageBoxController.Show(MessageBoxIds.BoxCannotFlyAway, MsgBoxButtons.OK, MessageBoxOKResposnseRestart);
+                MessageBoxController.Show(MessageBoxIds.BoxCannotFlyAway, MsgBoxButtons.OK, MessageBoxOKResponseRestart);
                 iTween.ShakePosition(Camera.main.gameObject, new Vector3(.05f, .05f, 0), 1f);
                 AudioHelper.Singleton.PlayShakeAudio();
                 Handheld.Vibrate();
@@ -149,7 +149,7 @@ namespace Assets.Scripts
             }
             else if (GameHelper.Singleton.GlassBoxBroke)
             {
-                MessageBoxController.Show(MessageBoxIds.GlassBoxBroke, MsgBoxButtons.OK, MessageBoxOKResposnseRestart);
+                MessageBoxController.Show(MessageBoxIds.GlassBoxBroke, MsgBoxButtons.OK, MessageBoxOKResponseRestart);
                 iTween.ShakePosition(Camera.main.gameObject, new Vector3(.05f, .05f, 0), 1f);
                 AudioHelper.Singleton.PlayShakeAudio();
                 Handheld.Vibrate();
@@ -161,7 +161,7 @@ namespace Assets.Scripts
                 // the last move could still clear the board.
                 if (_currentMove == 0 && !GameHelper.Singleton.Pop && !GameHelper.Singleton.Popping)
                 {
-                    MessageBoxController.Show(MessageBoxIds.ReachedMaxMoves, MsgBoxButtons.OK, MessageBoxOKResposnseRestart);
+                    MessageBoxController.Show(MessageBoxIds.ReachedMaxMoves, MsgBoxButtons.OK, MessageBoxOKResponseRestart);
                     error = true;
                 }
             }
@@ -182,8 +182,8 @@ namespace Assets.Scripts
                     var ray = Camera.main.ScreenPointToRay(Input.touches[0].position);
                     var hit = Physics2D.GetRayIntersection(ray, Mathf.Infinity);
 
-                    var v2 = new Vector3(Input.touches[0].position.x, Input.touches[0].position.y, _cameraZ);
-                    v2 = Camera.main.ScreenToWorldPoint(v2);
+                    var touchPosition = new Vector3(Input.touches[0].position.x, Input.touches[0].position.y, _cameraZ);
+                    touchPosition = Camera.main.ScreenToWorldPoint(touchPosition);
                     if (hit.collider != null)
                     {
                         _movingBox1 = _gameBoxTable.Find(hit.collider.transform.position, false);
@@ -201,17 +201,17 @@ namespace Assets.Scripts
                             // The original position is recorded with that z.
                             _movingBox1.transform.position = new Vector3(_movingBox1.transform.position.x, _movingBox1.transform.position.y, -1f);
                             _mb1OriginalPosition = _movingBox1.transform.position;
-                            _priveiousTouchPosition = v2;
+                            _previousTouchPosition = touchPosition;
                         }
                     }
                 }
                 else if (GameHelper.Singleton.MovingBox && Input.touches[0].phase == TouchPhase.Moved)
                 {
                     _firstMoveMade = true;
-                    var v2 = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
-                    v2 = Camera.main.ScreenToWorldPoint(v2);
-                    _priveiousTouchPosition = v2;
-                    Vector3 totalMove = v2 - _mb1OriginalPosition;
+                    var touchPosition = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
+                    touchPosition = Camera.main.ScreenToWorldPoint(touchPosition);
+                    _previousTouchPosition = touchPosition;
+                    Vector3 totalMove = touchPosition - _mb1OriginalPosition;
 
                     var row = _movingBox1.GetComponent<BoxController>().Row;
                     var column = _movingBox1.GetComponent<BoxController>().Column;
@@ -317,14 +317,14 @@ namespace Assets.Scripts
                             }
                         }
 
-                        bool dro = _movingBox1.GetComponent<BoxController>().Type == BoxTypeEnum.Drone;
+                        bool isDrone = _movingBox1.GetComponent<BoxController>().Type == BoxTypeEnum.Drone;
                         // A move is rejected if it leaves the grid. An ordinary box cannot move up
                         // (row + 1) into an empty cell unless it sticks to a magnet there or is a
                         // police box. A drone cannot move down (row - 1) into an empty cell under
                         // the same magnet rule.
                         if (row2 < 0 || column2 < 0 || row2 >= GameHelper.Singleton.Rows || column2 >= GameHelper.Singleton.Columns ||
-                            (_movingBox2 == null && dro == false && row2 == row + 1 && (_gameBoxTable.ShouldStickToMagnet(row2, column2, false) == false) && _movingBox1.GetComponent<BoxController>().Type != BoxTypeEnum.Police) ||
-                                (_movingBox2 == null && dro == true && row2 == row - 1 && (_gameBoxTable.ShouldStickToMagnet(row2, column2, true) == false))
+                            (_movingBox2 == null && isDrone == false && row2 == row + 1 && (_gameBoxTable.ShouldStickToMagnet(row2, column2, false) == false) && _movingBox1.GetComponent<BoxController>().Type != BoxTypeEnum.Police) ||
+                                (_movingBox2 == null && isDrone == true && row2 == row - 1 && (_gameBoxTable.ShouldStickToMagnet(row2, column2, true) == false))
                             )
                         {
                             ReturnBoxToOriginalPosition();
@@ -384,7 +384,7 @@ namespace Assets.Scripts
 
         protected virtual void GameEnded()
         {
-            MessageBoxController.Show(MessageBoxIds.PuzzleSolved, MsgBoxButtons.OK, MessageBoxGameEndResposnse);
+            MessageBoxController.Show(MessageBoxIds.PuzzleSolved, MsgBoxButtons.OK, MessageBoxGameEndResponse);
         }
 
         /// <summary>
@@ -606,10 +606,10 @@ namespace Assets.Scripts
         private IEnumerator PopCoroutine()
         {
             _popCoroutineStarted = true;
-            var droppped = _gameBoxTable.FillInEmptySpace(_teleportationBoxes);
+            var dropped = _gameBoxTable.FillInEmptySpace(_teleportationBoxes);
             // If a box flew away, the drop sound and glass update are skipped, and Play then
             // reports the failure.
-            if (droppped && !GameHelper.Singleton.BoxFlewAway)
+            if (dropped && !GameHelper.Singleton.BoxFlewAway)
             {
                 do
                 {
@@ -630,8 +630,8 @@ namespace Assets.Scripts
                 }
                 while (GameHelper.Singleton.Popping);
 
-                droppped = _gameBoxTable.FillInEmptySpace(_teleportationBoxes);
-                if (droppped && !GameHelper.Singleton.BoxFlewAway)
+                dropped = _gameBoxTable.FillInEmptySpace(_teleportationBoxes);
+                if (dropped && !GameHelper.Singleton.BoxFlewAway)
                 {
                     do
                     {
@@ -666,7 +666,7 @@ namespace Assets.Scripts
             }
         }
 
-        protected virtual void MessageBoxGameEndResposnse(MessageBoxIds id,DialogResult btn)
+        protected virtual void MessageBoxGameEndResponse(MessageBoxIds id,DialogResult btn)
         {
             MessageBoxController.Close();
             _firstMoveMade = false;
@@ -685,7 +685,7 @@ namespace Assets.Scripts
             }
         }
 
-        protected void MessageBoxOKResposnseRestart(MessageBoxIds id,DialogResult btn)
+        protected void MessageBoxOKResponseRestart(MessageBoxIds id,DialogResult btn)
         {
             MessageBoxController.Close();
 
@@ -694,7 +694,7 @@ namespace Assets.Scripts
             GameHelper.Singleton.SelectedButton = ButtonTypeEnum.Test;
             // This has to be captured before _currentMove is reset. It tells whether no moves had
             // been used.
-            bool steped = _currentMove == _moves;
+            bool noMovesUsed = _currentMove == _moves;
             _currentMove = 0;
 
             if (GameHelper.Singleton.LoadedScene == SceneTypeEnum.PlayTutorial)
@@ -715,7 +715,7 @@ namespace Assets.Scripts
             {
                 LoadGameData(ref _moves, ref _currentMove, _loadedPuzzle.Data);
             }
-            else if (steped)
+            else if (noMovesUsed)
             {
                 _mainButtonsController.CreateButtonClick(_puzzleName);
             }
