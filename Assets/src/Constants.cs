@@ -10,7 +10,7 @@ public static class Constants
     public const string CreateNewPuzzle = "new";
     public const string GuestToken = "GuestToken";
     public const int BackButtonsClickAward = 5;
-    public const string EarnerBoxes = "EarnedBoxes";
+    public const string EarnedBoxes = "EarnedBoxes";
     public const string TutorialScene = "TutorialScene";
 
     /// <summary>

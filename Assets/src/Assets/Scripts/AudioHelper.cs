@@ -59,7 +59,7 @@ namespace Assets.Scripts
             PlayAudioClip(ExplodeAudioClip);
         }
 
-        public void PlayGlassBrakeAudio()
+        public void PlayGlassBreakAudio()
         {
             PlayAudioClip(GlassBreakeAudioClip);
         }

@@ -39,7 +39,7 @@ namespace Assets.Scripts
         private Vector2 _endMarker;
         private float _startTime;
         private float _journeyLength;
-        private bool _off;
+        private bool _turnedOn;
         private float _cameraZ;
         private Vector3 _originalPosition;
         private Vector3 _previousTouchPosition;
@@ -252,12 +252,12 @@ namespace Assets.Scripts
 
         public void TurnOn()
         {
-            // The scale is only set up when the block is not already on. The _off flag is set true
+            // The scale is only set up when the block is not already on. The _turnedOn flag is set true
             // here.
-            if (!_off && !isLocked)
+            if (!_turnedOn && !isLocked)
             {
                 transform.localScale = new Vector3(GameHelper.Singleton.BoxScale, GameHelper.Singleton.BoxScale, 0f);
-                _off = true;
+                _turnedOn = true;
             }
         }
 
@@ -266,7 +266,7 @@ namespace Assets.Scripts
             if (!isLocked)
             {
                 transform.localScale = new Vector3(GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling, GameHelper.Singleton.BoxScale * GameHelper.Singleton.ToolBoxScaling, 0f);
-                _off = false;
+                _turnedOn = false;
             }
         }
 

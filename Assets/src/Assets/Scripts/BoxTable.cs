@@ -87,8 +87,8 @@ namespace Assets.Scripts
 
         private bool ValidNumberOfBoxes(BoxTypeEnum type)
         {
-            // These types, and the zero value, are exempt from the count rule.
-            if (type == BoxTypeEnum.Teleportation || type == BoxTypeEnum.Asteroid || type == 0 || type == BoxTypeEnum.Magnet || type == BoxTypeEnum.Clone || type == BoxTypeEnum.Bomb)
+            // These types are exempt from the count rule.
+            if (type == BoxTypeEnum.Teleportation || type == BoxTypeEnum.Asteroid || type == BoxTypeEnum.Grid || type == BoxTypeEnum.Magnet || type == BoxTypeEnum.Clone || type == BoxTypeEnum.Bomb)
             {
                 return true;
             }
@@ -173,7 +173,7 @@ namespace Assets.Scripts
                     {
                         if (this[row][column] != null)
                         {
-                            if (this[row][column].GetComponent<BoxController>().GetComponent<BoxController>().MarkedToPop)
+                            if (this[row][column].GetComponent<BoxController>().MarkedToPop)
                             {
                                 this[row][column].GetComponent<BoxController>().Destroy();
                                 this[row][column] = null;
@@ -415,7 +415,7 @@ namespace Assets.Scripts
                         if (boxController.isBroken)
                         {
                             GameHelper.Singleton.GlassBoxBroke = true;
-                            AudioHelper.Singleton.PlayGlassBrakeAudio();
+                            AudioHelper.Singleton.PlayGlassBreakAudio();
                             GameObject brokenObject = boxController.transform.Find("Broken").gameObject;
                             brokenObject.SetActive(true);
                             Animator animator = go.transform.Find("ShatterAnimation").GetComponent<Animator>();

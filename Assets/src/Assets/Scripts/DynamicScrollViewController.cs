@@ -45,8 +45,8 @@ namespace Assets.Scripts
             {
                 scrollRect.onValueChanged.AddListener((value) =>
                   {
-                      var height = scrollContent.gameObject.GetComponent<RectTransform>().sizeDelta.y;
-                      var yPosition = scrollContent.gameObject.GetComponent<RectTransform>().anchoredPosition.y;
+                      var height = scrollContent.sizeDelta.y;
+                      var yPosition = scrollContent.anchoredPosition.y;
 
                       // Loads the next page once the content has scrolled more than 60% of its
                       // height. For example, with a height of 2000 and a y of 1300, 1300 / 2000 =
@@ -350,8 +350,8 @@ namespace Assets.Scripts
                 // mark of 100 and a next mark of 200, the panel shows "50 of 100" and the bar
                 // fills 0.5. If the next mark equals the current mark, the bar is full.
                 var total = userStatDetail.TotalEarned + userStatDetail.TotalRetention + userStatDetail.TotalWon;
-                var divisor = total - (decimal)userStatDetail.CurrentLevelMark;
-                var dividor = (decimal)(userStatDetail.NextLevelMark - userStatDetail.CurrentLevelMark);
+                var pointsIntoLevel = total - (decimal)userStatDetail.CurrentLevelMark;
+                var pointsForLevel = (decimal)(userStatDetail.NextLevelMark - userStatDetail.CurrentLevelMark);
 
                 var panelTransform = levelItem.transform.Find("Panel");
 
@@ -362,10 +362,10 @@ namespace Assets.Scripts
                 nextLevel.text = (userStatDetail.CurrentLevel + 1).ToString();
 
                 var points = panelTransform.Find("Points").GetComponent<Text>();
-                points.text = string.Format("{0} of {1}", divisor, dividor);
+                points.text = string.Format("{0} of {1}", pointsIntoLevel, pointsForLevel);
 
                 var progressBar = panelTransform.Find("ProgressBar").GetComponent<Image>();
-                progressBar.fillAmount = dividor == 0 ? 1 : (float)(divisor / dividor);
+                progressBar.fillAmount = pointsForLevel == 0 ? 1 : (float)(pointsIntoLevel / pointsForLevel);
 
                 this.userStats.onGetUserStatCallback -= handler;
             };
@@ -701,14 +701,14 @@ namespace Assets.Scripts
             var priceTxt = panel.Find("Price").GetComponent<Text>();
             priceTxt.text = "$3.99";
 
-            var gameObject = InstantiateBox(BoxTypeEnum.ProVersion, panel);
+            var box = InstantiateBox(BoxTypeEnum.ProVersion, panel);
 
             newItem.transform.SetParent(gridLayout.transform);
             newItem.transform.localScale = new Vector3(1f, 1f, 1f);
             newItem.SetActive(true);
 
             var itemCtrl = newItem.GetComponent<ScrollItemController>();
-            itemCtrl.ownedIndicator = gameObject.transform.Find("Canvas").gameObject;
+            itemCtrl.ownedIndicator = box.transform.Find("Canvas").gameObject;
             itemCtrl.ChangeListenerToPurchaseClick();
             itemCtrl.itemName = BoxTypeEnum.ProVersion.ToString().ToLower();
             items.Add(newItem);
@@ -730,10 +730,10 @@ namespace Assets.Scripts
                 priceTxt = panel.Find("Price").GetComponent<Text>();
                 priceTxt.text = "$0.99";
 
-                gameObject = InstantiateBox(game.TutorialType, panel);
+                box = InstantiateBox(game.TutorialType, panel);
 
                 itemCtrl = newItem.GetComponent<ScrollItemController>();
-                itemCtrl.ownedIndicator = gameObject.transform.Find("Canvas").gameObject;
+                itemCtrl.ownedIndicator = box.transform.Find("Canvas").gameObject;
                 itemCtrl.ChangeListenerToPurchaseClick();
                 // itemName keeps the case of the resource name. The owned check lower-cases it
                 // before comparing.
@@ -743,11 +743,11 @@ namespace Assets.Scripts
                 if (name.Equals("Container"))
                 {
                     name = "Containers (2)";
-                    var purpleBox = (gameObject.transform.Find("Purple").gameObject);
+                    var purpleBox = (box.transform.Find("Purple").gameObject);
                     purpleBox.SetActive(true);
                     // The Container row's name keeps "Container", which is how the owned-marking
                     // code recognises it.
-                    gameObject.transform.position -= new Vector3(125f, 0f, 0);
+                    box.transform.position -= new Vector3(125f, 0f, 0);
 
                     itemCtrl.ownedIndicaterForPurpleBox = purpleBox.transform.Find("Canvas").gameObject;
                 }
@@ -792,40 +792,40 @@ namespace Assets.Scripts
         /// </summary>
         GameObject InstantiateBox(BoxTypeEnum type, Transform panel)
         {
-            var boxObj = panel.Find("Box").GetComponent<Transform>();
+            var boxObj = panel.Find("Box");
             GameObject box = null;
 
             switch (type)
             {
                 case BoxTypeEnum.Red:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Red"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Red"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Asteroid:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Asteroid"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Asteroid"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Police:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Police"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Police"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Drone:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Drone"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Drone"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Magnet:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Magnet"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Magnet"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Bomb:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Bomb"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Bomb"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Clone:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Clone"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Clone"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Teleportation:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Teleportation"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Teleportation"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.Incubator:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Incubator"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Incubator"), boxObj.position, this.transform.rotation);
                     break;
                 case BoxTypeEnum.ProVersion:
-                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Pro"), boxObj.position, this.transform.rotation) as GameObject;
+                    box = Instantiate<GameObject>(Resources.Load<GameObject>("Prefabs/Pro"), boxObj.position, this.transform.rotation);
                     break;
             }
 

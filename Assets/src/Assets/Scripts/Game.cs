@@ -56,9 +56,9 @@ namespace Assets.Scripts
         public bool Equals(Game other)
         {
             if(other == null) return false;
-            var c1 = GameMoves.Except(other.GameMoves).ToList();
-            var c2 = other.GameMoves.Except(GameMoves).ToList();
-            return BackgroundIndex == other.BackgroundIndex && !c1.Any() && !c2.Any();
+            var exceptMoves = GameMoves.Except(other.GameMoves).ToList();
+            var otherExceptMoves = other.GameMoves.Except(GameMoves).ToList();
+            return BackgroundIndex == other.BackgroundIndex && !exceptMoves.Any() && !otherExceptMoves.Any();
         }
 
         public override bool Equals(object obj)

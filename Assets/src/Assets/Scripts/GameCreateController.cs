@@ -404,7 +404,7 @@ namespace Assets.Scripts
         {
             SpinnerController.Show();
             // The half-second wait lets the spinner appear before the scene switch.
-            yield return new WaitForSeconds(0.5f);
+            yield return new WaitForSeconds(Constants.Delay);
             _mainButtonsController.TestButtonClick(puzzleName);
         }
 

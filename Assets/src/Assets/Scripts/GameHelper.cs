@@ -422,7 +422,7 @@ namespace Assets.Scripts
         /// </summary>
         public static List<BoxTypeEnum> CheckForNewEarnedBox(IEnumerable<UserItem> items)
         {
-            var newEarnedbox = new List<BoxTypeEnum>();
+            var newEarnedBoxes = new List<BoxTypeEnum>();
             Debug.Log("Fetched users items");
             if (items.Any())
             {
@@ -434,13 +434,13 @@ namespace Assets.Scripts
                         // EarnedBoxes re-reads and re-parses PlayerPrefs on every iteration.
                         if (item.AcquiredVia == AcquiredVia.Points && !Singleton.EarnedBoxes.Contains(type))
                         {
-                            newEarnedbox.Add((BoxTypeEnum) Enum.Parse(typeof (BoxTypeEnum), item.Name, true));
+                            newEarnedBoxes.Add((BoxTypeEnum) Enum.Parse(typeof (BoxTypeEnum), item.Name, true));
                         }
                     }
                 }
             }
 
-            return newEarnedbox;
+            return newEarnedBoxes;
         }
 
         #endregion

@@ -120,14 +120,14 @@ namespace Assets.Scripts
                     .GetComponent<Text>()
                     .color = ColorHelper.Singleton.Color2;
 
-                Transform gobButton = inputField
+                Transform goButton = inputField
                     .Find("Go Button Background")
                     .Find("Go Button");
 
-                gobButton.GetComponent<Image>()
+                goButton.GetComponent<Image>()
                     .color = ColorHelper.Singleton.Color3;
 
-                gobButton.Find("Text")
+                goButton.Find("Text")
                     .GetComponent<Text>()
                     .color = ColorHelper.Singleton.TextColor;
             }

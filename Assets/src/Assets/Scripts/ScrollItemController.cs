@@ -177,8 +177,8 @@ namespace Assets.Scripts
             Text rating = stats.transform.Find("Rating").GetComponent<Text>();
             rating.text = detail.Rating.ToString();
 
-            Text retention = stats.transform.Find("Downloads").GetComponent<Text>();
-            retention.text =  detail.TotalDownloads.ToString();
+            Text downloads = stats.transform.Find("Downloads").GetComponent<Text>();
+            downloads.text =  detail.TotalDownloads.ToString();
 
             float rankFill = (float)detail.Rank;
             Image image = stats.transform.Find("RankDisplay").Find("FillColor").GetComponentInChildren<Image>();
@@ -360,7 +360,7 @@ namespace Assets.Scripts
         {
             SpinnerController.Show();
             // The half-second pause gives the spinner time to appear before the load begins.
-            yield return new WaitForSeconds(0.5f);
+            yield return new WaitForSeconds(Constants.Delay);
 
             dynamicScrollView.LoadGame(_puzzle, _puzzleRank, _isSolved);
         }
@@ -368,7 +368,7 @@ namespace Assets.Scripts
         public System.Collections.IEnumerator LoadGameByName(string name)
         {
             SpinnerController.Show();
-            yield return new WaitForSeconds(0.5f);
+            yield return new WaitForSeconds(Constants.Delay);
 
             dynamicScrollView.LoadGame(name);
         }
@@ -388,16 +388,16 @@ namespace Assets.Scripts
                 GameHelper.Singleton.PurchaseInProgress = true;
                 // The product id is "proversion" for the Pro Version item and "container" for any
                 // name containing Container. Otherwise it is the display name unchanged.
-                string productid = name.text.Contains("Pro Version") ? BoxTypeEnum.ProVersion.ToString().ToLower() : name.text;
+                string productId = name.text.Contains("Pro Version") ? BoxTypeEnum.ProVersion.ToString().ToLower() : name.text;
 
-                if (productid.Contains("Container"))
+                if (productId.Contains("Container"))
                 {
-                    productid = "container";
+                    productId = "container";
                 }
                 
-                purchaseHelper.BuyNonConsumable(productid, () =>
+                purchaseHelper.BuyNonConsumable(productId, () =>
                 {
-                    OnPurchaseComplete(productid);
+                    OnPurchaseComplete(productId);
                 });
             }
         }
