@@ -74,7 +74,7 @@ namespace Assets.Scripts
             PlayAudioClip(ClonePrintAudioClip);
         }
 
-        public void PlayDroneMessangerAudio()
+        public void PlayDroneMessengerAudio()
         {
             PlayAudioClip(DroneMessangerAudioClip);
         }

@@ -23,7 +23,7 @@ namespace Assets.Scripts
 
         List<BoxTypeEnum> _earnedBoxes;
 
-        int _ebIndex;
+        int _earnedBoxIndex;
 
         ShowCanvasEnum _showCanvas;
 
@@ -34,7 +34,7 @@ namespace Assets.Scripts
         {
             gameObject.SetActive(true);
 
-            AudioHelper.Singleton.PlayDroneMessangerAudio();
+            AudioHelper.Singleton.PlayDroneMessengerAudio();
 
             _showCanvas = ShowCanvasEnum.PointsEarned;
             _pointsTxt.text = points.ToString();
@@ -44,7 +44,7 @@ namespace Assets.Scripts
         {
             gameObject.SetActive(true);
 
-            AudioHelper.Singleton.PlayDroneMessangerAudio();
+            AudioHelper.Singleton.PlayDroneMessengerAudio();
 
             _showCanvas = ShowCanvasEnum.ItemsEarned;
             _earnedBoxes = itemsEarned;
@@ -52,8 +52,7 @@ namespace Assets.Scripts
             // items earned". An empty list fails when the code reads index 0.
             _itemsEarnedTxt.text = String.Format("{0} new item{1} earned", itemsEarned.Count, itemsEarned.Count > 1 ? "s" : string.Empty);
             // Sprites are loaded from Resources by the enum name of the block type.
-            Sprite _itemSprite = Resources.Load(String.Format("Images/Blocks/{0}", itemsEarned[0].ToString()), typeof(Sprite)) as Sprite;
-            _item.sprite = _itemSprite;
+            _item.sprite = Resources.Load(String.Format("Images/Blocks/{0}", itemsEarned[0].ToString()), typeof(Sprite)) as Sprite;
             // Setting MsgBox here blocks taps on boxes and buttons until the drone is dismissed.
             // Points-earned does not set it.
             GameHelper.Singleton.MsgBox = true;
@@ -63,7 +62,7 @@ namespace Assets.Scripts
         {
             gameObject.SetActive(true);
 
-            AudioHelper.Singleton.PlayDroneMessangerAudio();
+            AudioHelper.Singleton.PlayDroneMessengerAudio();
 
             _showCanvas = ShowCanvasEnum.RetentionPoints;
             _retentionPointsTxt.text = points.ToString();
@@ -73,33 +72,31 @@ namespace Assets.Scripts
         public void LeftArrowClick()
         {
             // Moving left from the first item wraps around to the last one.
-            if (_ebIndex == 0)
+            if (_earnedBoxIndex == 0)
             {
-                _ebIndex = _earnedBoxes.Count - 1;
+                _earnedBoxIndex = _earnedBoxes.Count - 1;
             }
             else
             {
-                _ebIndex--;
+                _earnedBoxIndex--;
             }
 
-            Sprite _itemSprite = Resources.Load(String.Format("Images/Blocks/{0}", _earnedBoxes[_ebIndex].ToString()), typeof(Sprite)) as Sprite;
-            _item.sprite = _itemSprite;
+            _item.sprite = Resources.Load(String.Format("Images/Blocks/{0}", _earnedBoxes[_earnedBoxIndex].ToString()), typeof(Sprite)) as Sprite;
         }
 
         public void RightArrowClick()
         {
             // Moving right from the last item wraps around to the first one.
-            if (_ebIndex == _earnedBoxes.Count - 1)
+            if (_earnedBoxIndex == _earnedBoxes.Count - 1)
             {
-                _ebIndex = 0;
+                _earnedBoxIndex = 0;
             }
             else
             {
-                _ebIndex++;
+                _earnedBoxIndex++;
             }
 
-            Sprite _itemSprite = Resources.Load(String.Format("Images/Blocks/{0}", _earnedBoxes[_ebIndex].ToString()), typeof(Sprite)) as Sprite;
-            _item.sprite = _itemSprite;
+            _item.sprite = Resources.Load(String.Format("Images/Blocks/{0}", _earnedBoxes[_earnedBoxIndex].ToString()), typeof(Sprite)) as Sprite;
         }
 
         public void ShowCanvas()

@@ -139,7 +139,7 @@ namespace Assets.Scripts
             itemProvider.onGetUserItemsCallback += new ItemProvider.GetUserItemsMethod(UnlockBoxes);
             itemProvider.GetUserItems();
             _mainButtonsController.OnSceneChange += new MainButtonsController.CanChangeScene(GameController_OnSceneChange);
-            _mainButtonsController.GetComponent<MainButtonsController>().ClearEarnedBoxesNotification();
+            _mainButtonsController.ClearEarnedBoxesNotification();
         }
 
         protected override void OnDisableInternal()

@@ -265,7 +265,7 @@ namespace Assets.Scripts
             // check.
             itemProvider.onGetUserItemsCallback -= CheckForNewEarnedBox;
             List<BoxTypeEnum> newEarnedBoxes = GameHelper.CheckForNewEarnedBox(items);
-            if (newEarnedBoxes.Count > 0) _mainButtonsController.GetComponent<MainButtonsController>().SetEarnedBoxesNotification(newEarnedBoxes.Count);
+            if (newEarnedBoxes.Count > 0) _mainButtonsController.SetEarnedBoxesNotification(newEarnedBoxes.Count);
         }
 
         void OnApplicationPause(bool pauseStatus)

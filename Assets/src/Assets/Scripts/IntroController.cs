@@ -171,12 +171,12 @@ namespace Assets.Scripts
         /// </summary>
         private void CheckForNewEarnedBox(IEnumerable<UserItem> items)
         {
-            var newEarnedbox = GameHelper.CheckForNewEarnedBox(items);
-            if (newEarnedbox.Count > 0)
+            var newEarnedBoxes = GameHelper.CheckForNewEarnedBox(items);
+            if (newEarnedBoxes.Count > 0)
             {
-                notificationText.text = newEarnedbox.Count.ToString();
+                notificationText.text = newEarnedBoxes.Count.ToString();
                 notificationIcon.SetActive(true);
-                mainButtonsController.GetComponent<MainButtonsController>().SetEarnedBoxesNotification(newEarnedbox.Count);
+                mainButtonsController.SetEarnedBoxesNotification(newEarnedBoxes.Count);
             }
             else
             {

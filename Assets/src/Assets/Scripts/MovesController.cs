@@ -40,9 +40,9 @@ namespace Assets.Scripts
 
         public void Decrement()
         {
-            int max = Convert.ToInt32(mainText.text);
-            max--;
-            mainText.text = max.ToString();
+            int moves = Convert.ToInt32(mainText.text);
+            moves--;
+            mainText.text = moves.ToString();
         }
 
         public void SwitchPlayMode(bool on)
@@ -62,47 +62,44 @@ namespace Assets.Scripts
             if (GameHelper.Singleton.InTransfer)
                 return;
 
-            var max = Convert.ToInt32(mainText.text);
+            var moves = Convert.ToInt32(mainText.text);
 
             if (btn == 0) //minus
             {
-                if (max > 1) max--;
+                if (moves > 1) moves--;
             } else if (btn == 1) //plus
             {
-                if (max < 7) max++;
+                if (moves < 7) moves++;
             } else if (btn == 2) //back
             {
-                if (max < _totalMoves) max++;
+                if (moves < _totalMoves) moves++;
             }
 
-            mainText.text = max.ToString();
+            mainText.text = moves.ToString();
 
             if (GameHelper.Singleton.LoadedScene == SceneTypeEnum.Create)
             {
-                _totalMoves = max;
+                _totalMoves = moves;
             }
 
             var controller = transform.parent.GetComponent<GameCreateController>() as GameBaseController;
             
             if (controller == null)
             {
-                var tutorialController = transform.parent.GetComponent<GameTutorialController>();
-                controller = tutorialController;
+                controller = transform.parent.GetComponent<GameTutorialController>();
             }
             
             if (controller == null)
             {
-                var playController = transform.parent.GetComponent<GamePlayController>();
-                controller = playController;
+                controller = transform.parent.GetComponent<GamePlayController>();
             }
 
             if (controller == null)
             {
-                var testController = transform.parent.GetComponent<GameTestController>();
-                controller = testController;
+                controller = transform.parent.GetComponent<GameTestController>();
             }
 
-            controller.MovesIncremented(max);
+            controller.MovesIncremented(moves);
         }
     }
 }

@@ -41,8 +41,6 @@ namespace Assets.Scripts
         /// </summary>
         public void LoadScreenshot(string puzzleData)
         {
-            float imageAspectRatio = GetComponent<RectTransform>().rect.width / GetComponent<RectTransform>().rect.height;
-            float orthographicSize = Camera.main.orthographicSize * 2;
             float boxPrefabSize = Boxes.ElementAt(0).gameObject.GetComponent<SpriteRenderer>().bounds.size.x;
             // Cell size comes from height over rows; e.g. height 800 with 8 rows gives 100 per
             // cell.
@@ -53,8 +51,6 @@ namespace Assets.Scripts
             // Scales the prefab so its width matches one cell.
             _boxScale = _cellWidth / boxPrefabSize;
             Game gameData = new Game();
-            GameMove gameMove = new GameMove();
-            String s = string.Empty;
 
             // With null data the default Game is used, so its BackgroundIndex and GameMoves must
             // be valid.
@@ -64,7 +60,7 @@ namespace Assets.Scripts
             GetComponent<Image>().sprite = Backgrounds[gameData.BackgroundIndex];
 
             // Only the first move is drawn.
-            gameMove = gameData.GameMoves[0];
+            GameMove gameMove = gameData.GameMoves[0];
 
             #region Fill up boxes
             foreach (Box box in gameMove.GameBoxes)
@@ -91,7 +87,7 @@ namespace Assets.Scripts
             GameObject box = Boxes.Where(boxObject => boxObject.GetComponent<BoxController>().Type == type).FirstOrDefault();
             if (box != null)
             {
-                GameObject boxClone = Instantiate(box.gameObject, new Vector3(0f, 0f, 0f), this.transform.rotation) as GameObject;
+                GameObject boxClone = Instantiate(box.gameObject, new Vector3(0f, 0f, 0f), this.transform.rotation);
                 boxClone.name = box.name + $" {row + 1}x{column + 1}";
                 boxClone.transform.SetParent(this.transform);
                 boxClone.transform.localScale = new Vector3(_boxScale, _boxScale);
