@@ -83,24 +83,24 @@ public class Login : MonoBehaviour
 
         if (success)
         {
-            // success only means the service answered; emp.Success carries the login result
+            // success only means the service answered; authResponse.Success carries the login result
             // itself.
-            AuthenticationResponse emp = JsonMapper.ToObject<AuthenticationResponse>(response);
+            AuthenticationResponse authResponse = JsonMapper.ToObject<AuthenticationResponse>(response);
 
-            if (!emp.Success)
+            if (!authResponse.Success)
             {
-                MessageBoxController.Show(MessageBoxIds.LoginCallback, emp.Message, MsgBoxButtons.OK, MessageBoxOKResponse);
+                MessageBoxController.Show(MessageBoxIds.LoginCallback, authResponse.Message, MsgBoxButtons.OK, MessageBoxOKResponse);
             }
             else
             {
                 // The token stored under "Authorization" is what later requests rely on; it is
                 // written before the scene switch.
-                PlayerPrefs.SetString("Authorization", emp.Token.ToString());
+                PlayerPrefs.SetString("Authorization", authResponse.Token.ToString());
                 Debug.Log("Authorization code received");
                 GameHelper.Singleton.IsRegistered = true;
-                GameHelper.Singleton.UserId = emp.UserId;
-                GameHelper.Singleton.UserName = emp.UserName;
-                LoadIntroScene(emp.Retention);
+                GameHelper.Singleton.UserId = authResponse.UserId;
+                GameHelper.Singleton.UserName = authResponse.UserName;
+                LoadIntroScene(authResponse.Retention);
             }
         }
         else
@@ -118,9 +118,9 @@ public class Login : MonoBehaviour
 
         if (success)
         {
-            AuthenticationResponse emp = JsonMapper.ToObject<AuthenticationResponse>(response);
+            AuthenticationResponse authResponse = JsonMapper.ToObject<AuthenticationResponse>(response);
 
-            if (!emp.Success)
+            if (!authResponse.Success)
             {
                 // A rejected guest token is dropped so the next attempt auto-registers a new guest
                 // instead of retrying it.
@@ -131,18 +131,18 @@ public class Login : MonoBehaviour
             else
             {              
                 GameHelper.Singleton.IsRegistered = false;
-                GameHelper.Singleton.UserId = emp.UserId;
-                GameHelper.Singleton.UserName = emp.UserName;
+                GameHelper.Singleton.UserId = authResponse.UserId;
+                GameHelper.Singleton.UserName = authResponse.UserName;
   
                 // The scene switch happens before the greeting is shown, so the box appears over
                 // the intro scene.
-                LoadIntroScene(emp.Retention);
+                LoadIntroScene(authResponse.Retention);
 
                 MessageBoxController.Show(MessageBoxIds.RegisteredAsGuest, MsgBoxButtons.OK,
                     (MessageBoxIds id, DialogResult btn) =>
                     {
                         MessageBoxController.Close();
-                    }, true, new string[] { emp.UserName }
+                    }, true, new string[] { authResponse.UserName }
                 );
             }
         }
@@ -166,30 +166,30 @@ public class Login : MonoBehaviour
 
         if (success)
         {
-            AuthenticationResponse emp = JsonMapper.ToObject<AuthenticationResponse>(response);
+            AuthenticationResponse authResponse = JsonMapper.ToObject<AuthenticationResponse>(response);
 
-            if (!emp.Success)
+            if (!authResponse.Success)
             {
                 MessageBoxController.Show(MessageBoxIds.SkipFailed, MsgBoxButtons.OK, MessageBoxOKResponse);
             }
             else
             {
-                PlayerPrefs.SetString("Authorization", emp.Token.ToString());
+                PlayerPrefs.SetString("Authorization", authResponse.Token.ToString());
                 Debug.Log("Authorization code received");
                 GameHelper.Singleton.IsRegistered = false;
-                GameHelper.Singleton.UserId = emp.UserId;
-                GameHelper.Singleton.UserName = emp.UserName;
+                GameHelper.Singleton.UserId = authResponse.UserId;
+                GameHelper.Singleton.UserName = authResponse.UserName;
                 // The same token is stored under both keys: "Authorization" for requests now,
                 // "GuestToken" so a later guest login can restore it.
-                PlayerPrefs.SetString("GuestToken", emp.Token.ToString());
+                PlayerPrefs.SetString("GuestToken", authResponse.Token.ToString());
 
-                LoadIntroScene(emp.Retention);
+                LoadIntroScene(authResponse.Retention);
 
                 MessageBoxController.Show(MessageBoxIds.RegisteredAsGuest, MsgBoxButtons.OK,
                     (MessageBoxIds id, DialogResult btn) =>
                     {
                         MessageBoxController.Close();
-                    }, true, new string[] { emp.UserName }
+                    }, true, new string[] { authResponse.UserName }
                 );
             }
         }

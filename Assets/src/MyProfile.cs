@@ -191,7 +191,7 @@ public class MyProfile : MonoBehaviour
         }
         else
         {
-            MessageBoxController.Show(MessageBoxIds.ServerIsNotResponding, MsgBoxButtons.OK, MessageBoxOKResponse2);             
+            MessageBoxController.Show(MessageBoxIds.ServerIsNotResponding, MsgBoxButtons.OK, MessageBoxOKResponseForIntro);             
         }
     }
 
@@ -325,7 +325,7 @@ public class MyProfile : MonoBehaviour
         MessageBoxController.Close();
     }
 
-    void MessageBoxOKResponse2(MessageBoxIds id, DialogResult result)
+    void MessageBoxOKResponseForIntro(MessageBoxIds id, DialogResult result)
     {
         LoadIntroScene();
         MessageBoxController.Close();
@@ -378,7 +378,7 @@ public class MyProfile : MonoBehaviour
             }
             else
             {
-                MessageBoxController.Show(MessageBoxIds.ProfileUpdated, MsgBoxButtons.OK, MessageBoxOKResponse2);
+                MessageBoxController.Show(MessageBoxIds.ProfileUpdated, MsgBoxButtons.OK, MessageBoxOKResponseForIntro);
             }
 
             // Runs right after the result box opens, so controls are usable again even before the

@@ -111,7 +111,7 @@ public class Register : MonoBehaviour
 
             if (!authResponse.Success)
             {
-                MessageBoxController.Show(MessageBoxIds.RegistrationResponse, authResponse.Message, MsgBoxButtons.OK, MessageBoxOKResponse2);
+                MessageBoxController.Show(MessageBoxIds.RegistrationResponse, authResponse.Message, MsgBoxButtons.OK, MessageBoxOKResponse);
             }
             else
             {
@@ -123,24 +123,24 @@ public class Register : MonoBehaviour
 
                 MessageBoxController.Show(MessageBoxIds.Registered, MsgBoxButtons.OK, (id, btn) =>
                 {
-                    MessageBoxOKResponse(id, btn, authResponse.Retention);
+                    MessageBoxOKResponseForRegistered(id, btn, authResponse.Retention);
                 }, true, GameHelper.Singleton.UserName);
             }
         }
         else
         {
-            MessageBoxController.Show(MessageBoxIds.ServerIsNotResponding, MsgBoxButtons.OK, MessageBoxOKResponse2);
+            MessageBoxController.Show(MessageBoxIds.ServerIsNotResponding, MsgBoxButtons.OK, MessageBoxOKResponse);
         }
     }
 
-    private void MessageBoxOKResponse(MessageBoxIds id, DialogResult btn, UserRetention retention)
+    private void MessageBoxOKResponseForRegistered(MessageBoxIds id, DialogResult btn, UserRetention retention)
     {
         ToggleUIControls(true);
         MessageBoxController.Close();
         LoadIntroScene(retention);
     }
 
-    private void MessageBoxOKResponse2(MessageBoxIds id, DialogResult btn)
+    private void MessageBoxOKResponse(MessageBoxIds id, DialogResult btn)
     {
         ToggleUIControls(true);
         MessageBoxController.Close();

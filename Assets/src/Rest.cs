@@ -20,7 +20,6 @@ public class Rest : MonoBehaviour
 
         if (withAuthorization)
         {
-            WWWForm form = new WWWForm();
             Dictionary<string, string> headers = new Dictionary<string, string>();
             string authorization = PlayerPrefs.GetString("Authorization");
             // The header value is the word "Authorization" followed by the stored token; an unset

@@ -23,7 +23,7 @@ public class RetentionDisplayer : MonoBehaviour
         {
             // A new messenger instance is created on every call with points.
             GameObject messenger = Resources.Load("Prefabs/DroneMessenger", typeof(GameObject)) as GameObject;
-            messenger = Instantiate(messenger, new Vector3(0f, 0f, 0f), Quaternion.identity) as GameObject;
+            messenger = Instantiate(messenger, new Vector3(0f, 0f, 0f), Quaternion.identity);
             messenger.GetComponent<DroneMessengerController>().ShowRetentionPoints(_retentionPoints);
         }
     }
