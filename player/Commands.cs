@@ -27,7 +27,7 @@ namespace Player
             for (int i = 0; i < Math.Round(seconds / Engine.FrameTime); i++) Engine.Step();
         }
 
-        /// <summary>Runs one command line, then 2 s of game time. False when the line is quit.</summary>
+        /// <summary>Runs one command line, then, for a command that acts on the scene, 2 s of game time. False when the line is quit.</summary>
         public bool Run(string line)
         {
             string[] words = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
@@ -80,7 +80,7 @@ namespace Player
             && !(t.parent != null && t.parent.gameObject.GetComponent<ScrollRect>() != null);
 
         /// <summary>What the engine's UI would not let a tap reach: a button under an open message box's block panel, or out of sight.</summary>
-        static void Reachable(GameObject go)
+        static void EnsureReachable(GameObject go)
         {
             var box = Engine.Objects.Select(g => g.GetComponent<MessageBoxController>()).FirstOrDefault(m => m != null && m.blockPanel != null && m.blockPanel.activeInHierarchy);
             for (var t = go.transform; t != null; t = t.parent)
@@ -93,7 +93,7 @@ namespace Player
 
         static void Click(GameObject go)
         {
-            Reachable(go);
+            EnsureReachable(go);
             var button = go.GetComponent<Button>();
             var toggle = go.GetComponent<Toggle>();
             if (button != null)

@@ -78,7 +78,7 @@ namespace Tests
         public void ContainersRow_BoughtAsContainer_MarksItsRedAndPurpleBoxes_AlsoOnTheNextVisit()
         {
             using var play = InStore();
-            var purple = (Func<bool>)(() => Commands.Find("Containers (2)/Collapsed Panel/Red(Clone)/Purple").transform.Find("Canvas").gameObject.activeSelf);
+            Func<bool> purple = () => Commands.Find("Containers (2)/Collapsed Panel/Red(Clone)/Purple").transform.Find("Canvas").gameObject.activeSelf;
             Assert.Equal((false, false), (Owned("Containers (2)")[0], purple()));
 
             UnityPurchasing.ApproveNextPurchase();

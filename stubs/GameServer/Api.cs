@@ -141,8 +141,8 @@ namespace GameServer
             }
             if (method == "GET" && route.Length == 2 && route[0] == "versioninfo")
             {
-                if (!int.TryParse(route[1], out id)) throw new HttpError(400, "The version is a whole number");
-                return new VersionInfo { RequiresUpdate = id < lowestVersion };
+                if (!int.TryParse(route[1], out int version)) throw new HttpError(400, "The version is a whole number");
+                return new VersionInfo { RequiresUpdate = version < lowestVersion };
             }
             throw new HttpError(404, "Not found");
         }

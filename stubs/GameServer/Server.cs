@@ -157,7 +157,7 @@ namespace GameServer
             }
         }
 
-        // application/x-www-form-urlencoded (as WWWForm sends it): name=value pairs joined by '&amp;'.
+        // application/x-www-form-urlencoded (as WWWForm sends it): name=value pairs joined by '&'.
         private static Dictionary<string, string> ParseForm(string text)
         {
             Dictionary<string, string> form = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
@@ -171,7 +171,7 @@ namespace GameServer
             return form;
         }
 
-        // The header is "Authorization &lt;token&gt;"; an empty token counts as none.
+        // The header is "Authorization <token>"; an empty token counts as none.
         private static string TokenOf(string header)
         {
             if (string.IsNullOrWhiteSpace(header))
