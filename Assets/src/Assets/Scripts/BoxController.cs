@@ -186,8 +186,6 @@ namespace Assets.Scripts
                 if (Input.touches[0].phase == TouchPhase.Ended || Input.touches[0].phase == TouchPhase.Canceled)
                 {
                     _dragging = false;
-                    Vector3 EndPos = transform.position;
-                    EndPos.z = Type == BoxTypeEnum.Teleportation ? -1 : 0;
 
                     // The handler gets the position from before the drag started, not the position
                     // where it was dropped. OnDragEnd has to have a subscriber.

@@ -6,7 +6,7 @@ using UnityEngine;
 namespace Assets.Scripts
 {
     /// <summary>
-    /// Parent class for both PlayContoller and CreateController since
+    /// Parent class for both GamePlayController and GameCreateController since
     /// both contain very similar logic
     /// </summary>
     public abstract class GameBaseController : MonoBehaviour

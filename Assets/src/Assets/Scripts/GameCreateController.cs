@@ -33,8 +33,6 @@ namespace Assets.Scripts
             _gridBox = Resources.Load("Prefabs/Grid", typeof(GameObject)) as GameObject;
             _scrollDot = Resources.Load("Prefabs/ScrollDot", typeof(GameObject)) as GameObject;
 
-            _scrollDot = Resources.Load("Prefabs/ScrollDot", typeof(GameObject)) as GameObject;
-
             _buttons = new List<GameObject>();
             _buttons.Add(Resources.Load("Prefabs/Move", typeof(GameObject)) as GameObject);
             _buttons.Add(Resources.Load("Prefabs/Trash", typeof(GameObject)) as GameObject);
@@ -197,14 +195,14 @@ namespace Assets.Scripts
 
             if (!GameHelper.Singleton.Scrolling && Input.touches[0].phase == TouchPhase.Began)
             {
-                Vector3 _tPos = new Vector3(Input.touches[0].position.x, Input.touches[0].position.y, _cameraZ);
-                _tPos = Camera.main.ScreenToWorldPoint(_tPos);
-                if (_toolBarRect.Contains(_tPos))
+                Vector3 touchPosition = new Vector3(Input.touches[0].position.x, Input.touches[0].position.y, _cameraZ);
+                touchPosition = Camera.main.ScreenToWorldPoint(touchPosition);
+                if (_toolBarRect.Contains(touchPosition))
                 {
                     // The first box's start position is the reference for how far the whole
                     // toolbar was dragged.
                     _originalPosition = _boxes[0].gameObject.transform.position;
-                    _previousTouchPosition = _tPos;
+                    _previousTouchPosition = touchPosition;
                     GameHelper.Singleton.Scrolling = true;
                     _scrollingDrag = true;
                     _startTime = Time.time;
@@ -214,10 +212,10 @@ namespace Assets.Scripts
             {
                 // While dragging, the position comes from Input.mousePosition, which Unity maps to
                 // the first touch on devices.
-                Vector3 _mPos = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
-                _mPos = Camera.main.ScreenToWorldPoint(_mPos);
-                float delta = _mPos.x - _previousTouchPosition.x;
-                _previousTouchPosition = _mPos;
+                Vector3 dragPosition = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
+                dragPosition = Camera.main.ScreenToWorldPoint(dragPosition);
+                float delta = dragPosition.x - _previousTouchPosition.x;
+                _previousTouchPosition = dragPosition;
                 BoxMove(delta);
             }
             else if (_scrollingDrag)
@@ -227,8 +225,8 @@ namespace Assets.Scripts
                     _scrollingDrag = false;
 
                     float delta = _boxes[0].gameObject.transform.position.x - _originalPosition.x;
-                    Vector3 _mPos = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
-                    _mPos = Camera.main.ScreenToWorldPoint(_mPos);
+                    Vector3 dragPosition = new Vector3(Input.mousePosition.x, Input.mousePosition.y, _cameraZ);
+                    dragPosition = Camera.main.ScreenToWorldPoint(dragPosition);
 
                     // Overscroll past the first or last page snaps back. TotalToolPages is the
                     // last page index, not the page count.

@@ -218,7 +218,7 @@ namespace Assets.Scripts
 
                     int row2 = row;
                     int column2 = column;
-                    #region Box Movment
+                    #region Box Movement
                     // The dominant axis of the drag decides the direction, so diagonal drags move
                     // along one axis only.
                     if (Math.Abs(totalMove.x) > Math.Abs(totalMove.y))    //move Horizontally
