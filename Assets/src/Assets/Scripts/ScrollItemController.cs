@@ -388,16 +388,16 @@ namespace Assets.Scripts
                 GameHelper.Singleton.PurchaseInProgress = true;
                 // The product id is "proversion" for the Pro Version item and "container" for any
                 // name containing Container. Otherwise it is the display name unchanged.
-                string productId = name.text.Contains("Pro Version") ? BoxTypeEnum.ProVersion.ToString().ToLower() : name.text;
+                string productid = name.text.Contains("Pro Version") ? BoxTypeEnum.ProVersion.ToString().ToLower() : name.text;
 
-                if (productId.Contains("Container"))
+                if (productid.Contains("Container"))
                 {
-                    productId = "container";
+                    productid = "container";
                 }
                 
-                purchaseHelper.BuyNonConsumable(productId, () =>
+                purchaseHelper.BuyNonConsumable(productid, () =>
                 {
-                    OnPurchaseComplete(productId);
+                    OnPurchaseComplete(productid);
                 });
             }
         }
